@@ -1,0 +1,25 @@
+using TELREVIO;
+using TELREVIO.Core;
+using TELREVIO.Services.Serialization;
+using System.Windows;
+
+namespace DrawToolsLib
+{
+    public class PropertiesGraphicsLineCircle : PropertiesGraphicsBase
+    {
+        /// <summary>
+        /// Both overloads return null, so no line-circle object is rebuilt from these properties.
+        /// </summary>
+        public override GraphicsBase CreateGraphics(DrawingCanvas drawingCanvas = null, bool isCopy = false)
+        {
+            return null;
+        }
+
+        public override GraphicsBase CreateGraphics()
+        {
+            return null;
+        }
+
+
+    }
+}
