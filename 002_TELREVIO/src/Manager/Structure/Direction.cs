@@ -1,11 +1,13 @@
 namespace TELREVIO.Manager.Structure
 {
     /// <summary>
-    /// A two-way direction with only two values, Down and Up.
+    /// A two-way direction: Down and Up, which a blade reports as turning left and right.
     /// </summary>
     public enum Direction
     {
         Down,
         Up,
+        LEFT = Down,
+        RIGHT = Up,
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using FTD2XX_NET;
 
 
 namespace TELREVIO.Manager.Structure
