@@ -580,6 +580,12 @@ namespace TELREVIO.Core {
             }
         }
         
+        public static string errCannotConnectToBootloader {
+            get {
+                return ResourceManager.GetString("errCannotConnectToBootloader", resourceCulture);
+            }
+        }
+        
         public static string errCommunication {
             get {
                 return ResourceManager.GetString("errCommunication", resourceCulture);
@@ -1180,6 +1186,24 @@ namespace TELREVIO.Core {
             }
         }
         
+        public static string msgErasingFirmware {
+            get {
+                return ResourceManager.GetString("msgErasingFirmware", resourceCulture);
+            }
+        }
+        
+        public static string msgErrMissingSystemImage {
+            get {
+                return ResourceManager.GetString("msgErrMissingSystemImage", resourceCulture);
+            }
+        }
+        
+        public static string msgErrorInRenderingFrames {
+            get {
+                return ResourceManager.GetString("msgErrorInRenderingFrames", resourceCulture);
+            }
+        }
+        
         public static string msgErrorLoadingClip {
             get {
                 return ResourceManager.GetString("msgErrorLoadingClip", resourceCulture);
@@ -1195,6 +1219,18 @@ namespace TELREVIO.Core {
         public static string msgErrorLoadingProject {
             get {
                 return ResourceManager.GetString("msgErrorLoadingProject", resourceCulture);
+            }
+        }
+        
+        public static string msgErrReadingSystem {
+            get {
+                return ResourceManager.GetString("msgErrReadingSystem", resourceCulture);
+            }
+        }
+        
+        public static string msgfirmwareUpdateCompleted {
+            get {
+                return ResourceManager.GetString("msgfirmwareUpdateCompleted", resourceCulture);
             }
         }
         
@@ -1273,6 +1309,30 @@ namespace TELREVIO.Core {
         public static string msgRenderPreviewLoading {
             get {
                 return ResourceManager.GetString("msgRenderPreviewLoading", resourceCulture);
+            }
+        }
+        
+        public static string msgSystemImageFilter {
+            get {
+                return ResourceManager.GetString("msgSystemImageFilter", resourceCulture);
+            }
+        }
+        
+        public static string msgUpdatingAll {
+            get {
+                return ResourceManager.GetString("msgUpdatingAll", resourceCulture);
+            }
+        }
+        
+        public static string msgUpdatingFirmware {
+            get {
+                return ResourceManager.GetString("msgUpdatingFirmware", resourceCulture);
+            }
+        }
+        
+        public static string msgUpdatingLogo {
+            get {
+                return ResourceManager.GetString("msgUpdatingLogo", resourceCulture);
             }
         }
         
