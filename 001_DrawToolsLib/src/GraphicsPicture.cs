@@ -179,7 +179,7 @@ namespace DrawToolsLib
         }
 
         [Browsable(false)]
-        public override Color FillColor { get; set; }
+        public override Color FillColor { get { return fillColor; } set { fillColor = value; } }
 
         [Browsable(true)]
         [Category("Others")]

@@ -493,6 +493,9 @@ namespace DrawToolsLib
             rectangleRight += point.X;
             rectangleTop += point.Y;
             rectangleBottom += point.Y;
+            // The rotation centre moves with the edges, so a rotated shape slides by the delta.
+            RotateTransform.CenterX += point.X;
+            RotateTransform.CenterY += point.Y;
             RefreshDrawing( );
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media;
 using System.Windows;
 using TELREVIO.Core;
-using DrawToolsLib.Library;
 
 namespace DrawToolsLib
 {

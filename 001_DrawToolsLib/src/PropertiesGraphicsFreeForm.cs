@@ -128,15 +128,15 @@ namespace DrawToolsLib
                 throw new System.ArgumentNullException("free form");
             }
 
-            // Without a copy, the saved properties and the shape share one point list, and later
-            // edits to the shape change the saved state too.
+            // The saved properties keep their own point list, so later edits to the shape's points
+            // (dragging or adding a vertex) leave the saved state, and so undo, unchanged.
             if (IsCopy)
             {
                 this.points = CreateCopyOfPoints(freeForm.Points);
             }
             else
             {
-                this.points = freeForm.Points;
+                this.points = CreateCopyOfPoints(freeForm.Points);
             }
             this.left = freeForm.Left;
             this.top = freeForm.Top;
@@ -416,7 +416,7 @@ namespace DrawToolsLib
             }
             else
             {
-                pointss = this.points;
+                pointss = CreateCopyOfPoints(this.points);
             }
             GraphicsShape freeForm = new GraphicsFreeForm(pointss, this.left, this.top,
                 this.right, this.bottom, this.lineWidth, this.objectColor, this.actualScale, this.fillColor,
@@ -458,9 +458,9 @@ namespace DrawToolsLib
         /// <returns>A created drawing element GraphicsObject object.</returns>
         public override GraphicsBase CreateGraphics()
         {
-            // No canvas is given, so the change and history delegates stay unset, and the point
-            // list is shared, not copied.
-            List<Point> pointss= this.points;
+            // No canvas is given, so the change and history delegates stay unset. The point list
+            // is copied, so edits to the new shape leave these properties unchanged.
+            List<Point> pointss= CreateCopyOfPoints(this.points);
 
             GraphicsShape freeForm = new GraphicsFreeForm(pointss, this.left, this.top,
                 this.right, this.bottom, this.lineWidth, this.objectColor, this.actualScale, this.fillColor,

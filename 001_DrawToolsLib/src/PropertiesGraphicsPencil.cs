@@ -1,6 +1,5 @@
 using TELREVIO;
 using TELREVIO.Core;
-using TELREVIO.Services.Serialization;
 using System.Windows;
 
 namespace DrawToolsLib

@@ -30,7 +30,7 @@ namespace DrawToolsLib
 
             // The shape starts as a one-unit rectangle at the click point, X to X + 1 and Y to Y +
             // 1, so it is never zero-sized before it is resized.
-            ToolObject.AddNewObject(drawingCanvas, new GraphicsRectangle(point.X, point.Y, point.X + 1, point.Y + 1, id,
+            ToolObject.AddNewObject(drawingCanvas, new GraphicsRectangle(point.X, point.Y, point.X + 1, point.Y + 1, 1,
                 drawingCanvas.ObjectColor, drawingCanvas.ActualScale, drawingCanvas.FillColor,
                 cornerRadius, penType, isFilled, isRound, (uint)drawingCanvas.Count,
                 width, height, true)); // true == isNewShape
