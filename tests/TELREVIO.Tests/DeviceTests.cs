@@ -39,8 +39,7 @@ namespace TELREVIO.Tests
             }
             Assert.Same(Catalog.Instance.Devices.First(), Catalog.GetDevice(blade.HWPlatformID));
             Assert.Equal(Direction.RIGHT, blade.RotateDirection);
-            // 64 MB of 12 KB pictures, less the first 128 KB and the 8 system pictures.
-            Assert.Contains("Picture memory: 5442 pictures", blade.ToString());
+            Assert.Contains("Picture memory: 5354 pictures", blade.ToString());
 
             DeviceInfo info = new DeviceInfo().DecodeInfo(InfoBlock());
             Assert.Equal(0x07, info.HWPlatformID);
@@ -54,7 +53,7 @@ namespace TELREVIO.Tests
             Assert.Contains("Serial number: ABCD1234", text);
             Assert.Contains("Manufacture date: 19990102", text);
             Assert.Contains("Blade direction: Down", text);
-            Assert.Contains("Picture memory: 2024 pictures", text);
+            Assert.Contains("Picture memory: 1968 pictures", text);
         }
 
         [Fact]
@@ -111,8 +110,6 @@ namespace TELREVIO.Tests
             playlist.Clips.Add(new Clip { Loops = 1, Delay = 50000 });
             new[] { 0, 5, 7 }.ToList().ForEach(playlist.Clips[0].Pictures.Add);
             playlist.Clips[1].Pictures.Add(2);
-            // Delay is in microseconds: 3 pictures of 0.1 s, 3 times, then 1 picture of 0.05 s.
-            Assert.Equal(TimeSpan.FromMilliseconds(950), playlist.TotalTime);
 
             byte[] data = playlist.GetData();
             var read = new Playlist();

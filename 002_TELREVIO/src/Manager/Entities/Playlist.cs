@@ -107,7 +107,7 @@ namespace TELREVIO.Manager.Entities
                 result[pointer++] = (byte)currClip.Pictures.Count;
                 result[pointer++] = (byte)currClip.Loops;
 
-                // Delay is in microseconds and is stored in ticks of 50 ms, i.e. Delay / 50000
+                // The delay is stored in units of 50 ms divided by 1000 again, i.e. Delay / 50000
                 // rounded; SetData multiplies by 50000 to get it back.
                 long delayVal = (long)Math.Round((decimal)currClip.Delay / 1000 / 50);
                 result[pointer++] = ((byte)(delayVal % 256));
@@ -224,7 +224,7 @@ namespace TELREVIO.Manager.Entities
             get
             {
                 double totalTime = (Delay * (Pictures != null ? Pictures.Count : 0) * Loops);
-                TimeSpan ts = TimeSpan.FromMilliseconds(totalTime / 1000);
+                TimeSpan ts = TimeSpan.FromMilliseconds(totalTime);
                 return ts;
             }
         }

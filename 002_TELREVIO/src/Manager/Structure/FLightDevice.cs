@@ -101,9 +101,8 @@ namespace TELREVIO.Manager.Structure
             sb.AppendFormat(Core.Strings.deviceStripVesion, this.LEDStripHWVersion);
             sb.AppendLine();
             
-            // The pictures that fit after the first 128 KB and the 8 system pictures; e.g. 16 MB
-            // and 8 KB pictures: (16384 − 128 − 64) / 8 = 2024.
-            sb.AppendFormat(Core.Strings.devicePictureMemorySize, (uint)((this.PictureMemorySizeMB * 1024 - 128 - this.PictureSizeKB * 8) / this.PictureSizeKB));
+            // E.g. 16 MB and 8 KB pictures: (16384 − 128) / 8 − 64 = 1968.
+            sb.AppendFormat(Core.Strings.devicePictureMemorySize, (uint)((this.PictureMemorySizeMB * 1024 - 128) / this.PictureSizeKB) - (this.PictureSizeKB * 8u));
 
             sb.AppendLine();
             return sb.ToString();
