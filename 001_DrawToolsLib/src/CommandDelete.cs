@@ -28,9 +28,9 @@ namespace DrawToolsLib
                 // The clone is taken while the shape is still on the canvas. Undo builds new
                 // objects from these clones rather than reusing the removed ones.
                 cloneList.Add(shape.CreateSerializedObject(false));
-                // This records each shape's order within the selection, 0, 1, 2 and so on. Undo
-                // inserts at these values.
-                indexes.Add(i);
+                // This records each shape's position in the list of shapes. Undo inserts at
+                // these values.
+                indexes.Add(drawingCanvas.GraphicsList.IndexOf(shape));
                 i++;
             }
         }

@@ -823,7 +823,7 @@ namespace DrawToolsLib.ImageManagment
         private void Save(ZipFile zipFile, BitmapImage bitmapImage, ImageReference imageReference, string relativePath)
         {
             // the image was saved to process, so use efficient save
-            if (this.Images[imageReference.MD5HashValue] != null && this.Images[imageReference.MD5HashValue].IsSaved)
+            if (this.Images.ContainsKey(imageReference.MD5HashValue) && this.Images[imageReference.MD5HashValue].IsSaved)
             {
                 imageReference.SetValues(this.Images[imageReference.MD5HashValue]);
                 return;
@@ -852,7 +852,7 @@ namespace DrawToolsLib.ImageManagment
         private void Save(ZipFile zipFile, WriteableBitmapLite writeableBitmapLite, ImageReference imageReference, string relativePath)
         {
             // the image was saved to process, so use efficient save
-            if (this.Images[imageReference.MD5HashValue] != null && this.Images[imageReference.MD5HashValue].IsSaved)
+            if (this.Images.ContainsKey(imageReference.MD5HashValue) && this.Images[imageReference.MD5HashValue].IsSaved)
             {
                 imageReference.SetValues(this.Images[imageReference.MD5HashValue]);
                 return;
