@@ -148,10 +148,10 @@ namespace PelneTia
                 PictureFrame newFrame = new PictureFrame(true);
                 newFrame.Editor = Project.Editor;
 
-                // The frame takes this control's hash code whenever changeHashCode reports true.
+                // The frame takes its own hash code whenever changeHashCode reports true.
                 if (newFrame.changeHashCode(newFrame))
                 {
-                    newFrame.PictureHashCode = this.GetHashCode();
+                    newFrame.PictureHashCode = newFrame.GetHashCode();
                 }
 
                 Project.AddFrameAtIndex(newFrame, newIndex);
@@ -290,7 +290,7 @@ namespace PelneTia
 
                         if (frame.changeHashCode(frame))
                         {
-                            frame.PictureHashCode = this.GetHashCode();
+                            frame.PictureHashCode = frame.GetHashCode();
                         }
                     }
 
