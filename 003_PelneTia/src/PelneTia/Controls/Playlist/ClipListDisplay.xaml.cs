@@ -151,11 +151,13 @@ namespace PelneTia.Controls.Playlist {
 
             if (this.clipCollection.Count > 0) {
 
+                int index = this.listView.SelectedIndex + 1;
+
                 foreach (Clip item in this.clipCollection) {
 
-                    // Every clip goes to the same index, so several pasted clips end up in reverse
-                    // order.
-                    this.Project.PlaylistEditor.addClip(makeNewClip(item), this.listView.SelectedIndex + 1);
+                    // Each clip goes after the one pasted before it, so the pasted clips keep
+                    // their order.
+                    this.Project.PlaylistEditor.addClip(makeNewClip(item), index++);
                 }
             }
         }

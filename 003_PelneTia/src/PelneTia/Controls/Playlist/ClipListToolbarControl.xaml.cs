@@ -137,7 +137,8 @@ namespace PelneTia.Controls.Playlist
             // A selection already at the top (index 0) or no selection (-1) is not moved.
             if (index >= 1) 
             {
-                selected.Reverse();
+                // Reinserting from the last selected clip up keeps the block's order.
+                selected = new Collection<Clip>(selected.Reverse().ToList());
 
                 foreach (Clip clip in selected)
                 {

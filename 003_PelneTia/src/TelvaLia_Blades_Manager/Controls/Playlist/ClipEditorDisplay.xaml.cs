@@ -1,5 +1,5 @@
 using GongSolutions.Wpf.DragDrop;
-using TelvaLia_Blades_Manager.Models;
+using PelneTia.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GongSolutions.Wpf.DragDrop.Utilities;
 
-namespace TelvaLia_Blades_Manager.Controls.Playlist
+namespace PelneTia.Controls.Playlist
 {
     /// <summary>Interaction logic for ClipEditorDisplay.xaml</summary>
     public partial class ClipEditorDisplay : UserControl, IDropTarget
@@ -142,6 +142,7 @@ namespace TelvaLia_Blades_Manager.Controls.Playlist
             if (pictureFrameCollection.Count > 0)
             {
                 Clip actualClip = Project.PlaylistEditor.ActualClip;
+                int index = pictureListView.SelectedIndex + 1;
 
                 foreach (PictureFrame pictureFrame in pictureFrameCollection)
                 {
@@ -150,10 +151,9 @@ namespace TelvaLia_Blades_Manager.Controls.Playlist
                     pictureFrameCopy.SetPreviewFrame(pictureFrame.PreviewFrame);
                     pictureFrameCopy.Canvas.GraphicsList = pictureFrame.Canvas.GraphicsList;
                     pictureFrame.PictureFrameCopies.Add(pictureFrameCopy);
-                    // Each frame is inserted at the same index, just after the selected one, so
-                    // the pasted frames end up in reverse buffer order; with no selection the
-                    // index is 0.
-                    actualClip.addFrame(pictureFrameCopy, pictureListView.SelectedIndex + 1);
+                    // The frames go in after the selected one, each after the one pasted before
+                    // it, so they keep the buffer order; with no selection they start at 0.
+                    actualClip.addFrame(pictureFrameCopy, index++);
                 }
 
                 Project.PlaylistEditor.ActualListOfFrames = actualClip.ListOfFrames;
@@ -192,11 +192,12 @@ namespace TelvaLia_Blades_Manager.Controls.Playlist
         #region IDropTarget methods
         /// <summary>
         /// Without a call to CanAcceptData passing, Effects keeps its default and the drop is
-        /// refused.
+        /// refused. Only frames dragged inside this list are taken here; frames from the image
+        /// list are left to PictureList_Drop, which adds copies of them to the clip.
         /// </summary>
         public void DragOver(IDropInfo dropInfo)
         {
-            if (CanAcceptData(dropInfo))
+            if (CanAcceptData(dropInfo) && dropInfo.DragInfo.VisualSource == dropInfo.VisualTarget)
             {
                 dropInfo.Effects = DragDropEffects.Copy;
                 dropInfo.DropTargetAdorner = DropTargetAdorners.Insert;

@@ -1,4 +1,4 @@
-using TelvaLia_Blades_Manager.Models;
+using PelneTia.Models;
 using System;
 using System.ComponentModel;
 using System.Threading;
@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace TelvaLia_Blades_Manager.Controls.Playlist
+namespace PelneTia.Controls.Playlist
 {
     /// <summary>Interaction logic for ClipPlayerControl.xaml</summary>
     public partial class ClipPlayerControl : UserControl
@@ -179,6 +179,8 @@ namespace TelvaLia_Blades_Manager.Controls.Playlist
             CanvasImagePlay.Visibility = Visibility.Visible;
 
             enableButton(true);
+            // A Stop given while a single clip played is left in this flag; it must not end this run.
+            stopPlayPlaylist = false;
             // Remembered because the loop moves the playlist selection to each clip as it plays.
             int selIndex = project.PlaylistEditor.PlayListListView.SelectedIndex;
 
