@@ -137,7 +137,7 @@ namespace PelneTia.Models
 
 		public List<int> ListOfPicturesInPlaylist { get { return listOfPicturesInPlaylist; } set { listOfPicturesInPlaylist = value; } }
 
-		private List<int> listOfPicturesInPlaylist;
+		private List<int> listOfPicturesInPlaylist = new List<int>();
 
 		public PATTABLE PatTable;
 		public PLAYLIST[] Playlist;
@@ -161,7 +161,7 @@ namespace PelneTia.Models
 		public void DeleteSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
 			oldData = new byte[Project.SECTOR_SIZE * sectors];
-			Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
+			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		/// <summary>
@@ -406,7 +406,7 @@ namespace PelneTia.Models
 			position += PAT_LASTPATWRITEDATETIME_SIZE;
 			Array.Copy(PatTable.header.PatNumOfPatWrites, 0, pat, position, PatTable.header.PatNumOfPatWrites.Length);
 			position += PAT_NUMOFPATWRITES_SIZE;
-			Array.Copy(PatTable.header.PatReserve, 0, pat, position, PatTable.header.PatNumOfPatWrites.Length);
+			Array.Copy(PatTable.header.PatReserve, 0, pat, position, PatTable.header.PatReserve.Length);
 			position += PAT_RESERVE_SIZE;
 
 			for (int i = 0; i < PAT_SYSTEMPICTURE_COUNT; i++)
@@ -426,9 +426,9 @@ namespace PelneTia.Models
 			int j = 0;
 			for (j = 0; j < PAT_DATAPICTURE_COUNT; j++)
 			{
-				// An entry whose first four name bytes read as 0 or as 0xFF is not counted as a
-				// picture and keeps its status byte.
-				if (BitConverter.ToInt32(PatTable.dataPictures[j].PictureIdName, 0) != 0xFF && BitConverter.ToInt32(PatTable.dataPictures[j].PictureIdName, 0) != 0)
+				// An entry whose first four name bytes read as 0 or as erased flash (FF FF FF FF,
+				// that is -1) is not counted as a picture and keeps its status byte.
+				if (BitConverter.ToInt32(PatTable.dataPictures[j].PictureIdName, 0) != -1 && BitConverter.ToInt32(PatTable.dataPictures[j].PictureIdName, 0) != 0)
 				{
 					if (existsPictureInPlaylist(BitConverter.ToInt32(PatTable.dataPictures[j].PictureIdName, 0)))
 						PatTable.dataPictures[j].PictureStatus[0] = 0x02;
@@ -474,6 +474,18 @@ namespace PelneTia.Models
 		public void deletePatTable()
 		{
 			Device.DataFlashBlockErase(FIRST_PAT_ADDRESS);
+		}
+
+		/// <summary>
+		/// Erases the sectors of the playlist area, since WritePlaylistData only programs bytes
+		/// over what is there.
+		/// </summary>
+		public void deletePlaylistData()
+		{
+			for (uint address = PLAYLIST_START_ADDRESS; address < PLAYLIST_START_ADDRESS + PLAYLIST_SIZE; address += Project.SECTOR_SIZE)
+			{
+				Device.DataFlashSectorErase(address);
+			}
 		}
 
 		public void WritePlaylistData(uint address, Byte[] data)
@@ -544,7 +556,7 @@ namespace PelneTia.Models
 				UInt32 tmpCRC = (playlistData[position++] + playlistData[position++] * 256U);
 				// The CRC16 covers the record from its first byte up to, but not including, the
 				// CRC itself. Any mismatch aborts the whole read.
-				UInt32 checkSum = RS232Device.CRC16(playlistData, beginPositionOfCRC16, position - 2);
+				UInt32 checkSum = RS232Device.CRC16(playlistData, beginPositionOfCRC16, position - 2 - beginPositionOfCRC16);
 
 				if(tmpCRC != checkSum)
 					throw new InvalidOperationException("Invalid checkSum");
@@ -719,8 +731,9 @@ namespace PelneTia.Models
 			Color[,] colors2 = new Color[Project.Settings.Columns, Project.Settings.Rows];
 
 			// For example, with 360 columns, source column 0 lands at column 270 and the following
-			// columns move down from there, wrapping from 0 to 359.
-			double offset = (double)(Project.Settings.Columns / 360f) * 270f;
+			// columns move down from there, wrapping from 0 to 359. It is worked out in float, as
+			// the encoder (WriteableBitmapLite) does: for 512 columns that gives 384, not 385.
+			double offset = (Project.Settings.Columns / 360f) * 270f;
 			int intP = (int)(Math.Ceiling(offset));
 
 			for (int i = 0; i < Project.Settings.Columns; i++)

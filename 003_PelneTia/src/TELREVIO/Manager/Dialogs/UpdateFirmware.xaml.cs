@@ -1,6 +1,6 @@
 namespace TELREVIO.Manager.Dialogs
 {
-    using DrawToolsLib;
+    using PelneTia.Controls.ControlProperty;
     using Microsoft.Win32;
     using TELREVIO.Manager.DataModel;
     using TELREVIO.Manager.Dialogs.UpdateFirmware;
@@ -16,7 +16,7 @@ namespace TELREVIO.Manager.Dialogs
     {
         public UpdateFirmwareContext Context { get; set; }
         public Thread Status;
-        public ObservableCollectionEx<Serial> ListPorts
+        public ObservableCollectionExt<string> ListPorts
         {
             get;
             set;
@@ -35,12 +35,13 @@ namespace TELREVIO.Manager.Dialogs
             Context.UpdateType = UpdateType.System;
             Context.FirmwareType = FirmwareType.Default;
             Context.CustomFirmwarePath = string.Empty;
+            // Ports are listed once, when the dialog is constructed, before the port list binds
+            // to them.
+            this.ListPorts = new ObservableCollectionExt<string>(System.IO.Ports.SerialPort.GetPortNames());
             this.InitializeComponent();
             this.pnlDlgButtons.Visibility = Visibility.Visible;
             this.pnlProgress.Visibility = Visibility.Collapsed;
             this.pnlProgress.IsEnabled = false;
-            // Ports are listed once, when the dialog is constructed.
-            this.ListPorts = new ObservableCollectionEx<Serial>(System.IO.Ports.SerialPort.GetPortNames());
             // An ID of 0 falls back to platform 0. If no platform is found either way, Start_Click
             // refuses to run.
             byte lPlatformID = Serial.Instance.ReadPlatformID(10);
@@ -88,7 +89,7 @@ namespace TELREVIO.Manager.Dialogs
         {
             if (Context.Platform == null)
             {
-                MessageBox.Show(Strings.msgErrReadingSystem, Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(TELREVIO.Core.Strings.msgErrReadingSystem, TELREVIO.Core.Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             // Bit 0x01 selects firmware and 0x02 selects the logo. System gives 0x01, Logo gives
@@ -109,7 +110,7 @@ namespace TELREVIO.Manager.Dialogs
             string fileName = Context.FirmwarePath;
             if (string.IsNullOrWhiteSpace(fileName))
             {
-                MessageBox.Show(Strings.msgErrMissingSystemImage, Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(TELREVIO.Core.Strings.msgErrMissingSystemImage, TELREVIO.Core.Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             // The port is read on the UI thread before the worker starts.
@@ -123,9 +124,15 @@ namespace TELREVIO.Manager.Dialogs
                 {
                     if (Serial.Instance.ConnectBootloader(sPort))
                     {
-                        this.UpdatingMessage.Text = Strings.msgErasingFirmware;
+                        Dispatcher.BeginInvoke((Action)delegate()
+                        {
+                        this.UpdatingMessage.Text = TELREVIO.Core.Strings.msgErasingFirmware;
+                        }, null);
                         Serial.Instance.Erase(flags);
-                        this.UpdatingMessage.Text = Strings.msgUpdatingFirmware;
+                        Dispatcher.BeginInvoke((Action)delegate()
+                        {
+                        this.UpdatingMessage.Text = TELREVIO.Core.Strings.msgUpdatingFirmware;
+                        }, null);
 
                         // A positive byte count counts as success; zero or less clears the message
                         // and skips the copies to backup.
@@ -133,9 +140,12 @@ namespace TELREVIO.Manager.Dialogs
 
                         if (bytesWritten > 0)
                         {
-                            this.UpdatingMessage.Text = string.Format(Strings.msgfirmwareUpdateCompleted, bytesWritten);
+                            Dispatcher.BeginInvoke((Action)delegate()
+                            {
+                            this.UpdatingMessage.Text = string.Format(TELREVIO.Core.Strings.msgfirmwareUpdateCompleted, bytesWritten);
                             this.ProgressBar.Value = 100;
                             Mouse.OverrideCursor = Cursors.Wait;
+                            }, null);
 
                             if (sendfirmwareUpdate)
                             {
@@ -150,30 +160,45 @@ namespace TELREVIO.Manager.Dialogs
                         }
                         else
                         {
+                            Dispatcher.BeginInvoke((Action)delegate()
+                            {
                             this.UpdatingMessage.Text = string.Empty;
+                            }, null);
                         }
                     }
                     else
                     {
-                        this.UpdatingMessage.Text = string.Format(Strings.errCannotConnectToBootloader, sPort);
+                        Dispatcher.BeginInvoke((Action)delegate()
+                        {
+                        this.UpdatingMessage.Text = string.Format(TELREVIO.Core.Strings.errCannotConnectToBootloader, sPort);
+                        }, null);
                     }
                 }
-                catch (TELREVIO.Entities.Exception ex)
+                catch (TELREVIO.Entities.FirmwareException ex)
                 {
+                    Dispatcher.BeginInvoke((Action)delegate()
+                    {
                     Mouse.OverrideCursor = null;
                    this.UpdatingMessage.Text = ex.Message;
+                    }, null);
                 }
                 catch (Exception ex)
                 {
+                    Dispatcher.BeginInvoke((Action)delegate()
+                    {
                     Mouse.OverrideCursor = null;
                     this.UpdatingMessage.Text = ex.Message;
+                    }, null);
                 }
                 finally
                 {
                     // Whatever the outcome, the Start button is shown again and the wait cursor is
                     // removed.
+                    Dispatcher.BeginInvoke((Action)delegate()
+                    {
                     this.btnStart.Visibility = Visibility.Visible;
                     Mouse.OverrideCursor = null;
+                    }, null);
                 }
             }));
             Status.Start();
@@ -208,17 +233,18 @@ namespace TELREVIO.Manager.Dialogs
             {
                 OpenFileDialog openFile = new OpenFileDialog();
                 openFile.Multiselect = false;
-                openFile.Filter = DrawToolsLib.Strings.msgSystemImageFilter;
+                openFile.Filter = TELREVIO.Core.Strings.msgSystemImageFilter;
                 openFile.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 if (openFile.ShowDialog().Value)
                 {
                     // The custom path is used only when FirmwareType is not Default.
                     Context.CustomFirmwarePath = openFile.FileName;
+                    this.txtCustomFirmwarePath.Text = Context.CustomFirmwarePath;
                 }
             }
             catch
             {
-                MessageBox.Show(DrawToolsLib.Strings.msgErrorInRenderingFrames, Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(TELREVIO.Core.Strings.msgErrorInRenderingFrames, TELREVIO.Core.Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -232,15 +258,15 @@ namespace TELREVIO.Manager.Dialogs
 
             if (Context.UpdateType == UpdateType.System)
             {
-                msg = Strings.msgUpdatingFirmware;
+                msg = TELREVIO.Core.Strings.msgUpdatingFirmware;
             }
             else if (Context.UpdateType == UpdateType.Logo)
             {
-                msg = Strings.msgUpdatingLogo;
+                msg = TELREVIO.Core.Strings.msgUpdatingLogo;
             }
             else if (Context.UpdateType == UpdateType.Backup)
             {
-                msg = Strings.msgUpdatingAll;
+                msg = TELREVIO.Core.Strings.msgUpdatingAll;
             }
             
             updateProgress(partial, total, msg);
