@@ -3,7 +3,6 @@ using PelneTia.Controls.ControlProperty;
 using PelneTia.Dialogs;
 using PelneTia.Models;
 using TELREVIO.Core;
-using TELREVIO.Graphics;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -410,7 +409,8 @@ namespace PelneTia
             if (result.HasValue && result.Value)
             {
                 string name = dialog.TextBoxText;
-                // All selected frames get the same entered name.
+                // Each selected frame gets the entered name; Rename numbers it when another frame
+                // has that name already, so the names stay unique.
                 foreach (PictureFrame frame in FrameListView.SelectedItems)
                 {
                     frame.Rename(name);

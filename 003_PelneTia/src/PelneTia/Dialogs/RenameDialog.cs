@@ -64,10 +64,11 @@ namespace PelneTia.Dialogs
         {
             Title = title;
             Message = message;
-            // Characters matched by InvalidFileRegex are removed first, so the starting name does
-            // not fail the invalid-character check.
-            SetName(PictureFrame.InvalidFileRegex.Replace(name, String.Empty));
             InitializeComponent();
+            // Characters matched by InvalidFileRegex are removed first, so the starting name does
+            // not fail the invalid-character check. The text box exists by now, which a blank
+            // name needs.
+            SetName(PictureFrame.InvalidFileRegex.Replace(name, String.Empty));
             DataContext = this;
             // Focus and selection are set again once the window is shown, because focus given
             // during construction may not hold.

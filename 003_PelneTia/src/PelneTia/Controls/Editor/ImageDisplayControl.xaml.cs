@@ -12,7 +12,6 @@ using Point = System.Windows.Point;
 using Image = System.Windows.Controls.Image;
 using System.Windows.Automation;
 using System.Windows.Automation.Provider;
-using PelneTia.Helpers;
 
 namespace PelneTia.Controls.Editor
 {
@@ -102,6 +101,9 @@ namespace PelneTia.Controls.Editor
             Project.Editor.FrameChange += FrameCanvasChange;
             // Suscribe al evento de cambio de imagen.
             Project.Editor.ActualFrame.PropertyChanged += handler;
+            // The shapes take the zoom of the editor, now and whenever it changes.
+            canvas.ActualScale = Project.Editor.ZoomIndex;
+            Project.Editor.PropertyChanged += Editor_PropertyChanged;
 
             // This immediately loads the shapes of the frame that is current at load time.
             FrameCanvasChange();
@@ -118,6 +120,16 @@ namespace PelneTia.Controls.Editor
             // Switching between the bit layer and the vector layer clears the vector selection so
             // that no shape stays selected while painting.
             if (e.PropertyName == "IsActiveBitLayer") canvas.UnselectAll();
+        }
+
+        /// <summary>
+        /// Zoom del editor: el canvas escala sus formas con él
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Editor_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ZoomIndex") canvas.ActualScale = Project.Editor.ZoomIndex;
         }
 
         /// <summary>
