@@ -58,6 +58,7 @@ namespace PelneTia
             ThresholdRender3BitColorG = (byte)(PelneTia.Properties.Settings.Default.ThresholdRender3BitColor >> 8);
             ThresholdRender3BitColorB = (byte)PelneTia.Properties.Settings.Default.ThresholdRender3BitColor;
 
+            UpdateChecker.UpdateAddress = PelneTia.Properties.Settings.Default.UpdateAddress;
             UpdateChecker.CheckForUpdateAsync();
         }
 

@@ -1,15 +1,4 @@
-using System.ComponentModel;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
-using Ionic.Zip;
-using Microsoft.Win32;
-using TELREVIOCore;
-using DrawToolsLib;
-using System.Windows.Media.Media3D;
-using TELREVIOCore.Security;
-using TELREVIOCore.DTO;
 
 namespace PelneTia
 {

@@ -8,9 +8,8 @@ namespace PelneTia
 	using TELREVIO.Entities;
 	using PelneTia.Dialogs;
 	using PelneTia.Models;
-	using PelneTia.Models.Clips;
+	using Clip = PelneTia.Models.Clip;
 	using PelneTia.Models.ThreadPool1;
-    using PelneTia.Events;
     using System;
     using System.ComponentModel;
 	using System.Diagnostics;
@@ -246,7 +245,7 @@ namespace PelneTia
 
 		private void FileExitMenuItem_Click(object sender, RoutedEventArgs e)
 		{
-			App.Current.Shutdown();
+			this.Close();
 		}
 
 		/// <summary>
@@ -368,7 +367,7 @@ namespace PelneTia
 		{
 			this.ProjectSettingsDialog = new ProjectSettingsDialog(actualProject);
 			this.ProjectSettingsDialog.Owner = this;
-			return this.ProjectSettingsDialog.ShowDialog(new bool?(isNewproject));
+			return this.ProjectSettingsDialog.ShowDialog(isNewproject);
 		}
 
 		private void ResetProject()
@@ -387,6 +386,7 @@ namespace PelneTia
 			this.Project.PropertyChanged += new PropertyChangedEventHandler(ProjectPropertyChanged);
 			this.SetTitle();
 			this.imageEditorControl.Project = this.Project;
+			this.Project.ShowFrame(this.Project.Editor.ActualFrame);
 			this.IsProjectOpen = true;
 			this.IsImageEditorOpen = true;
 			// A fresh playlist control is created per project, bound to the same Project as the
@@ -468,6 +468,11 @@ namespace PelneTia
 				{
 					Project.DoEvents();
 					Project project = Project.Open(fileName);
+					if (project == null)
+					{
+						this.ResetProject();
+						return;
+					}
 					Project.DoEvents();
                     this.CheckVersion(project);
 					ImageManager.Instance.ChangeProjectFilePath(fileName);
@@ -784,6 +789,11 @@ namespace PelneTia
 					{
 						Project.DoEvents();
 						Project project = Project.Open(text);
+						if (project == null)
+						{
+							this.ResetProject();
+							return;
+						}
 						Project.DoEvents();
 						this.CheckVersion(project);
 						ImageManager.Instance.ChangeProjectFilePath(text);

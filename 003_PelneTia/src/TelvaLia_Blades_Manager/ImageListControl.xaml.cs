@@ -1,10 +1,10 @@
-using TelvaLia_Blades_Manager.Controls.ControlProperty;
-using TelvaLia_Blades_Manager.Models;
+using PelneTia.Controls.ControlProperty;
+using PelneTia.Models;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace TelvaLia_Blades_Manager
+namespace PelneTia
 {
 
     public partial class ImageListControl : UserControl

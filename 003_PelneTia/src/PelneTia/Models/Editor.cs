@@ -115,6 +115,10 @@ namespace PelneTia.Models
 
                 if (actualFrame != null)
                 {
+                    // The new active frame is hooked again (once), as the frame left before was
+                    // unhooked above.
+                    UnHookFrameChanges(actualFrame);
+                    HookFrameChanges(actualFrame);
                     actualFrame.CreateImage();
                     ActualBitLayer = actualFrame.BitLayer;
                     ActualFramePreview = actualFrame.PreviewFrame;
@@ -245,6 +249,8 @@ namespace PelneTia.Models
                 case ToolType.EraserBrush:
                 case ToolType.Bucket:                
                 case ToolType.Pipette:
+                case ToolType.LineCircle:
+                case ToolType.CenterCircle:
                     IsBitmapToolUsing = false;
                     ActualFrame.IsActiveBitLayer = false;
                     DrawingCanvas.InterupWork();
@@ -584,7 +590,7 @@ namespace PelneTia.Models
             {
                 if (disposing)
                 {
-                    foreach (PictureFrame frame in frames)
+                    foreach (PictureFrame frame in Frames)
                     {
                         if (frame != null)
                             frame.Dispose();

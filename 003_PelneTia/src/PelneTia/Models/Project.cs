@@ -28,6 +28,7 @@ namespace PelneTia.Models
         public const string PlaylistLayoutFileName = "PlaylistLayout.xml";
         const string FILE_ENTRY_PROJECT = "project.xml";
         const int DEFAULT_FRAME_COUNT = 1;
+        public const int SECTOR_SIZE = 4096;
         
         private bool disposed = false;
         private bool generatePreview;
@@ -278,11 +279,23 @@ namespace PelneTia.Models
             this.Editor.HookChanges();
             if (this.Settings != null)
                 this.Settings.PropertyChanged += new PropertyChangedEventHandler(this.SettingsChanged);
+            if (this.PlaylistEditor != null)
+                this.PlaylistEditor.PropertyChanged += new PropertyChangedEventHandler(this.PlaylistEditorPropertyChanged);
         }
 
         private void EditorPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             this.IsModified = true;
+        }
+
+        /// <summary>
+        /// Edits of the clips and of the music mark the project modified; choosing a clip or a
+        /// frame in the playlist views does not.
+        /// </summary>
+        private void PlaylistEditorPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Clip" || e.PropertyName == "MusicFile")
+                this.IsModified = true;
         }
 
         private void SettingsChanged(object sender, PropertyChangedEventArgs e)
@@ -327,10 +340,12 @@ namespace PelneTia.Models
                 // Waits for all frame previews to finish before anything is written to the
                 // archive.
                 CheckFramesPreview();
+                bool samePath = fullPath == this.FullPath;
                 this.FullPath = fullPath;
-                // Only a new archive resets ImageManager's reference state. An existing archive is
-                // read and then saved in place with zip.Save().
-                if (!File.Exists(fullPath))
+                // Only a new archive resets ImageManager's reference state. The project's own
+                // archive is read and then saved in place with zip.Save(); any other file is
+                // replaced by a new archive.
+                if (!File.Exists(fullPath) || !samePath)
                 {
                     ImageManager.Instance.ResetReferenceState();
                     // we need to create a new zip archive
@@ -547,6 +562,10 @@ namespace PelneTia.Models
                 if (project != null)
                 {
                     project.FullPath = fullPath;
+                }
+                else
+                {
+                    return null;
                 }
 
                 stream = new MemoryStream();

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace TelvaLia_Blades_Manager.Controls
+namespace PelneTia.Controls
 {
     /// <summary>
     /// ToolBar template parts are found by name; a template lacking them is left unchanged.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 
-namespace TelvaLia_Blades_Manager.Converters
+namespace PelneTia.Converters
 {
     /// <summary>
     /// Turns a bool into its opposite both ways; a non-bool or null value throws.

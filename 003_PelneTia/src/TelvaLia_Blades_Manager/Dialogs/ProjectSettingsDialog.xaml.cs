@@ -1,9 +1,9 @@
-using TELREVIO.Manager;
+using TELREVIO.Core;
 using TELREVIO.Manager.Structure;
 using System;
 using System.Windows;
 
-namespace TelvaLia_Blades_Manager.Dialogs
+namespace PelneTia.Dialogs
 {
     public partial class ProjectSettingsDialog : Window
     {
@@ -19,7 +19,7 @@ namespace TelvaLia_Blades_Manager.Dialogs
             }
         }
 
-        private TelvaLia_Blades_Manager.Models.Project project;
+        private PelneTia.Models.Project project;
         private string partNumber;
         private float rotation;
         public float Rotation
