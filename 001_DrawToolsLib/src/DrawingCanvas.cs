@@ -558,13 +558,13 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// Before another frame is shown: the work in progress stops and the shapes of the frame
-        /// leave the canvas, which holds none until ChangeShapes gives it the next frame's.
+        /// Before another frame is shown: the work in progress stops. The shapes stay until
+        /// ChangeShapes gives the canvas the next frame's, as the image list also calls this when
+        /// a frame is only clicked again.
         /// </summary>
         public void BeforeFrameChange()
         {
             InterupWork();
-            GraphicsList = new VisualCollection(this);
         }
 
         /// <summary>

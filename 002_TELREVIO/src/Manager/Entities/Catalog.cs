@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using TELREVIO.Core;
 
@@ -6,7 +8,8 @@ namespace TELREVIO.Manager.Entities
 {
     /// <summary>
     /// The hardware platform of a blade: its id as the blade reports it, the bytes of one
-    /// segment (column) of a picture, and the firmware image that belongs to it.
+    /// segment (column) of a picture, and the firmware image that belongs to it, shipped next to
+    /// the program.
     /// </summary>
     public class Platform
     {
@@ -60,7 +63,7 @@ namespace TELREVIO.Manager.Entities
     {
         public static readonly Platform[] Platforms =
         {
-            new Platform(0x01, 24, "Firmware\\platform01.bin"),
+            new Platform(0x01, 24, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Firmware", "platform01.bin")),
         };
 
         private static readonly Catalog instance = new Catalog();
