@@ -143,6 +143,9 @@ namespace PelneTia.Models
                 else
                 {
                     ActualBitLayer = null;
+                    ActualFramePreview = null;
+                    // With no frame the canvas shows no shapes.
+                    drawingCanvas.ChangeShapes(new VisualCollection(drawingCanvas), 0, new GraphicsCounter());
                 }
 
                 drawingCanvas.ResetCanvasChangeInfo();
@@ -465,6 +468,12 @@ namespace PelneTia.Models
                 return;
 
             Frames.Remove(selectedFrames);
+            // The deleted frames give up their pictures and are freed.
+            foreach (PictureFrame frame in selectedFrames)
+            {
+                frame.RemoveReferences();
+                frame.Dispose();
+            }
             // A disposed active frame is cleared before ShowFrame switches, so the setter does not
             // work with it.
             if (actualFrame.IsDisposed) actualFrame = null;

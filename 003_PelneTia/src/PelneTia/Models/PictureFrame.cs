@@ -195,6 +195,7 @@ namespace PelneTia.Models
         /// The colour behind the background picture, the bit layer and the shapes.
         /// </summary>
         [Editor(typeof(DrawToolsLib.ColorManager.CustomColorPickerTypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        [TELREVIO.Core.LocalizedDisplayName("propertyBackgroundColor")]
         public Color BackgroundColor
         {
             get { return backgroundColor; }
@@ -203,6 +204,20 @@ namespace PelneTia.Models
                 backgroundColor = value;
                 OnPropertyChanged("BackgroundColor");
             }
+        }
+
+        /// <summary>
+        /// The file of the background picture, chosen in the property grid. The picture is loaded
+        /// through the ImageManager into the canvas, which keeps its image reference; its bytes go
+        /// to images/ of the project file, so this path is not part of the XML.
+        /// </summary>
+        [XmlIgnore]
+        [TELREVIO.Core.LocalizedDisplayName("propertyBackgroundImage")]
+        [Editor(typeof(PelneTia.Classes.FileChooserEditor), typeof(PelneTia.Classes.FileChooserEditor))]
+        public string BackgroundImage
+        {
+            get { return Canvas.ImageReference != null ? Canvas.ImageReference.ImagePath : null; }
+            set { Canvas.CanvasImage = ImageManager.Instance.LoadWriteableImage(value, Id, Canvas); }
         }
 
         [Browsable(false)]
@@ -422,6 +437,17 @@ namespace PelneTia.Models
             ImageManager.Instance.AddReferenceFromCopies(Canvas, Id);
             foreach (PictureImage picture in PictureImages())
                 ImageManager.Instance.AddReferenceFromCopies(picture, Id);
+        }
+
+        /// <summary>
+        /// This frame (e.g. a deleted one) no longer uses its pictures; those no frame uses are
+        /// removed from the project file when it is saved.
+        /// </summary>
+        public void RemoveReferences()
+        {
+            ImageManager.Instance.RemoveReference(Canvas.GetImageReference(), Id);
+            foreach (PictureImage picture in PictureImages())
+                ImageManager.Instance.RemoveReference(picture.GetImageReference(), Id);
         }
 
         #endregion
