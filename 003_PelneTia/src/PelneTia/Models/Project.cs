@@ -413,8 +413,8 @@ namespace PelneTia.Models
         /// <summary>
         /// Blocks the UI thread, pumping the dispatcher every 250 ms, until
         /// Editor.FramePreviewRenderLeft is zero and previewCreated is set. previewCreated is set
-        /// by the active frame's preview callback, or at once when there is no canvas to render
-        /// from.
+        /// by the active frame's preview callback, or at once when there is no active frame or no
+        /// canvas to render from.
         /// </summary>
         public void CheckFramesPreview()
         {
@@ -441,6 +441,10 @@ namespace PelneTia.Models
                     {
                         previewCreated = true;
                     }
+                }
+                else
+                {
+                    previewCreated = true;
                 }
 
                 // Pumping the dispatcher on each pass keeps the UI responsive and lets queued
