@@ -449,7 +449,7 @@ namespace PelneTia
 			}
 			this.IsBusy = true;
 			// The busy indicator shown is the one belonging to the visible editor.
-			if (this.isPlaylistEditorOpen)
+			if (this.isPlaylistEditorOpen && this.Project != null)
 			{
 				this.Project.PlaylistEditor.BusyIndicator.IsBusy = true;
 			}
