@@ -180,7 +180,9 @@ namespace PelneTia.Models
 
         /// <summary>
         /// Inserts the clip at index (0 puts it first, Clip.Count last). While no clip is the
-        /// actual one, the new clip becomes it, so frames can be added to it at once.
+        /// actual one, the new clip becomes it, so frames can be added to it at once. The clip
+        /// editor's frame list, whose DragEnter turns drops off while there is no clip, takes
+        /// them again, whichever way the clip came (add, paste, import).
         /// </summary>
         public void addClip(Clip clip, int index)
         {
@@ -189,6 +191,10 @@ namespace PelneTia.Models
             {
                 this.ActualClip = clip;
                 this.ActualListOfFrames = clip.ListOfFrames;
+            }
+            if (this.PictureListView != null)
+            {
+                this.PictureListView.AllowDrop = true;
             }
             this.reindexClip();
             this.recalcTotalTime();
