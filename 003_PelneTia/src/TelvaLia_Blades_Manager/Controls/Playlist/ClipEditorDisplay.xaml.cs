@@ -135,11 +135,12 @@ namespace PelneTia.Controls.Playlist
         }
 
         /// <summary>
-        /// Pasting an empty buffer does nothing.
+        /// Pasting an empty buffer does nothing, and so does pasting while the playlist has no clip
+        /// to take the frames (as DragEnter refuses drops then).
         /// </summary>
         private void PasteClip_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (pictureFrameCollection.Count > 0)
+            if (pictureFrameCollection.Count > 0 && Project.PlaylistEditor.Clip.Count != 0)
             {
                 Clip actualClip = Project.PlaylistEditor.ActualClip;
                 int index = pictureListView.SelectedIndex + 1;
