@@ -411,8 +411,20 @@ namespace PelneTia.Models
                 GenerateNewName(newName);
             else
                 Name = newName;
+            NameCopies();
+        }
+
+        /// <summary>
+        /// Gives the clip copies this frame's name, and the copies pasted from them too, since a
+        /// clip frame is re-linked to its picture by name.
+        /// </summary>
+        private void NameCopies()
+        {
             foreach (PictureFrame copy in PictureFrameCopies)
+            {
                 copy.Name = Name;
+                copy.NameCopies();
+            }
         }
 
         private bool IsNameUsed(string name)
