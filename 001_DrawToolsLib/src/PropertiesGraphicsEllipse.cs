@@ -83,7 +83,7 @@ namespace DrawToolsLib
         /// Use to help serialize the GraphicsEllipse object to XML.
         /// </summary>
         /// <param name="ellipse"></param>
-        public PropertiesGraphicsEllipse(GraphicsEllipse ellipse)
+        public PropertiesGraphicsEllipse(GraphicsRectangleBase ellipse)
         {
             // The shape is read right away, so a null argument is rejected before any field is
             // set.
@@ -123,9 +123,7 @@ namespace DrawToolsLib
         #endregion
         public override GraphicsBase CreateGraphics(DrawingCanvas drawingCanvas, bool isCopy = false)
         {
-            // The argument order must match the GraphicsEllipse constructor, since most of these
-            // share the types double, uint and Color and a swap would still compile.
-            GraphicsShape graphPlot = new GraphicsEllipse(left, top, right, bottom, lineWidth, objectColor, actualScale, fillColor, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible);
+            GraphicsShape graphPlot = NewShape();
 
             //Used to extend transformation
             graphPlot.RotateTransform.Angle = this.Angle;
@@ -158,12 +156,23 @@ namespace DrawToolsLib
 
             return graphPlot;
         }
+        /// <summary>
+        /// The shape both CreateGraphics overloads restore; a rectangle, stored the same way,
+        /// gives its own.
+        /// </summary>
+        protected virtual GraphicsShape NewShape()
+        {
+            // The argument order must match the GraphicsEllipse constructor, since most of these
+            // share the types double, uint and Color and a swap would still compile.
+            return new GraphicsEllipse(left, top, right, bottom, lineWidth, objectColor, actualScale, fillColor, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible);
+        }
+
         //Used for Undo/Redo
         public override GraphicsBase CreateGraphics()
         {
             // Undo/redo variant: with no canvas here, the change and history delegates stay unset
             // and the selection is not restored.
-            GraphicsShape graphPlot = new GraphicsEllipse(left, top, right, bottom, lineWidth, objectColor, actualScale, fillColor, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible);
+            GraphicsShape graphPlot = NewShape();
 
             //Used to extend transformation
             graphPlot.RotateTransform.Angle = this.Angle;
