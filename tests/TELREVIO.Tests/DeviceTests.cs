@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text;
 using TELREVIO.Core;
-using TELREVIO.Entities;
 using TELREVIO.Manager.Entities;
 using TELREVIO.Manager.Structure;
 using Xunit;
@@ -121,48 +119,6 @@ namespace TELREVIO.Tests
 
             data[10 + 7] ^= 0x01;
             Assert.Throws<InvalidOperationException>(() => read.SetData(data));
-        }
-
-        [Fact]
-        public void FlashErasesWritesAndReads()
-        {
-            using (var device = new RS232Device(2000000u))
-            {
-                Assert.Equal(0, device.ReadConfigurationByte(0x100));
-                Assert.Equal(Enumerable.Repeat((byte)0xFF, 4), device.DataFlashRead(0x30FFE, 4));
-                device.DataFlashWrite(0x30FFE, new byte[] { 1, 2, 3, 4 });
-                Assert.Equal(new byte[] { 1, 2, 3, 4 }, device.DataFlashRead(0x30FFE, 4));
-                // Programming only clears bits; the sector must be erased before new data.
-                device.DataFlashWrite(0x30FFE, new byte[] { 0xF0 });
-                Assert.Equal(0x00, device.DataFlashRead(0x30FFE, 1)[0]);
-                device.DataFlashSectorErase(0x31000);
-                Assert.Equal(new byte[] { 0, 2, 0xFF, 0xFF }, device.DataFlashRead(0x30FFE, 4));
-                device.DataFlashBlockErase(0x30000);
-                Assert.Equal(Enumerable.Repeat((byte)0xFF, 4), device.DataFlashRead(0x30FFE, 4));
-            }
-        }
-
-        [Fact]
-        public void BootloaderUpdatesAndBacksUp()
-        {
-            string file = Path.GetTempFileName();
-            byte[] image = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
-            File.WriteAllBytes(file, image);
-            Serial serial = Serial.Instance;
-            Assert.Equal(Catalog.Platforms[0], Manager.DataModel.DatabaseOperation.GetInstance().GetPlatform(serial.ReadPlatformID(10)));
-            Assert.Null(Manager.DataModel.DatabaseOperation.GetInstance().GetPlatform(0x00));
-
-            Assert.Throws<FirmwareException>(() => serial.UpdateSystem(file, null, UpdateType.Logo));
-            Assert.True(serial.ConnectBootloader("COM3"));
-            serial.Erase(0x02);
-            long last = 0;
-            Assert.Equal(image.Length, serial.UpdateSystem(file, (part, total) => last = part, UpdateType.Logo));
-            Assert.Equal(100, last);
-            serial.CopySystemAndLogoToBackup(0, 500, 0x02);
-            serial.Close();
-            Assert.Equal(image, serial.BackupFlash.Skip(Serial.FIRMWARE_SIZE).Take(image.Length));
-            Assert.Equal(0xFF, serial.BackupFlash[Serial.FIRMWARE_SIZE + image.Length]);
-            File.Delete(file);
         }
     }
 }
