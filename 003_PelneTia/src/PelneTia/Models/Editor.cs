@@ -424,9 +424,9 @@ namespace PelneTia.Models
 
 
             frame.Editor = this;
-            // Only the first frame added to an empty editor becomes active. After that, the getter
-            // already returns the first frame.
-            if (ActualFrame == null)
+            // A frame added to an editor left with none becomes active through the setter, so the
+            // canvas shows it. Before a canvas exists the getter returns the first frame.
+            if (actualFrame == null && drawingCanvas != null)
                 ActualFrame = frame;
         }
         public void AddFrame(PictureFrame frame)
@@ -459,6 +459,8 @@ namespace PelneTia.Models
                Frames.Insert(index++,frame);               
             }
             OnPropertyChanged("Frames");
+            if (actualFrame == null && drawingCanvas != null && frames.Count > 0)
+                ActualFrame = frames[0];
         }
 
         internal void DeleteFrames(List<PictureFrame> selectedFrames, int index)

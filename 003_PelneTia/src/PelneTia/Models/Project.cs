@@ -588,6 +588,9 @@ namespace PelneTia.Models
             }
             // Runs after the archive has been closed and every frame has its bit layer.
             project.Editor.AfterSerializerLoad();
+            // A project saved with no pictures opens with one empty picture, as a new one does.
+            if (project.Editor.Frames.Count == 0)
+                project.AddFrame(new PictureFrame());
 
             return project;
         }
