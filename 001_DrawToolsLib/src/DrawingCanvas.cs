@@ -224,8 +224,8 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// The colour the user picked. New shapes get it, and so does the property holder of the
-        /// active bit tool.
+        /// The colour the user picked. New shapes get it, and so do the property holders of the
+        /// three bit tools.
         /// </summary>
         public Color DefaultColor
         {
@@ -233,18 +233,9 @@ namespace DrawToolsLib
             set
             {
                 defaultColor = value;
-                switch (tool)
-                {
-                    case ToolType.Pencil:
-                        PencilProperties.ObjectColor = value;
-                        break;
-                    case ToolType.LineCircle:
-                        LineCircleProperties.ObjectColor = value;
-                        break;
-                    case ToolType.CenterCircle:
-                        CenterCircleProperties.ObjectColor = value;
-                        break;
-                }
+                PencilProperties.ObjectColor = value;
+                LineCircleProperties.ObjectColor = value;
+                CenterCircleProperties.ObjectColor = value;
             }
         }
 
