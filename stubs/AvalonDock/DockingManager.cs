@@ -23,7 +23,7 @@ namespace AvalonDock
         public event DeserializationCallbackHandler DeserializationCallback;
 
         /// <summary>
-        /// Writes the layout as XML: the ResizingPanels (with Orientation) and panes in tree order,
+        /// Writes the layout as XML: the ResizingPanels and panes in tree order,
         /// each pane with its SelectedIndex and its contents (Name, Title) in tab order.
         /// </summary>
         public void SaveLayout(string file)
@@ -112,7 +112,7 @@ namespace AvalonDock
                 return found;
             }
 
-            DeserializationCallbackEventArgs e = new DeserializationCallbackEventArgs(name);
+            DeserializationCallbackEventArgs e = new DeserializationCallbackEventArgs();
             if (DeserializationCallback != null)
             {
                 DeserializationCallback(this, e);
@@ -126,7 +126,6 @@ namespace AvalonDock
             if (panel != null)
             {
                 return new XElement("ResizingPanel",
-                    new XAttribute("Orientation", panel.Orientation),
                     panel.Children.Cast<UIElement>().Select(Describe));
             }
 
@@ -169,16 +168,6 @@ namespace AvalonDock
 
     public class DeserializationCallbackEventArgs : EventArgs
     {
-        public DeserializationCallbackEventArgs(string name)
-        {
-            Name = name;
-        }
-
-        /// <summary>
-        /// The content name the layout file lists.
-        /// </summary>
-        public string Name { get; private set; }
-
         /// <summary>
         /// Set by the handler to the content to put where the named one was; null leaves it out.
         /// </summary>

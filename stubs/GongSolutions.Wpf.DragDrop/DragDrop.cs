@@ -162,7 +162,7 @@ namespace GongSolutions.Wpf.DragDrop
             pressedSource = null;
 
             object data = DraggedData(source, pressedItem);
-            dragInfo = new DragInfo(data, source, source.ItemsSource ?? source.Items, pressedItem);
+            dragInfo = new DragInfo(source, source.ItemsSource ?? source.Items, pressedItem);
             try
             {
                 System.Windows.DragDrop.DoDragDrop(source, new DataObject(DataFormat, data), DragDropEffects.Copy | DragDropEffects.Move);

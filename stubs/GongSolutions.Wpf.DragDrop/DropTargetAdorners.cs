@@ -21,7 +21,8 @@ namespace GongSolutions.Wpf.DragDrop
     }
 
     /// <summary>
-    /// Draws a line before the item at the insert index of an items control, or after its last item.
+    /// Draws a line above the item at the insert index of a vertical items control, or below its
+    /// last item.
     /// </summary>
     internal class DropTargetInsertionAdorner : Adorner
     {
@@ -64,16 +65,8 @@ namespace GongSolutions.Wpf.DragDrop
             }
 
             Rect r = new Rect(container.TranslatePoint(new Point(), AdornedElement), container.RenderSize);
-            if (DropInfo.IsHorizontal(container))
-            {
-                double x = after ? r.Right : r.Left;
-                drawingContext.DrawLine(pen, new Point(x, r.Top), new Point(x, r.Bottom));
-            }
-            else
-            {
-                double y = after ? r.Bottom : r.Top;
-                drawingContext.DrawLine(pen, new Point(r.Left, y), new Point(r.Right, y));
-            }
+            double y = after ? r.Bottom : r.Top;
+            drawingContext.DrawLine(pen, new Point(r.Left, y), new Point(r.Right, y));
         }
     }
 }

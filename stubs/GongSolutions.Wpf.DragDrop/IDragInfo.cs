@@ -8,11 +8,6 @@ namespace GongSolutions.Wpf.DragDrop
     public interface IDragInfo
     {
         /// <summary>
-        /// The dragged item, or a list of them when several selected items are dragged.
-        /// </summary>
-        object Data { get; }
-
-        /// <summary>
         /// The items control the drag started from.
         /// </summary>
         UIElement VisualSource { get; }
@@ -30,15 +25,13 @@ namespace GongSolutions.Wpf.DragDrop
 
     internal class DragInfo : IDragInfo
     {
-        public DragInfo(object data, UIElement visualSource, IEnumerable sourceCollection, UIElement visualSourceItem)
+        public DragInfo(UIElement visualSource, IEnumerable sourceCollection, UIElement visualSourceItem)
         {
-            Data = data;
             VisualSource = visualSource;
             SourceCollection = sourceCollection;
             VisualSourceItem = visualSourceItem;
         }
 
-        public object Data { get; private set; }
         public UIElement VisualSource { get; private set; }
         public IEnumerable SourceCollection { get; private set; }
         public UIElement VisualSourceItem { get; private set; }

@@ -1,17 +1,17 @@
 // Stand-in for the GongSolutions.Wpf.DragDrop library (outside code that no package registry here
-// serves): what is known about a drag over a drop target. Written from the program's callers.
+// serves): what is known about a drag over a drop target (each one a vertical list). Written from
+// the program's callers.
 using System;
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace GongSolutions.Wpf.DragDrop
 {
     public interface IDropInfo
     {
         /// <summary>
-        /// The dragged data (the same object as DragInfo.Data).
+        /// The dragged item, or a list of them when several selected items are dragged.
         /// </summary>
         object Data { get; }
 
@@ -72,7 +72,7 @@ namespace GongSolutions.Wpf.DragDrop
                     VisualTargetItem = container;
                     InsertIndex = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
                     Point p = e.GetPosition(container);
-                    if (IsHorizontal(container) ? p.X > container.RenderSize.Width / 2 : p.Y > container.RenderSize.Height / 2)
+                    if (p.Y > container.RenderSize.Height / 2)
                     {
                         InsertIndex++;
                     }
@@ -88,22 +88,5 @@ namespace GongSolutions.Wpf.DragDrop
         public UIElement VisualTargetItem { get; private set; }
         public DragDropEffects Effects { get; set; }
         public Type DropTargetAdorner { get; set; }
-
-        /// <summary>
-        /// True when the panel holding the item container lays its items out left to right.
-        /// </summary>
-        internal static bool IsHorizontal(UIElement container)
-        {
-            DependencyObject panel = VisualTreeHelper.GetParent(container);
-            if (panel is StackPanel)
-            {
-                return ((StackPanel)panel).Orientation == Orientation.Horizontal;
-            }
-            if (panel is VirtualizingStackPanel)
-            {
-                return ((VirtualizingStackPanel)panel).Orientation == Orientation.Horizontal;
-            }
-            return panel is WrapPanel && ((WrapPanel)panel).Orientation == Orientation.Horizontal;
-        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the WriteableBitmapEx library (outside code that no package registry here serves).
 // Only the four WriteableBitmap extension methods DrawToolsLib calls, written from those callers:
-// they draw shapes in one colour straight into the back buffer of a 32-bit bitmap (Pbgra32, as the callers
-// create them; Bgra32/Bgr32 are written unpremultiplied), overwriting the pixels (no blending), clipped to the bitmap.
+// they draw shapes in one colour straight into the back buffer of a Pbgra32 bitmap (the format every
+// caller's bitmap has), overwriting the pixels (no blending), clipped to the bitmap.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -136,22 +136,11 @@ namespace System.Windows.Media.Imaging
 
             public Surface(WriteableBitmap bmp, Color color)
             {
-                if (bmp.Format.BitsPerPixel != 32)
-                {
-                    throw new ArgumentException("Only 32-bit bitmaps are supported.");
-                }
-
                 this.bmp = bmp;
                 Width = bmp.PixelWidth;
                 Height = bmp.PixelHeight;
 
-                int a = color.A, r = color.R, g = color.G, b = color.B;
-                if (bmp.Format == PixelFormats.Pbgra32)
-                {
-                    r = r * a / 255;
-                    g = g * a / 255;
-                    b = b * a / 255;
-                }
+                int a = color.A, r = color.R * a / 255, g = color.G * a / 255, b = color.B * a / 255;
                 int value = (a << 24) | (r << 16) | (g << 8) | b;
                 row = new int[Width];
                 for (int i = 0; i < Width; i++)

@@ -1,6 +1,6 @@
 // Stand-in for the Extended WPF Toolkit's BusyIndicator (Xceed.Wpf.Toolkit; outside code that no
-// package registry here serves), written from the program's callers: it shows its content, and while
-// IsBusy covers it with a "Please wait..." overlay that keeps the mouse off what lies below.
+// package registry here serves), written from the program's callers (each one empty, laid over the
+// window): while IsBusy it shows a "Please wait..." overlay that keeps the mouse off what lies below.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -17,10 +17,6 @@ namespace Xceed.Wpf.Toolkit
             Focusable = false;
 
             FrameworkElementFactory root = new FrameworkElementFactory(typeof(Grid));
-
-            FrameworkElementFactory content = new FrameworkElementFactory(typeof(ContentPresenter));
-            content.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentProperty));
-            root.AppendChild(content);
 
             FrameworkElementFactory overlay = new FrameworkElementFactory(typeof(Grid), "PART_Overlay");
             overlay.SetValue(VisibilityProperty, Visibility.Collapsed);

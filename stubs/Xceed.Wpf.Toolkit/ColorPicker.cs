@@ -1,11 +1,10 @@
 // Stand-in for the Extended WPF Toolkit's ColorPicker (Xceed.Wpf.Toolkit; outside code that no
 // package registry here serves), written from the program's callers: a swatch of SelectedColor that
-// opens (on a click, or when IsOpen is set) a popup listing AvailableColors; choosing one sets
-// SelectedColor and closes the popup.
+// opens (on a click, or when IsOpen is set) a popup listing AvailableColors (the palette the
+// program sets); choosing one sets SelectedColor and closes the popup.
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -29,14 +28,6 @@ namespace Xceed.Wpf.Toolkit
 
         public ColorPicker()
         {
-            // The palette starts as the named WPF colours.
-            ObservableCollection<ColorItem> named = new ObservableCollection<ColorItem>();
-            foreach (PropertyInfo property in typeof(Colors).GetProperties(BindingFlags.Public | BindingFlags.Static))
-            {
-                named.Add(new ColorItem((Color)property.GetValue(null, null), property.Name));
-            }
-            AvailableColors = named;
-
             ColorToBrush toBrush = new ColorToBrush();
             RelativeSource parent = new RelativeSource(RelativeSourceMode.TemplatedParent);
             FrameworkElementFactory root = new FrameworkElementFactory(typeof(Grid));

@@ -11,8 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Media;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid
@@ -93,7 +91,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             IEnumerable<PropertyDescriptor> descriptors = TypeDescriptor.GetProperties(instance).Cast<PropertyDescriptor>()
                 .Where(p => p.IsBrowsable)
                 .OrderBy(p => p.Category, StringComparer.CurrentCulture)
-                .ThenBy(p => p.Attributes.OfType<PropertyOrderAttribute>().Select(a => a.Order).FirstOrDefault())
                 .ThenBy(p => p.DisplayName, StringComparer.CurrentCulture);
 
             string category = null;
@@ -124,8 +121,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 
         /// <summary>
         /// The editor of the property's [Editor] attribute when that names an ITypeEditor, else a
-        /// check box (bool), a combo box (enums), a ColorPicker (Color) or a text box (the rest),
-        /// each bound to the row's Value.
+        /// check box (bool) or a text box (the rest), each bound to the row's Value.
         /// </summary>
         private static FrameworkElement CreateEditor(PropertyItem item)
         {
@@ -143,14 +139,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             if (type == typeof(bool))
             {
                 return Bind(new CheckBox { IsEnabled = !item.IsReadOnly, VerticalAlignment = VerticalAlignment.Center }, CheckBox.IsCheckedProperty, item);
-            }
-            if (type.IsEnum)
-            {
-                return Bind(new ComboBox { ItemsSource = Enum.GetValues(type), IsEnabled = !item.IsReadOnly }, ComboBox.SelectedItemProperty, item);
-            }
-            if (type == typeof(Color))
-            {
-                return Bind(new ColorPicker { IsEnabled = !item.IsReadOnly, HorizontalAlignment = HorizontalAlignment.Left }, ColorPicker.SelectedColorProperty, item);
             }
             return Bind(new TextBox { IsReadOnly = item.IsReadOnly }, TextBox.TextProperty, item);
         }
