@@ -157,8 +157,8 @@ namespace DrawToolsLib
             return graphPlot;
         }
         /// <summary>
-        /// The shape both CreateGraphics overloads restore; a rectangle, stored the same way,
-        /// gives its own.
+        /// The shape both CreateGraphics overloads restore; a rectangle, line or text, stored the
+        /// same way, gives its own.
         /// </summary>
         protected virtual GraphicsShape NewShape()
         {

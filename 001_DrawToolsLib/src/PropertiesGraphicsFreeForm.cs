@@ -130,14 +130,7 @@ namespace DrawToolsLib
 
             // The saved properties keep their own point list, so later edits to the shape's points
             // (dragging or adding a vertex) leave the saved state, and so undo, unchanged.
-            if (IsCopy)
-            {
-                this.points = CreateCopyOfPoints(freeForm.Points);
-            }
-            else
-            {
-                this.points = CreateCopyOfPoints(freeForm.Points);
-            }
+            this.points = CreateCopyOfPoints(freeForm.Points);
             this.left = freeForm.Left;
             this.top = freeForm.Top;
             this.right= freeForm.Right;
@@ -401,23 +394,9 @@ namespace DrawToolsLib
         /// <returns>A created drawing element GraphicsObject object.</returns>
         public override GraphicsBase CreateGraphics(DrawingCanvas drawingCanvas, bool isCopy = false)
         {
-            List<Point> pointss = null;
-            if (isCopy)
-            {
-                pointss = new List<Point>();
-                Point newPoints;
-                // A new list is built for copies, so the pasted shape does not share points with
-                // the source. Point is a value type, so copying each element is enough.
-                foreach (Point point in this.points)
-                {
-                    newPoints = new Point(point.X, point.Y);
-                    pointss.Add(newPoints);
-                }
-            }
-            else
-            {
-                pointss = CreateCopyOfPoints(this.points);
-            }
+            // A new list, so neither a copy nor a restored shape shares points with these
+            // properties.
+            List<Point> pointss = CreateCopyOfPoints(this.points);
             GraphicsShape freeForm = new GraphicsFreeForm(pointss, this.left, this.top,
                 this.right, this.bottom, this.lineWidth, this.objectColor, this.actualScale, this.fillColor,
                 this.rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch,this.layerDepth,this.width,this.height, this.IsVisible, true);

@@ -1,238 +1,24 @@
-using System;
-using System.Windows;
-using System.Windows.Media;
-using System.Xml.Serialization;
-
 namespace DrawToolsLib
 {
 	/// <summary>
-	/// Object used to serialize a GraphicsLine object for XML.
+	/// Object used to serialize a GraphicsLine object for XML. A line is stored as an ellipse is;
+	/// only the shape it restores differs.
 	/// </summary>
-    public class PropertiesGraphicsLine : PropertiesGraphicsBase
+    public class PropertiesGraphicsLine : PropertiesGraphicsEllipse
     {
-        #region Variables
-        double left;
-        double top;
-        double right;
-        double bottom;
-        uint lineWidth;
-        Color objectColor;
-        double rotateAngle;
-
-        /// <summary>
-        /// Size and aspect settings are passed unchanged to the GraphicsLine constructor in both
-        /// CreateGraphics overloads.
-        /// </summary>
-        protected uint width;
-        protected uint height;
-        protected double aspectRation;
-        protected bool keepAspectRation;
-        protected bool stretch;
-        #endregion
-
-        #region Xml Attributes
-
-        /// <summary>
-        /// These public fields are written as XML attributes; the geometry fields above are stored
-        /// through the public properties instead.
-        /// </summary>
-        [XmlAttribute]
-        public double OffsetX;
-
-        [XmlAttribute]
-        public double OffsetY;
-
-        [XmlAttribute]
-        public double Angle;
-
-        [XmlAttribute]
-        public double CenterX;
-
-        [XmlAttribute]
-        public double CenterY;
-        #endregion
-        #region public Methods
-
-        public double AspectRation
-        {
-            get { return this.aspectRation; }
-            set { this.aspectRation = value; }
-        }
-
-        public bool KeepAspectRation
-        {
-            get { return this.keepAspectRation; }
-            set { this.keepAspectRation = value; }
-        }
-
-        public bool Stretch
-        {
-            get { return this.stretch; }
-            set { this.stretch = value; }
-        }
-
-        #endregion
-        #region Constructors
-
         public PropertiesGraphicsLine()
         {
         }
 
-        /// <summary>
-        /// Use to help serialize the GraphicsLine object to XML.
-        /// </summary>
-        /// <param name="line"></param>
         public PropertiesGraphicsLine(GraphicsLine line)
+            : base(line)
         {
-            // The shape is read right away, so a null argument is rejected before any field is
-            // set.
-            if (line == null)
-                throw new ArgumentNullException("line");
-
-            this.left = line.Left;
-            this.top = line.Top;
-            this.right = line.Right;
-            this.bottom = line.Bottom;
-            this.lineWidth = line.LineWidth;
-            this.objectColor = line.ObjectColor;
-            this.actualScale = line.ActualScale;
-            this.ID = line.Id;
-            this.selected = line.IsSelected;
-            this.rotateAngle = line.RotateAngle;
-            this.width = line.Width;
-            this.height = line.Height;
-            this.aspectRation = line.AspectRation;
-            this.keepAspectRation = line.KeepAspectRation;
-            this.stretch = line.Stretch;
-            this.layerDepth = line.LayerDepth;
-            this.name = line.Name;
-            this.IsVisible = line.IsVisible;
-            //Extended transformation
-            this.OffsetX = line.TranslateTransform.X;
-            // The transforms are stored apart from the bounds because the GraphicsLine
-            // constructor takes no transform; both CreateGraphics overloads set them after
-            // construction.
-            this.OffsetY = line.TranslateTransform.Y;
-            this.Angle = line.RotateTransform.Angle;
-            this.CenterX = line.RotateTransform.CenterX;
-            this.CenterY = line.RotateTransform.CenterY;
         }
 
-        #endregion
-        public override GraphicsBase CreateGraphics(DrawingCanvas drawingCanvas, bool isCopy = false)
+        protected override GraphicsShape NewShape()
         {
-            // The argument order must match the GraphicsLine constructor, since most of these
-            // share the types double, uint and Color and a swap would still compile.
-            GraphicsShape graphPlot = new GraphicsLine(left, top, right, bottom, lineWidth, objectColor, actualScale, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible);
-
-            //Used to extend transformation
-            graphPlot.RotateTransform.Angle = this.Angle;
-            graphPlot.RotateTransform.CenterX = this.CenterX;
-            graphPlot.RotateTransform.CenterY = this.CenterY;
-            graphPlot.TranslateTransform.X = this.OffsetX;
-            graphPlot.TranslateTransform.Y = this.OffsetY;
-            // Wiring these delegates lets later edits on the restored shape notify the canvas and
-            // record undo commands.
-            graphPlot.CanvasChangenHandlerDelegate = new DrawingCanvas.CanvasChangenHandler(drawingCanvas.CanvasChanged);
-            graphPlot.AddToHistoryDelegate = drawingCanvas.AddToHistoryDelegate;
-            graphPlot.Name = this.name;
-
-            // ID is not written to XML, so a shape loaded from a file arrives with ID 0, keeps the
-            // Id from its own constructor, and has no selection restored.
-            if (ID != 0)
-            {
-                // A restore keeps the old Id; a copy keeps its new Id and gets a fresh
-                // counter-based name so it does not clash with the original.
-                if (!isCopy)
-                    graphPlot.Id = ID;
-                else
-                    graphPlot.Name = graphPlot.GetGraphicType() + "_" + drawingCanvas.ShapeCounter.GetShapeCount(graphPlot.GetType().Name);
-
-                graphPlot.IsSelected = selected;
-            }
-
-            // Redraw last so the visual shows the final transform, name and selection.
-            graphPlot.RefreshDrawing();
-
-            return graphPlot;
+            // The argument order must match the GraphicsLine constructor.
+            return new GraphicsLine(Left, Top, Right, Bottom, LineWidth, ObjectColor, actualScale, RotateAngle, AspectRation, KeepAspectRation, Stretch, LayerDepth, Width, Height, IsVisible);
         }
-        //Used for Undo/Redo
-        public override GraphicsBase CreateGraphics()
-        {
-            // Undo/redo variant: with no canvas here, the change and history delegates stay unset
-            // and the selection is not restored.
-            GraphicsShape graphPlot = new GraphicsLine(left, top, right, bottom, lineWidth, objectColor, actualScale, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible);
-
-            //Used to extend transformation
-            graphPlot.RotateTransform.Angle = this.Angle;
-            graphPlot.RotateTransform.CenterX = this.CenterX;
-            graphPlot.RotateTransform.CenterY = this.CenterY;
-            graphPlot.TranslateTransform.X = this.OffsetX;
-            graphPlot.TranslateTransform.Y = this.OffsetY;
-            graphPlot.Name = this.name;
-
-            if (ID != 0)
-                graphPlot.Id = ID;
-
-            graphPlot.RefreshDrawing();
-
-            return graphPlot;
-        }
-        #region Properties
-
-        public double Left
-        {
-            get { return this.left; }
-            set { this.left = value; }
-        }
-
-        public double Top
-        {
-            get { return this.top; }
-            set { this.top = value; }
-        }
-
-        public double Right
-        {
-            get { return this.right; }
-            set { this.right = value; }
-        }
-
-        public double Bottom
-        {
-            get { return this.bottom; }
-            set { this.bottom = value; }
-        }
-        public uint LineWidth
-        {
-            get { return this.lineWidth; }
-            set { this.lineWidth = value; }
-        }
-
-        public Color ObjectColor
-        {
-            get { return this.objectColor; }
-            set { this.objectColor = value; }
-        }
-
-        public double RotateAngle
-        {
-            get { return this.rotateAngle; }
-            set { this.rotateAngle = value; }
-        }
-
-        public uint Width
-        {
-            get { return this.width; }
-            set { this.width = value; }
-        }
-
-        public uint Height
-        {
-            get { return this.height; }
-            set { this.height = value; }
-        }
-
-        #endregion
     }
 }

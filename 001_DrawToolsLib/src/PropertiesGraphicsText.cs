@@ -1,209 +1,29 @@
-using System;
-using System.Windows;
-using System.Windows.Media;
-using System.Xml.Serialization;
-
 namespace DrawToolsLib
 {
 	/// <summary>
-	/// Object used to serialize a GraphicsText object for XML.
+	/// Object used to serialize a GraphicsText object for XML. A text is stored as an ellipse is,
+	/// with its text and font size; it restores a text.
 	/// </summary>
-    public class PropertiesGraphicsText : PropertiesGraphicsBase
+    public class PropertiesGraphicsText : PropertiesGraphicsEllipse
     {
-        #region Variables
-        double left;
-        double top;
-        double right;
-        double bottom;
-        Color objectColor;
-        double rotateAngle;
         string text;
         double fontSize;
-
-        /// <summary>
-        /// Size and aspect settings are passed unchanged to the GraphicsText constructor in both
-        /// CreateGraphics overloads.
-        /// </summary>
-        protected uint width;
-        protected uint height;
-        protected double aspectRation;
-        protected bool keepAspectRation;
-        protected bool stretch;
-        #endregion
-
-        #region Xml Attributes
-
-        /// <summary>
-        /// These public fields are written as XML attributes; the geometry fields above are stored
-        /// through the public properties instead.
-        /// </summary>
-        [XmlAttribute]
-        public double OffsetX;
-
-        [XmlAttribute]
-        public double OffsetY;
-
-        [XmlAttribute]
-        public double Angle;
-
-        [XmlAttribute]
-        public double CenterX;
-
-        [XmlAttribute]
-        public double CenterY;
-        #endregion
-        #region public Methods
-
-        public double AspectRation
-        {
-            get { return this.aspectRation; }
-            set { this.aspectRation = value; }
-        }
-
-        public bool KeepAspectRation
-        {
-            get { return this.keepAspectRation; }
-            set { this.keepAspectRation = value; }
-        }
-
-        public bool Stretch
-        {
-            get { return this.stretch; }
-            set { this.stretch = value; }
-        }
-
-        #endregion
-        #region Constructors
 
         public PropertiesGraphicsText()
         {
         }
 
-        /// <summary>
-        /// Use to help serialize the GraphicsText object to XML.
-        /// </summary>
-        /// <param name="textShape"></param>
         public PropertiesGraphicsText(GraphicsText textShape)
+            : base(textShape)
         {
-            // The shape is read right away, so a null argument is rejected before any field is
-            // set.
-            if (textShape == null)
-                throw new ArgumentNullException("textShape");
-
-            this.left = textShape.Left;
-            this.top = textShape.Top;
-            this.right = textShape.Right;
-            this.bottom = textShape.Bottom;
-            this.objectColor = textShape.ObjectColor;
-            this.actualScale = textShape.ActualScale;
-            this.ID = textShape.Id;
-            this.selected = textShape.IsSelected;
-            this.rotateAngle = textShape.RotateAngle;
-            this.width = textShape.Width;
-            this.height = textShape.Height;
-            this.aspectRation = textShape.AspectRation;
-            this.keepAspectRation = textShape.KeepAspectRation;
-            this.stretch = textShape.Stretch;
-            this.layerDepth = textShape.LayerDepth;
-            this.name = textShape.Name;
-            this.IsVisible = textShape.IsVisible;
             this.text = textShape.Text;
             this.fontSize = textShape.FontSize;
-            //Extended transformation
-            this.OffsetX = textShape.TranslateTransform.X;
-            // The transforms are stored apart from the bounds because the GraphicsText
-            // constructor takes no transform; both CreateGraphics overloads set them after
-            // construction.
-            this.OffsetY = textShape.TranslateTransform.Y;
-            this.Angle = textShape.RotateTransform.Angle;
-            this.CenterX = textShape.RotateTransform.CenterX;
-            this.CenterY = textShape.RotateTransform.CenterY;
         }
 
-        #endregion
-        public override GraphicsBase CreateGraphics(DrawingCanvas drawingCanvas, bool isCopy = false)
+        protected override GraphicsShape NewShape()
         {
-            // The argument order must match the GraphicsText constructor, since most of these
-            // share the types double, uint and Color and a swap would still compile.
-            GraphicsShape graphPlot = new GraphicsText(left, top, right, bottom, objectColor, actualScale, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible, text, fontSize);
-
-            //Used to extend transformation
-            graphPlot.RotateTransform.Angle = this.Angle;
-            graphPlot.RotateTransform.CenterX = this.CenterX;
-            graphPlot.RotateTransform.CenterY = this.CenterY;
-            graphPlot.TranslateTransform.X = this.OffsetX;
-            graphPlot.TranslateTransform.Y = this.OffsetY;
-            // Wiring these delegates lets later edits on the restored shape notify the canvas and
-            // record undo commands.
-            graphPlot.CanvasChangenHandlerDelegate = new DrawingCanvas.CanvasChangenHandler(drawingCanvas.CanvasChanged);
-            graphPlot.AddToHistoryDelegate = drawingCanvas.AddToHistoryDelegate;
-            graphPlot.Name = this.name;
-
-            // ID is not written to XML, so a shape loaded from a file arrives with ID 0, keeps the
-            // Id from its own constructor, and has no selection restored.
-            if (ID != 0)
-            {
-                // A restore keeps the old Id; a copy keeps its new Id and gets a fresh
-                // counter-based name so it does not clash with the original.
-                if (!isCopy)
-                    graphPlot.Id = ID;
-                else
-                    graphPlot.Name = graphPlot.GetGraphicType() + "_" + drawingCanvas.ShapeCounter.GetShapeCount(graphPlot.GetType().Name);
-
-                graphPlot.IsSelected = selected;
-            }
-
-            // Redraw last so the visual shows the final transform, name and selection.
-            graphPlot.RefreshDrawing();
-
-            return graphPlot;
-        }
-        //Used for Undo/Redo
-        public override GraphicsBase CreateGraphics()
-        {
-            // Undo/redo variant: with no canvas here, the change and history delegates stay unset
-            // and the selection is not restored.
-            GraphicsShape graphPlot = new GraphicsText(left, top, right, bottom, objectColor, actualScale, rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, layerDepth, width, height, this.IsVisible, text, fontSize);
-
-            //Used to extend transformation
-            graphPlot.RotateTransform.Angle = this.Angle;
-            graphPlot.RotateTransform.CenterX = this.CenterX;
-            graphPlot.RotateTransform.CenterY = this.CenterY;
-            graphPlot.TranslateTransform.X = this.OffsetX;
-            graphPlot.TranslateTransform.Y = this.OffsetY;
-            graphPlot.Name = this.name;
-
-            if (ID != 0)
-                graphPlot.Id = ID;
-
-            graphPlot.RefreshDrawing();
-
-            return graphPlot;
-        }
-        #region Properties
-
-        public double Left
-        {
-            get { return this.left; }
-            set { this.left = value; }
-        }
-
-        public double Top
-        {
-            get { return this.top; }
-            set { this.top = value; }
-        }
-
-        public double Right
-        {
-            get { return this.right; }
-            set { this.right = value; }
-        }
-
-        public double Bottom
-        {
-            get { return this.bottom; }
-            set { this.bottom = value; }
+            // The argument order must match the GraphicsText constructor.
+            return new GraphicsText(Left, Top, Right, Bottom, ObjectColor, actualScale, RotateAngle, AspectRation, KeepAspectRation, Stretch, LayerDepth, Width, Height, IsVisible, text, fontSize);
         }
 
         public string Text
@@ -217,31 +37,5 @@ namespace DrawToolsLib
             get { return this.fontSize; }
             set { this.fontSize = value; }
         }
-
-        public Color ObjectColor
-        {
-            get { return this.objectColor; }
-            set { this.objectColor = value; }
-        }
-
-        public double RotateAngle
-        {
-            get { return this.rotateAngle; }
-            set { this.rotateAngle = value; }
-        }
-
-        public uint Width
-        {
-            get { return this.width; }
-            set { this.width = value; }
-        }
-
-        public uint Height
-        {
-            get { return this.height; }
-            set { this.height = value; }
-        }
-
-        #endregion
     }
 }
