@@ -128,7 +128,8 @@ namespace System.Windows.Media.Imaging
             private readonly WriteableBitmap bmp;
             private readonly IntPtr buffer;
             private readonly int stride;
-            private readonly int[] row;
+            private readonly int value;
+            private int[] row = new int[0];
             private int left = int.MaxValue, top = int.MaxValue, right = -1, bottom = -1;
 
             public readonly int Width;
@@ -141,12 +142,7 @@ namespace System.Windows.Media.Imaging
                 Height = bmp.PixelHeight;
 
                 int a = color.A, r = color.R * a / 255, g = color.G * a / 255, b = color.B * a / 255;
-                int value = (a << 24) | (r << 16) | (g << 8) | b;
-                row = new int[Width];
-                for (int i = 0; i < Width; i++)
-                {
-                    row[i] = value;
-                }
+                value = (a << 24) | (r << 16) | (g << 8) | b;
 
                 bmp.Lock();
                 buffer = bmp.BackBuffer;
@@ -169,7 +165,18 @@ namespace System.Windows.Media.Imaging
                     return;
                 }
 
-                Marshal.Copy(row, 0, buffer + y * stride + x1 * 4, x2 - x1 + 1);
+                // The pixel run grows to the longest span drawn, not the bitmap's width: most shapes
+                // drawn here are a few pixels wide.
+                int count = x2 - x1 + 1;
+                if (row.Length < count)
+                {
+                    row = new int[count];
+                    for (int i = 0; i < count; i++)
+                    {
+                        row[i] = value;
+                    }
+                }
+                Marshal.Copy(row, 0, buffer + y * stride + x1 * 4, count);
                 left = Math.Min(left, x1);
                 right = Math.Max(right, x2);
                 top = Math.Min(top, y);
