@@ -7,12 +7,12 @@ using System.Windows.Controls;
 namespace AvalonDock
 {
     /// <summary>
-    /// A document shown in a DocumentPane.
+    /// A content with the Title its tab shows.
     /// </summary>
-    public class DocumentContent : ContentControl
+    public abstract class TitledContent : ContentControl
     {
         public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(string), typeof(DocumentContent));
+            DependencyProperty.Register("Title", typeof(string), typeof(TitledContent));
 
         public string Title
         {
@@ -22,17 +22,16 @@ namespace AvalonDock
     }
 
     /// <summary>
+    /// A document shown in a DocumentPane.
+    /// </summary>
+    public class DocumentContent : TitledContent
+    {
+    }
+
+    /// <summary>
     /// A tool content shown in a DockablePane.
     /// </summary>
-    public class DockableContent : ContentControl
+    public class DockableContent : TitledContent
     {
-        public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(string), typeof(DockableContent));
-
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
     }
 }

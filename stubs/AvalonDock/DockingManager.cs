@@ -159,10 +159,8 @@ namespace AvalonDock
 
         private static string TitleOf(FrameworkElement content)
         {
-            string title = content is DocumentContent ? ((DocumentContent)content).Title
-                : content is DockableContent ? ((DockableContent)content).Title
-                : null;
-            return title ?? "";
+            TitledContent titled = content as TitledContent;
+            return titled == null ? "" : titled.Title ?? "";
         }
     }
 
