@@ -20,11 +20,8 @@ namespace TELREVIO.Core
         private static readonly Dictionary<uint, byte[]> flash = new Dictionary<uint, byte[]>();
         private static readonly byte[] config = CreateConfig();
 
-        private readonly uint baudRate;
-
         public RS232Device(uint baudRate)
         {
-            this.baudRate = baudRate;
         }
 
         private static byte[] CreateConfig()
