@@ -22,7 +22,6 @@ namespace DrawToolsLib
             // Save a deep clone of each object in the current selection
             cloneList = new List<PropertiesGraphicsBase>();
             indexes = new List<int>();
-            int i = 0;
             foreach (GraphicsBase shape in drawingCanvas.Selection)
             {
                 // The clone is taken while the shape is still on the canvas. Undo builds new
@@ -31,7 +30,6 @@ namespace DrawToolsLib
                 // This records each shape's position in the list of shapes. Undo inserts at
                 // these values.
                 indexes.Add(drawingCanvas.GraphicsList.IndexOf(shape));
-                i++;
             }
         }
         //-------------------------------------------------------------------

@@ -130,7 +130,8 @@ namespace DrawToolsLib
             tools.Add(ToolType.Pencil, new ToolPencil());
             tools.Add(ToolType.Erase, new ToolErase());
             tools.Add(ToolType.LineCircle, new ToolLineCircle());
-            tools.Add(ToolType.CenterCircle, new ToolCenterCircle());
+            // The two circle bit tools are painted by the program; on the canvas they act alike.
+            tools.Add(ToolType.CenterCircle, new ToolLineCircle());
             Tool = ToolType.Pointer;
 
             // Keyboard commands (copy, paste, delete, undo) reach the editor through the focused

@@ -162,16 +162,6 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// The rotation handle as drawn: the corners need not be in order, so the handle is taken
-        /// from RotationCirclePoint, which the tracker places above the line's bounds.
-        /// </summary>
-        public override Rect GetHandleRotationRectangle()
-        {
-            double size = HandleSize / graphicsActualScale;
-            return new Rect(RotationCirclePoint.X - size / 2, RotationCirclePoint.Y - size / 2, size, size);
-        }
-
-        /// <summary>
         /// A line is the same from either end, so both ends are swapped to make the start the left
         /// end. Swapping only the left and right (or top and bottom) edges, as a rectangle does,
         /// would mirror the line.

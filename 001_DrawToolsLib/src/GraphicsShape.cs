@@ -208,30 +208,16 @@ namespace DrawToolsLib
         /// <summary>
         /// Moves the whole shape by the distance given as a point.
         /// </summary>
-        public virtual void DoMove(Point delta)
-        {
-            TranslateTransform.X += delta.X;
-            TranslateTransform.Y += delta.Y;
-            RefreshDrawing();
-        }
+        public abstract void DoMove(Point delta);
 
-        public virtual bool IsIntersectsWith(Rect rectangle)
-        {
-            return GetBounds().IntersectsWith(rectangle);
-        }
+        public abstract bool IsIntersectsWith(Rect rectangle);
 
         /// <summary>
-        /// Bounds in the shape's own coordinates; here those of what the shape has drawn.
+        /// Bounds in the shape's own coordinates.
         /// </summary>
-        protected virtual Rect GetBounds()
-        {
-            return ContentBounds;
-        }
+        protected abstract Rect GetBounds();
 
-        public virtual int GetHandleCountNeeded()
-        {
-            return HandleCount;
-        }
+        public abstract int GetHandleCountNeeded();
 
         /// <summary>
         /// Turns the shape while the rotation handle is dragged: the angle between StartVector and

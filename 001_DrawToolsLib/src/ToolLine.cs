@@ -10,9 +10,12 @@ namespace DrawToolsLib
     public class ToolLine : ToolRectangleBase
     {
         /// <summary>
-        /// Handle of GraphicsLine at the end of the line.
+        /// Handle of GraphicsLine at the end of the line: it follows the pointer while dragging.
         /// </summary>
-        private const int EndHandle = 2;
+        protected override int ResizeHandle
+        {
+            get { return 2; }
+        }
 
         public ToolLine()
         {
@@ -39,30 +42,6 @@ namespace DrawToolsLib
                 drawingCanvas.ObjectColor, drawingCanvas.ActualScale,
                 rotateAngle, aspectRation, keepAspectRation, stretch, (uint)drawingCanvas.Count,
                 width, height, true));
-        }
-
-        /// <summary>
-        /// While the left button is down and the canvas holds the mouse, the end of the new line
-        /// follows the pointer.
-        /// </summary>
-        public override void OnMouseMove(DrawingCanvas drawingCanvas, MouseEventArgs e)
-        {
-            drawingCanvas.Cursor = ToolCursor;
-
-            if (e.LeftButton != MouseButtonState.Pressed)
-            {
-                return;
-            }
-
-            if (!drawingCanvas.IsMouseCaptured)
-            {
-                return;
-            }
-
-            if (drawingCanvas.Count > 0)
-            {
-                drawingCanvas[drawingCanvas.Count - 1].MoveHandleTo(e.GetPosition(drawingCanvas), EndHandle);
-            }
         }
     }
 }

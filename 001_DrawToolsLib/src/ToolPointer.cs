@@ -80,16 +80,7 @@ namespace DrawToolsLib
             // Test for the body of a shape
             if (selectMode == SelectionMode.None)
             {
-                GraphicsBase movedObject = null;
-                for (int i = drawingCanvas.Count - 1; i >= 0; i--)
-                {
-                    GraphicsBase shape = drawingCanvas[i];
-                    if (shape.IsVisible && shape.MakeHitTest(point) == 0)
-                    {
-                        movedObject = shape;
-                        break;
-                    }
-                }
+                GraphicsBase movedObject = ShapeAt(drawingCanvas, point);
 
                 if (movedObject != null)
                 {
@@ -266,15 +257,23 @@ namespace DrawToolsLib
                 }
             }
 
+            return ShapeAt(drawingCanvas, point) != null ? Cursors.SizeAll : HelperFunctions.DefaultCursor;
+        }
+
+        /// <summary>
+        /// The topmost visible shape whose body is under the point, or null.
+        /// </summary>
+        private static GraphicsBase ShapeAt(DrawingCanvas drawingCanvas, Point point)
+        {
             for (int i = drawingCanvas.Count - 1; i >= 0; i--)
             {
-                if (drawingCanvas[i].IsVisible && drawingCanvas[i].MakeHitTest(point) == 0)
+                GraphicsBase shape = drawingCanvas[i];
+                if (shape.IsVisible && shape.MakeHitTest(point) == 0)
                 {
-                    return Cursors.SizeAll;
+                    return shape;
                 }
             }
-
-            return HelperFunctions.DefaultCursor;
+            return null;
         }
     }
 }

@@ -20,7 +20,6 @@ namespace DrawToolsLib
         {
             Point point = e.GetPosition(drawingCanvas);
 
-            uint id = 0; // Not used
             int cornerRadius = 0;
             int penType = 1;
             bool isFilled = false;

@@ -10,9 +10,13 @@ namespace DrawToolsLib
     public abstract class ToolRectangleBase : ToolObject
     {
         /// <summary>
-        /// Handle of the new shape that follows the pointer: the bottom right corner.
+        /// Handle of the new shape that follows the pointer: the bottom right corner, unless a
+        /// tool gives another.
         /// </summary>
-        private const int ResizeHandle = 5;
+        protected virtual int ResizeHandle
+        {
+            get { return 5; }
+        }
 
         /// <summary>
         /// While the left button is down and the canvas holds the mouse, the last shape on the
