@@ -115,9 +115,8 @@ namespace PelneTia.Models
 
                 if (actualFrame != null)
                 {
-                    // The new active frame is hooked again (once), as the frame left before was
-                    // unhooked above.
-                    UnHookFrameChanges(actualFrame);
+                    // The new active frame is hooked again, as the frame left before was unhooked
+                    // above.
                     HookFrameChanges(actualFrame);
                     actualFrame.CreateImage();
                     ActualBitLayer = actualFrame.BitLayer;
@@ -502,8 +501,12 @@ namespace PelneTia.Models
                 frame.Editor = this;
             }
         }
+        /// <summary>
+        /// Hooks a frame once, however often it is called.
+        /// </summary>
         private void HookFrameChanges(PictureFrame frame)
         {
+            frame.PropertyChanged -= PicturePropertyChanged;
             frame.PropertyChanged += PicturePropertyChanged;
             frame.HookChanges();
         }
