@@ -147,12 +147,6 @@ namespace PelneTia
                 PictureFrame newFrame = new PictureFrame(true);
                 newFrame.Editor = Project.Editor;
 
-                // The frame takes its own hash code whenever changeHashCode reports true.
-                if (newFrame.changeHashCode(newFrame))
-                {
-                    newFrame.PictureHashCode = newFrame.GetHashCode();
-                }
-
                 Project.AddFrameAtIndex(newFrame, newIndex);
                 SelectFrameAtIndex(newIndex);
             }

@@ -161,7 +161,7 @@ namespace PelneTia.Models
 		public void DeleteSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
 			oldData = new byte[Project.SECTOR_SIZE * sectors];
-			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
+			Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		/// <summary>

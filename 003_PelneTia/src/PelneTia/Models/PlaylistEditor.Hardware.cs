@@ -55,11 +55,6 @@ namespace PelneTia.Models
                     // Shown as after Open: the first clip read is the one in the clip editor.
                     this.ActualClip = clips[0];
                     this.ActualListOfFrames = clips[0].ListOfFrames;
-                    this.recalcTotalTime();
-                    if (this.PictureListView != null)
-                    {
-                        this.PictureListView.AllowDrop = true;
-                    }
                     MessageManager.Instance.SetMessage(Strings.hardwareFinished);
                 }
             }

@@ -294,11 +294,6 @@ namespace PelneTia.Models
                     PictureFrame frame = editor.Frames[firstFrame + frameNames.IndexOf(clipFrame.Name)];
                     PictureFrame pictureFrame = new PictureFrame(frame, false);
                     frame.PictureFrameCopies.Add(pictureFrame);
-                    pictureFrame.Canvas.CanvasThumbnailImage = frame.Canvas.CanvasThumbnailImage;
-                    pictureFrame.SetPreviewFrame(frame.PreviewFrame);
-                    pictureFrame.PictureHashCode = frame.PictureHashCode;
-                    pictureFrame.Canvas = frame.Canvas;
-                    pictureFrame.Id = frame.Id;
                     listOfFrames.Add(pictureFrame);
                 }
                 clip.ListOfFrames = listOfFrames;

@@ -420,8 +420,9 @@ namespace PelneTia.Models
         {
             if (this.Editor != null && this.Editor.Frames != null)
             {
-                bool previewCreated = false;
-                if (this.Editor.ActualFrame != null)
+                // With no active frame there is no preview to wait for.
+                bool previewCreated = this.Editor.ActualFrame == null;
+                if (!previewCreated)
                 {
                     if (this.Editor != null && this.Editor.DrawingCanvas != null)
                     {
@@ -441,10 +442,6 @@ namespace PelneTia.Models
                     {
                         previewCreated = true;
                     }
-                }
-                else
-                {
-                    previewCreated = true;
                 }
 
                 // Pumping the dispatcher on each pass keeps the UI responsive and lets queued

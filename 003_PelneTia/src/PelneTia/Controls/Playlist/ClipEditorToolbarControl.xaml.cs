@@ -10,17 +10,9 @@ namespace PelneTia.Controls.Playlist
     /// </summary>
     public partial class ClipEditorToolbarControl : UserControl
     {
-        private Project project;
-
         private ListView pictureListView;
 
-        private PlaylistEditorControl playlistEditorControl;
-
-        public Project Project
-        {
-            get { return project; }
-            set { project = value; }
-        }
+        public Project Project { get; set; }
 
         /// <summary>
         /// The clip editor's frame list; the buttons act on it.
@@ -37,11 +29,7 @@ namespace PelneTia.Controls.Playlist
             }
         }
 
-        public PlaylistEditorControl PlaylistEditorControl
-        {
-            get { return playlistEditorControl; }
-            set { playlistEditorControl = value; }
-        }
+        public PlaylistEditorControl PlaylistEditorControl { get; set; }
 
         public ClipEditorToolbarControl()
         {
