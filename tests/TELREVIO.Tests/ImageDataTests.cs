@@ -46,6 +46,32 @@ namespace TELREVIO.Tests
         }
 
         [Fact]
+        public void NarrowNegativeAndUnbufferedImagesRotateAndSurviveSaveLoad()
+        {
+            var image = new ImageData(256, 64, ImageDataFormat.Format1bpp);
+            image.Negative();
+            Assert.False(image.IsEmpty);
+            image.BeginUpdate();
+            image[0, 0] = Color.White;
+            image.EndUpdate();
+            image.Rotate(90);
+            Assert.Equal(White, image[64, 0].ToArgb());
+            Assert.Equal(Black, image[0, 0].ToArgb());
+
+            var plain = new ImageData(512, 64, ImageDataFormat.Format1bpp);
+            plain[1, 1] = Color.Black;
+            foreach (var original in new[] { image, plain })
+            {
+                var stream = new MemoryStream();
+                original.Save(stream);
+                stream.Position = 0;
+                var copy = new ImageData(original.Size.Width, 64, ImageDataFormat.Format1bpp);
+                copy.Load(stream);
+                Assert.Equal(original.GetExportData(0, false), copy.GetExportData(0, false));
+            }
+        }
+
+        [Fact]
         public void WrongSizesAreRefused()
         {
             Assert.Throws<ArgumentException>(() => new ImageData(100, 64, ImageDataFormat.Format1bpp));

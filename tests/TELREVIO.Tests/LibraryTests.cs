@@ -28,11 +28,12 @@ namespace TELREVIO.Tests
         [Fact]
         public void ArgumentsAreParsed()
         {
-            var args = new Arguments(new[] { "-name", "first", "--name", "second", "/flag", "--path=C:\\x", "-quoted:'a b'" });
+            var args = new Arguments(new[] { "-name", "first", "--name", "second", "/flag", "--path=C:\\x", "-quoted:'a b'", "size=9" });
             Assert.Equal("first", args["name"]);
             Assert.Equal("true", args["flag"]);
             Assert.Equal("C:\\x", args["path"]);
             Assert.Equal("a b", args["quoted"]);
+            Assert.Equal("9", args["size"]);
             Assert.Null(args["missing"]);
         }
 

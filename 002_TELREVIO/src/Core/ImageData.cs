@@ -144,10 +144,7 @@ namespace TELREVIO.Core
         {
             byte[] tempBuffer = new byte[0x2000];
             MemoryStream ms = new MemoryStream(tempBuffer);
-            if (thumbnail != null)
-            {
-                this.thumbnail.Save(ms, ImageFormat.Png);
-            }
+            this.Thumbnail.Save(ms, ImageFormat.Png);
             short imageLength = (short)ms.Position;
             byte[] header = new byte[32];
             MemoryStream headerStream = new MemoryStream(header);
@@ -248,6 +245,7 @@ namespace TELREVIO.Core
                     rawRotate.RotateAt(90, cp);
 
                     g.Transform = rawRotate;
+                    rawRotate.Dispose();
 
                     Rectangle round = Extensions.Round(r);
 
@@ -346,7 +344,7 @@ namespace TELREVIO.Core
         public void Rotate(float angle)
         {
             // Turns the angle into whole sectors; e.g. 90° on width 512 gives 128. The count must
-            // stay inside (-512, 512) or RotateBytes throws.
+            // stay inside (-width, width) or RotateBytes throws.
             int lineCount = (int)Math.Floor(angle / 360.0f * this.Size.Width);
             this.data = RotateBytes(this.data, this.heightBytes, lineCount);
             this.UpdateThumbnail();
@@ -373,8 +371,7 @@ namespace TELREVIO.Core
 
         /// <summary>
         /// Shifts lines cyclically by lineCount; a positive count moves data towards higher
-        /// offsets. The copy sizes are fixed at 512 lines of 8 bytes, so the input must be exactly
-        /// 4096 bytes.
+        /// offsets; e.g. 512 lines of 8 bytes for an image 512 sectors wide.
         /// </summary>
         public static byte[] RotateBytes(byte[] input, int lineWidth, int lineCount)
         {
@@ -390,13 +387,13 @@ namespace TELREVIO.Core
             }
             if (lineCount >= 0)
             {
-                Array.Copy(input, 0, output, lineCount * 8, (512 - lineCount) * 8);
-                Array.Copy(input, (512 - lineCount) * 8, output, 0, lineCount * 8);
+                Array.Copy(input, 0, output, lineCount * lineWidth, (lineNumber - lineCount) * lineWidth);
+                Array.Copy(input, (lineNumber - lineCount) * lineWidth, output, 0, lineCount * lineWidth);
             }
             else
             {
-                Array.Copy(input, 0, output, (512 + lineCount) * 8, (-lineCount) * 8);
-                Array.Copy(input, (-lineCount) * 8, output, 0, (512 + lineCount) * 8);
+                Array.Copy(input, 0, output, (lineNumber + lineCount) * lineWidth, (-lineCount) * lineWidth);
+                Array.Copy(input, (-lineCount) * lineWidth, output, 0, (lineNumber + lineCount) * lineWidth);
             }
             return output;
         }
@@ -449,14 +446,15 @@ namespace TELREVIO.Core
                 case ImageDataFormat.Format1bpp:
                     for (int i = 0; i < this.data.Length; i++)
                     {
-                        // Inverting every bit swaps black and white without changing the empty
-                        // flag.
+                        // Inverting every bit swaps black and white; an empty image turns black,
+                        // so it is no longer empty.
                         this.data[i] = (byte)~(this.data[i]);
                     }
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
+            this.isEmpty = false;
             this.UpdateThumbnail();
         }
     }

@@ -30,6 +30,8 @@ namespace TELREVIO.Utils
             foreach (string Txt in Args)
             {
                 Parts = Spliter.Split(Txt, 3);
+                // A bare name=value or name:value gives the same parts as -name=value.
+                if (Parts.Length == 2 && Parts[0].Length > 0) Parts = new string[] { "", Parts[0], Parts[1] };
                 switch (Parts.Length)
                 {
                     // A bare token is the value for the pending name, if there is one; otherwise
