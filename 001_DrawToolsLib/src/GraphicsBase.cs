@@ -41,8 +41,7 @@ namespace DrawToolsLib
 
         protected static int offset = 1;
         /// <summary>
-        /// Half of HandleSize, so at scale 1 the tracker ellipse fills the 12-unit handle
-        /// rectangle.
+        /// Half of HandleSize: the radius of a handle at scale 1.
         /// </summary>
         protected static double renderRadius = 6.0;
         protected static LinearGradientBrush handleBrush = new LinearGradientBrush(Color.FromArgb(230, 245, 113, 113), Color.FromArgb(230, 245, 233, 233), new Point(0.5, 0), new Point(0.5, 1));
@@ -286,14 +285,15 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// Centers the ellipse renderRadius from the rectangle's top-left corner.
+        /// Draws the ellipse that fills the handle rectangle, centred in it, so it matches the
+        /// hit area at any scale.
         /// </summary>
         private static void DrawTrackerEllipse(DrawingContext drawingContext, Rect rect)
         {
             Point center = new Point(rect.X, rect.Y);
-            center.X += GraphicsBase.renderRadius;
-            center.Y += GraphicsBase.renderRadius;
-            drawingContext.DrawEllipse(handleBrush, handlePen, center, GraphicsBase.renderRadius, GraphicsBase.renderRadius);
+            center.X += rect.Width / 2;
+            center.Y += rect.Height / 2;
+            drawingContext.DrawEllipse(handleBrush, handlePen, center, rect.Width / 2, rect.Height / 2);
         }
 
         /// <summary>

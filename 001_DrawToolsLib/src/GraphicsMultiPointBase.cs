@@ -300,7 +300,7 @@ namespace DrawToolsLib
 
                 DrawRotationRectangle(drawingContext, rLT, rRT, rLB, rRB);
                 drawingContext.DrawLine(rotationPen, RotationLinePoint, RotationCirclePoint);
-                drawingContext.DrawEllipse(rotationBrush, rotationPen, RotationCirclePoint, renderRadius, renderRadius);
+                drawingContext.DrawEllipse(rotationBrush, rotationPen, RotationCirclePoint, renderRadius / graphicsActualScale, renderRadius / graphicsActualScale);
             }
         }
         //-------------------------------------------------------------------

@@ -228,7 +228,7 @@ namespace DrawToolsLib
             width = (uint)defaultSize;
             height = (uint)(((double)defaultSize) / aspectRation);
             rectangleRight = defaultSize;
-            rectangleBottom = defaultSize / aspectRation;
+            rectangleBottom = rectangleTop + defaultSize / aspectRation;
             Console.WriteLine(aspectRation);
         }
     }

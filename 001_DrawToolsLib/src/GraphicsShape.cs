@@ -250,7 +250,7 @@ namespace DrawToolsLib
                 RotationCirclePoint = new Point(RotationLinePoint.X, bounds.Top - RotationHandleDistance - lineSize);
 
                 drawingContext.DrawLine(rotationPen, RotationLinePoint, RotationCirclePoint);
-                drawingContext.DrawEllipse(rotationBrush, rotationPen, RotationCirclePoint, renderRadius, renderRadius);
+                drawingContext.DrawEllipse(rotationBrush, rotationPen, RotationCirclePoint, size / 2, size / 2);
             }
         }
 

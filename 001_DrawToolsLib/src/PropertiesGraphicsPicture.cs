@@ -182,9 +182,11 @@ namespace DrawToolsLib
             picture.TranslateTransform.X = this.OffsetX;
             picture.TranslateTransform.Y = this.OffsetY;
             picture.ImageReference = imageReference;
-            // Rebuilt from TempData so the result owns its bitmap. image must not be null here,
-            // and XML deserialization does not set it because Image is ignored.
-            picture.Image = new WriteableBitmapLite(image.TempData,false);
+            // Rebuilt from TempData so the result owns its bitmap. XML deserialization does not
+            // set image, because Image is ignored; then, as above, the Image getter supplies an
+            // empty bitmap.
+            if (image != null)
+                picture.Image = new WriteableBitmapLite(image.TempData,false);
             picture.Image.CreateImage();
             picture.Name = name;
             if (ID != 0)

@@ -181,13 +181,13 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Rebuilds the bitmap from the stored bytes, for example after binary deserialization. If
-        /// no bytes are stored the result is an empty BitmapImage rather than null.
+        /// no bytes are stored there is no bitmap, as when LargeImageSerialized is set to null.
         /// </summary>
         internal void DeserializeImage()
         {
             try
             {
-                BitmapImage = Deserialize(largeImageSerialized);
+                BitmapImage = largeImageSerialized == null ? null : Deserialize(largeImageSerialized);
             }
             catch (Exception ex)
             {
