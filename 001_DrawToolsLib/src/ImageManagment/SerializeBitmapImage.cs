@@ -98,8 +98,8 @@ namespace DrawToolsLib.ImageManagment
                 BitmapEncoder encoder = new BmpBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmapImage));
                 encoder.Save(stream);
-                Bitmap bitmap = new Bitmap(stream);
-                return new Bitmap(bitmap);
+                using (Bitmap bitmap = new Bitmap(stream))
+                    return new Bitmap(bitmap);
             }
         }
 
@@ -125,7 +125,8 @@ namespace DrawToolsLib.ImageManagment
                 graphics.Clear(System.Drawing.Color.Transparent);
                 System.Drawing.Drawing2D.GraphicsContainer gContainer = graphics.BeginContainer();
                 Rectangle destRect = new Rectangle(0, 0, width, height);
-                graphics.DrawImage(BitmapImage2Bitmap(bitmapImage), destRect);
+                using (Bitmap source = BitmapImage2Bitmap(bitmapImage))
+                    graphics.DrawImage(source, destRect);
                 graphics.EndContainer(gContainer);
             }
             long num3 = DateTime.Now.Ticks / 0x2710L;
@@ -135,7 +136,8 @@ namespace DrawToolsLib.ImageManagment
             // Sampling has to happen before Transform, because getColorForFill reads colorData2
             // while each segment is drawn.
             setColorDataFromBitmap(bitmap);
-            WriteableBitmap writeableBitmap = this.Transform(bitmapImage, new Rectangle(0, 0, (int)bitmapImage.Width, (int)bitmapImage.Height), settings, bitmap);
+            WriteableBitmap writeableBitmap = this.Transform(bitmapImage, new Rectangle(0, 0, width, height), settings, bitmap);
+            bitmap.Dispose();
             BitmapEncoder encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(writeableBitmap));
             MemoryStream stream2 = new MemoryStream();
@@ -542,9 +544,9 @@ namespace DrawToolsLib.ImageManagment
 
         private byte getValueFromColor(int color)
         {
-            // Only a fully saturated channel (255) turns its LED on. Colours are thresholded to
-            // 0/255 before they get here.
-            return (byte)((color == 0xff) ? 1 : 0);
+            // A channel above the midpoint turns its LED on, as in get3BitColor, so the 16-bit
+            // colours, whose channels top out at 248, light too.
+            return (byte)((color > 0x7f) ? 1 : 0);
         }
 
         private byte[] convertRawDataToBinary(ProjectSettings projectSettings, Color[] segmentData, bool reverse)
@@ -552,9 +554,7 @@ namespace DrawToolsLib.ImageManagment
             switch (projectSettings.ImageFormat)
             {
                 case ImageDataFormat.DISPLAY_8_BIT:
-                    // DISPLAY_8_BIT produces null, and Concat on null throws when the raw streams
-                    // are built.
-                    return null;
+                    return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
 
                 case ImageDataFormat.IMAGE_24_BIT:
                     return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
@@ -607,7 +607,7 @@ namespace DrawToolsLib.ImageManagment
                 }else{
                     // Colour is the majority of sampled pixels in the quad, then reduced to the
                     // device depth. lastColor is used only if the quad covers no pixel centre.
-                    fillColor = this.getColorForFill(point, point2, point3, point4, lastColor);
+                    fillColor = this.getColorForFill(point, point2, point4, point3, lastColor);
                     fillColor = this.transformColor(fillColor, projectSettings);
                 }
                 rawDataFirst[rawDataIndex, i-1] = fillColor;
@@ -631,8 +631,8 @@ namespace DrawToolsLib.ImageManagment
         private Color transformColor(Color fillColor, ProjectSettings projectSettings) {
             switch (projectSettings.ImageFormat) {
                 case ImageDataFormat.DISPLAY_8_BIT:
-                    // The 1-bit mapping serves DISPLAY_8_BIT. IMAGE_01/03 pass colours through
-                    // unchanged, so their channels turn a bit on only if they are exactly 255.
+                    // The 1-bit mapping serves DISPLAY_8_BIT. IMAGE_01/03 are thresholded per
+                    // channel like IMAGE_24_BIT.
                     return this.get1BitColor(fillColor);
                 case ImageDataFormat.IMAGE_24_BIT:
                     return this.get3BitColor(fillColor);
@@ -641,10 +641,10 @@ namespace DrawToolsLib.ImageManagment
                     return this.get16BitColor(fillColor);
 
                 case ImageDataFormat.IMAGE_01_BIT:
-                    return fillColor;
+                    return this.get3BitColor(fillColor);
 
                 case ImageDataFormat.IMAGE_03_BIT:
-                    return fillColor;
+                    return this.get3BitColor(fillColor);
             }
             return fillColor;
         }
@@ -769,22 +769,27 @@ namespace DrawToolsLib.ImageManagment
             if (path != null)
             {
                 // The layout transform is removed so the export keeps its unscaled size, and it is
-                // put back afterwards. If an exception is thrown before that, the transform stays
-                // cleared.
+                // put back afterwards, also when the export throws.
                 Transform layoutTransform = surface.LayoutTransform;
                 surface.LayoutTransform = null;
-                System.Windows.Size size = new System.Windows.Size(surface.Width, surface.Height);
-                surface.Measure(size);
-                surface.Arrange(new Rect(size));
-                RenderTargetBitmap bmp = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96.0, 96.0, PixelFormats.Pbgra32);
-                bmp.Render(surface);
-                using (FileStream stream = new FileStream(path.LocalPath, FileMode.Create))
+                try
                 {
-                    PngBitmapEncoder encoder = new PngBitmapEncoder();
-                    encoder.Frames.Add(BitmapFrame.Create(bmp));
-                    encoder.Save(stream);
+                    System.Windows.Size size = new System.Windows.Size(surface.Width, surface.Height);
+                    surface.Measure(size);
+                    surface.Arrange(new Rect(size));
+                    RenderTargetBitmap bmp = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96.0, 96.0, PixelFormats.Pbgra32);
+                    bmp.Render(surface);
+                    using (FileStream stream = new FileStream(path.LocalPath, FileMode.Create))
+                    {
+                        PngBitmapEncoder encoder = new PngBitmapEncoder();
+                        encoder.Frames.Add(BitmapFrame.Create(bmp));
+                        encoder.Save(stream);
+                    }
                 }
-                surface.LayoutTransform = layoutTransform;
+                finally
+                {
+                    surface.LayoutTransform = layoutTransform;
+                }
             }
         }
 

@@ -486,16 +486,15 @@ namespace DrawToolsLib.ImageManagment
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapImage));
                 enc.Save(outStream);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream);
-
-                return new System.Drawing.Bitmap(bitmap);
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream))
+                    return new System.Drawing.Bitmap(bitmap);
             }
         }
 
         /// <summary>
         /// Resamples the rendered picture to 512×512, maps it onto rings, and stores the ring image
         /// as PNG in tempData. The rings draw on a 256 radius whatever the source size, so
-        /// Transform is handed the source rectangle only for centring the hub.
+        /// Transform is handed the 512×512 rectangle for the hub too.
         /// </summary>
         public void TransformShape(BitmapImage bitmapImage, ProjectSettings settings)
         {
@@ -517,7 +516,8 @@ namespace DrawToolsLib.ImageManagment
 
                 var container = graphics.BeginContainer();
                 var rect = new System.Drawing.Rectangle(0, 0, width, height);
-                graphics.DrawImage(BitmapImage2Bitmap(bitmapImage), rect);
+                using (var source = BitmapImage2Bitmap(bitmapImage))
+                    graphics.DrawImage(source, rect);
                 graphics.EndContainer(container);
             }
             finally { graphics?.Dispose(); }
@@ -527,7 +527,8 @@ namespace DrawToolsLib.ImageManagment
             setColorDataFromBitmap(drawingBitmap, colorData2);
 
             // Transform also rewrites rawData and rawDataReversed from the sampled colours.
-            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, (int)bitmapImage.Width, (int)bitmapImage.Height), settings, drawingBitmap, colorData2);
+            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, width, height), settings, drawingBitmap, colorData2);
+            drawingBitmap.Dispose();
 
             BitmapEncoder transformedEncoder = new PngBitmapEncoder();
             transformedEncoder.Frames.Add(BitmapFrame.Create(tempResult));
@@ -765,8 +766,7 @@ namespace DrawToolsLib.ImageManagment
             rawData = null;
 
             // Concat rebuilds the array for each segment, so the cost grows with Columns squared.
-            // The result length is Columns × BytesPerSegment. For ImageFormat1Bit,
-            // convertRawDataToBinary returns null, which Concat rejects.
+            // The result length is Columns × BytesPerSegment.
             this.rawData = new byte[0];
             this.rawDataReversed = new byte[0];
             for (int startX = 0; startX < projectSettings.Columns; startX++)
@@ -919,12 +919,12 @@ namespace DrawToolsLib.ImageManagment
         }
 
         /// <summary>
-        /// Only a full 255 channel counts as lit. This holds because transformColor has already
-        /// snapped the 3-bit formats to 0 or 255.
+        /// A channel above 127 counts as lit, as in get3BitColor, so the 16-bit colours, whose
+        /// channels top out at 248, light too.
         /// </summary>
         private byte getValueFromColor(int color)
         {
-            return (byte)(color == 255 ? 1 : 0);
+            return (byte)(color > 127 ? 1 : 0);
         }
 
         private byte[] convertRawDataToBinary(ProjectSettings projectSettings, Color[] segmentData, bool reverse)
@@ -932,7 +932,7 @@ namespace DrawToolsLib.ImageManagment
             switch (projectSettings.ImageFormat)
             {
                 case ImageDataFormat.ImageFormat1Bit:
-                    return null;
+                    return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
                 case ImageDataFormat.ImageFormat3Bit2:
                     return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
                 case ImageDataFormat.ImageFormat3Bit:
@@ -995,7 +995,7 @@ namespace DrawToolsLib.ImageManagment
                 {
                     // The majority colour inside the quad is found first, then reduced to the
                     // device format, so the stored raw colour is already quantised.
-                    fillColor = getColorForFill(colorData2, point1, point2, point3, point4, lastColor);
+                    fillColor = getColorForFill(colorData2, point1, point2, point4, point3, lastColor);
                     fillColor = transformColor(fillColor, projectSettings);
                 }
 
@@ -1037,9 +1037,9 @@ namespace DrawToolsLib.ImageManagment
                 case ImageDataFormat.ImageFormatGrey4bit:
                     return get16BitColor(fillColor);
                 case ImageDataFormat.ImageFormat2Bit: // 2 bit
-                    return fillColor;
+                    return get3BitColor(fillColor);
                 case ImageDataFormat.ImageFormat3Bit: // 3 bit
-                    return fillColor;
+                    return get3BitColor(fillColor);
                 default:
                     return fillColor;
             }
@@ -1093,9 +1093,9 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Returns the most frequent sampled colour among pixels whose centres lie inside the quad.
-        /// It falls back to lastColor when none do, which happens for thin inner rings. The vertex
-        /// order here is 1, 2, 3, 4 rather than the drawing order, so isInPoly sees a self-crossing
-        /// outline. That outline counts a different set of pixels than the drawn quad covers.
+        /// It falls back to lastColor when none do, which happens for thin inner rings. The caller
+        /// passes the vertices in the drawing order 1, 2, 4, 3, so the pixels counted are those of
+        /// the drawn quad.
         /// </summary>
         private Color getColorForFill(MyColor[,] colorData2, Point point1, Point point2, Point point3, Point point4, Color lastColor)
         {
