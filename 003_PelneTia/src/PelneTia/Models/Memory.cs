@@ -161,7 +161,7 @@ namespace PelneTia.Models
 		public void DeleteSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
 			oldData = new byte[Project.SECTOR_SIZE * sectors];
-			Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
+			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		/// <summary>
@@ -450,7 +450,9 @@ namespace PelneTia.Models
 			PatTable.header.PatPatSize = BitConverter.GetBytes(realPicCount);
 			// Offset 7 is where the picture-count field sits: version (1 byte) + CRC (4) + picture
 			// size (2). It is patched in here after the loop has counted the real pictures.
-			Array.Copy(PatTable.header.PatPatSize, 0, pat, 7, PatTable.header.PatPatSize.Length);
+			// Only the field's two bytes are copied; the rest of the int would run into the
+			// write time.
+			Array.Copy(PatTable.header.PatPatSize, 0, pat, 7, PAT_PAT_SIZE);
 
 			// The CRC covers only the bytes after the 64-byte header, so the header fields patched
 			// here do not change it. It is stored at offset 1, right after the version byte.
