@@ -586,7 +586,9 @@ namespace PelneTia
 				MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show(string.Format(TELREVIO.Core.Strings.msgConfirmSaveOnClose, this.Project.Name), TELREVIO.Core.Strings.confirmation, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 				if (messageBoxResult == MessageBoxResult.Yes)
 				{
-					if (!string.IsNullOrEmpty(this.Project.FullPath))
+					// As in SaveFile, a project from a newer version is not written back over its
+					// source file; it goes to the save dialog, and is saved as SaveAsFile does.
+					if (!string.IsNullOrEmpty(this.Project.FullPath) && !this.Project.IsLoadFromNewerVersion)
 					{
 						this.Project.Save(this.Project.FullPath);
 					}
@@ -595,6 +597,8 @@ namespace PelneTia
 						bool? flag = this.saveFileDialog.ShowDialog();
 						if (flag.GetValueOrDefault() && flag.HasValue)
 						{
+							this.Project.Reload();
+							ImageManager.Instance.ChangeProjectFilePath(this.saveFileDialog.FileName);
 							this.Project.Save(this.saveFileDialog.FileName);
 						}
 						else

@@ -152,7 +152,8 @@ namespace PelneTia.Controls.Playlist
                         Project.PlaylistEditor.Clip.Insert(newIndex, clip);
                     }
                 }
-                PlayListView.SelectedIndex = index-selected.Count;
+                // The selection set below then falls on the block's new first place.
+                index -= selected.Count - 1;
             }
 
             // With no selection, index becomes 0 so the next step sets -1, which is then turned
