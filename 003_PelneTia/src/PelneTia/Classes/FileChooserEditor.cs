@@ -65,7 +65,9 @@ namespace PelneTia.Classes
             // Cancelling the dialog leaves the value unchanged.
             if (ofd.ShowDialog() == true)
             {
-                tb.Text = ofd.FileName;
+                // SetCurrentValue keeps the binding; a local value would replace a one-way binding
+                // (read-only property), leaving none to update below.
+                tb.SetCurrentValue(TextBox.TextProperty, ofd.FileName);
                 // Setting Text does not push to the source until focus is lost, so the update is
                 // forced here.
                 var exp = tb.GetBindingExpression(TextBox.TextProperty);

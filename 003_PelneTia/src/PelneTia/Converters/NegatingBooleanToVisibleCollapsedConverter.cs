@@ -26,7 +26,7 @@ namespace PelneTia.Converters
                        object parameter, System.Globalization.CultureInfo culture)
         {
             return (value is Visibility &&
-                    (Visibility)value == Visibility.Visible);
+                    (Visibility)value != Visibility.Visible);
         }
 
         #endregion

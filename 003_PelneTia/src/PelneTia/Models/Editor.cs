@@ -254,7 +254,8 @@ namespace PelneTia.Models
                 case ToolType.LineCircle:
                 case ToolType.CenterCircle:
                     IsBitmapToolUsing = false;
-                    ActualFrame.IsActiveBitLayer = false;
+                    if (ActualFrame != null)
+                        ActualFrame.IsActiveBitLayer = false;
                     DrawingCanvas.InterupWork();
                     DrawingCanvas.RefreshCanvas();
                     break;

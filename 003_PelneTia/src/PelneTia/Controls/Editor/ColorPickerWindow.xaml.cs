@@ -67,6 +67,8 @@ namespace PelneTia.Controls.Editor
 
                 // Formats as #AARRGGBB; opaque red (A=255, R=255, G=0, B=0) gives "#FFFF0000".
                 ActualColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", actCol.A, actCol.R, actCol.G, actCol.B);
+                // Cancel and close revert to the canvas colour, not the constructor's black.
+                OldColor = ActualColor;
             }
         }
 
@@ -87,7 +89,8 @@ namespace PelneTia.Controls.Editor
                 // OldColor takes the saved colour first, so a later Cancel or close reverts to it.
                 OldColor = ActualColor;
                 Color c = (Color)ColorConverter.ConvertFromString(ActualColor);
-                Project.Editor.DrawingCanvas.DefaultColor = c;
+                if (Project.Editor.DrawingCanvas != null)
+                    Project.Editor.DrawingCanvas.DefaultColor = c;
                 Hide();
             }
         }

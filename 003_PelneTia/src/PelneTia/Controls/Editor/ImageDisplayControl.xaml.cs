@@ -139,6 +139,9 @@ namespace PelneTia.Controls.Editor
         /// <param name="e"></param>
         private void FrameCanvasChange(object sender, EventArgs e)
         {
+            // The frames shown before stop reporting to this control.
+            foreach (PictureFrame frame in Project.Editor.Frames)
+                frame.PropertyChanged -= handler;
             if (Project.Editor.ActualFrame != null)
             {
                 // Salta un cambio de frame, eliminamos y creamos el evento para no duplicarlo al poner solo add
@@ -146,8 +149,6 @@ namespace PelneTia.Controls.Editor
                 Project.Editor.ActualFrame.PropertyChanged += handler;
             }
 
-            // This method does not detach the handler from the previous frame, so that frame keeps
-            // notifying until it becomes current again.
             FrameCanvasChange();
         }
 
