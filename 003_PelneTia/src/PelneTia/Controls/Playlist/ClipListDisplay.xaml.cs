@@ -220,8 +220,8 @@ namespace PelneTia.Controls.Playlist {
         }
 
         /// <summary>
-        /// Export reads the selection from PictureListView, not from the clip list, and warns when
-        /// it is empty.
+        /// Export reads the selection from PictureListView, which ClipListControl points at the clip
+        /// list, and warns when it is empty.
         /// </summary>
         private void ExportClip_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e) {
 
