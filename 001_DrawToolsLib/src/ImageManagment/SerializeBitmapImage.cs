@@ -553,9 +553,6 @@ namespace DrawToolsLib.ImageManagment
         {
             switch (projectSettings.ImageFormat)
             {
-                case ImageDataFormat.DISPLAY_8_BIT:
-                    return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
-
                 case ImageDataFormat.IMAGE_24_BIT:
                     return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
 

@@ -931,8 +931,6 @@ namespace DrawToolsLib.ImageManagment
         {
             switch (projectSettings.ImageFormat)
             {
-                case ImageDataFormat.ImageFormat1Bit:
-                    return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
                 case ImageDataFormat.ImageFormat3Bit2:
                     return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
                 case ImageDataFormat.ImageFormat3Bit:
