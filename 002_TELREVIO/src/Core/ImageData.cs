@@ -225,14 +225,14 @@ namespace TELREVIO.Core
             // The hub radius is the rotor-to-full propeller ratio of the half height; the rings of
             // LEDs fill the band between the hub and the rim.
             float fullRad = drawRectangle.Height / 2.0f;
-            float txRad = fullRad * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float hubRad = fullRad * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
             
             PointF cp = new PointF(drawRectangle.Left + drawRectangle.Width / 2, drawRectangle.Top + drawRectangle.Height / 2);
-            float sector = ((drawRectangle.Width / 2.0f - txRad) / projectSettings.Rows);
+            float ringWidth = ((drawRectangle.Width / 2.0f - hubRad) / projectSettings.Rows);
             RectangleF r = new RectangleF(drawRectangle.X, drawRectangle.Y, drawRectangle.Width, drawRectangle.Height);
 
             g.FillEllipse(thumbnail ? Brushes.LightSkyBlue : Brushes.White, r);
-            float restAngel = 360.0f / projectSettings.Columns;
+            float columnAngle = 360.0f / projectSettings.Columns;
             if (!image.IsEmpty)
             {
                 GraphicsContainer cont = g.BeginContainer();
@@ -251,7 +251,7 @@ namespace TELREVIO.Core
 
                     // Reduction equals color method:
                     Color previous = image[0, i];
-                    int reductionLeader = 0;
+                    int runLength = 0;
                     // Runs of equal colour are drawn as one pie slice; e.g. 512 columns of one
                     // colour give a single 360° slice.
                     for (int j = 0; j < projectSettings.Columns; j++)
@@ -260,29 +260,29 @@ namespace TELREVIO.Core
                         if (current != previous)
                         {
                             g.FillPie(previous.GetSolidBrush(),
-                                round, (j-reductionLeader) * restAngel, reductionLeader * restAngel);
+                                round, (j-runLength) * columnAngle, runLength * columnAngle);
                             previous = current;                            
-                            reductionLeader = 1;
+                            runLength = 1;
                         }
                         else
                         {
-                            reductionLeader++;
+                            runLength++;
                         }
                     }
                     
-                    if (reductionLeader > 0)
+                    if (runLength > 0)
                     {
                         g.FillPie(previous.GetSolidBrush(),
-                               round, (projectSettings.Columns-reductionLeader) * restAngel, reductionLeader * restAngel);
+                               round, (projectSettings.Columns-runLength) * columnAngle, runLength * columnAngle);
                     }
                     
-                    r.Inflate(-sector, -sector);
+                    r.Inflate(-ringWidth, -ringWidth);
                 }
                 g.EndContainer(cont);
             }
             else
             {
-                r.Inflate(-projectSettings.Rows * sector, -projectSettings.Rows * sector);
+                r.Inflate(-projectSettings.Rows * ringWidth, -projectSettings.Rows * ringWidth);
             }
             // Covers the centre, which is the hub or the whole inner area of an empty image.
             g.FillEllipse(Brushes.White, r);
