@@ -182,11 +182,11 @@ namespace TELREVIO.Core
                 throw new InvalidDataException();
             }
             this.isEmpty = br.ReadByte() > 0;
-            short imageLenth = br.ReadInt16();
+            short imageLength = br.ReadInt16();
             if (!isEmpty)
             {
                 this.LoadData(s);
-                byte[] imageBuffer = new byte[imageLenth];
+                byte[] imageBuffer = new byte[imageLength];
                 s.Read(imageBuffer, 0, imageBuffer.Length);
                 MemoryStream ms = new MemoryStream(imageBuffer);
                 this.thumbnail = Image.FromStream(ms);
