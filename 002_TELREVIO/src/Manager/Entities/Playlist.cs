@@ -88,7 +88,7 @@ namespace TELREVIO.Manager.Entities
             int pointer = 0;
             for (int i = 0; i < this.Clips.Count; i++)
             {
-                int byteOfCheckSum = pointer;
+                int recordStart = pointer;
                 Clip currClip = Clips[i];
                 // The offset of the next record is the start of this one plus 7 + picture count;
                 // e.g. a 3-picture record at 0 points to 10.
@@ -119,7 +119,7 @@ namespace TELREVIO.Manager.Entities
                     result[pointer++] = ((byte)(currClip.Pictures[j] + 16));
                 }
                 // The checksum covers the record bytes before it.
-                result[pointer++] = Core.RS232Device.GetCheckSum(result, byteOfCheckSum, pointer - byteOfCheckSum);
+                result[pointer++] = Core.RS232Device.GetCheckSum(result, recordStart, pointer - recordStart);
             }
             return result;
         }
@@ -137,22 +137,22 @@ namespace TELREVIO.Manager.Entities
             }
             clips.Clear();
             int pointer = 0;
-            int indicator = 0;
-            List<int> PtrCached = new List<int>();
+            int recordCount = 0;
+            List<int> visitedOffsets = new List<int>();
             do
             {
                 // Stops a next-offset that loops back from running forever.
-                if (PtrCached.Contains(pointer))
+                if (visitedOffsets.Contains(pointer))
                 {
                     throw new InvalidOperationException("Circle in postion");
                 }
-                PtrCached.Add(pointer);
-                indicator++;
-                if (indicator > 1024)
+                visitedOffsets.Add(pointer);
+                recordCount++;
+                if (recordCount > 1024)
                 {
                     throw new InvalidOperationException("Large counter");
                 }
-                int checkSumByte = pointer;
+                int recordStart = pointer;
                 Clip newClip = new Clip();
 
                 byte ptrGotoLow = data[pointer++];
@@ -171,7 +171,7 @@ namespace TELREVIO.Manager.Entities
                 byte checkSum = data[pointer++];
 
                 // The length excludes the checksum byte, which matches the span used when writing.
-                byte countCheckSum = Core.RS232Device.GetCheckSum(data, checkSumByte, pointer - checkSumByte -1);
+                byte countCheckSum = Core.RS232Device.GetCheckSum(data, recordStart, pointer - recordStart -1);
 
                 if (checkSum != countCheckSum)
                 {
