@@ -224,8 +224,7 @@ namespace TELREVIO.Manager.Entities
             get
             {
                 double totalTime = (Delay * (Pictures != null ? Pictures.Count : 0) * Loops);
-                TimeSpan ts = TimeSpan.FromMilliseconds(totalTime);
-                return ts;
+                return TimeSpan.FromMilliseconds(totalTime);
             }
         }
 
@@ -234,11 +233,10 @@ namespace TELREVIO.Manager.Entities
         {
             get
             {
-                string tTString = string.Format("{0:00}:{1:00}.{2:000}",
+                return string.Format("{0:00}:{1:00}.{2:000}",
                    Convert.ToInt32(Math.Floor(TotalTime.TotalMinutes)),
                    TotalTime.Seconds,
                   TotalTime.Milliseconds);
-                return tTString;
             }
         }
 

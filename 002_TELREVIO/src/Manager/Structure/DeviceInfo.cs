@@ -42,7 +42,7 @@ namespace TELREVIO.Manager.Structure
 
             // A raw battery reading of 40000 gives 40000 × 0.0000750223795573125 − 0.24583 ≈ 2.755
             // V.
-            DeviceInfo ans = new DeviceInfo()
+            return new DeviceInfo()
             {
                 FWPlatformID = info[0],
                 CPVersion = System.Text.Encoding.ASCII.GetString(info, 1, 8),
@@ -66,8 +66,6 @@ namespace TELREVIO.Manager.Structure
                 CheckSum = info[71]
 
             };
-
-            return ans;
         }
 
         /// <summary>
