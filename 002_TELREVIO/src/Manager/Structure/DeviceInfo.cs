@@ -122,9 +122,9 @@ namespace TELREVIO.Manager.Structure
         public const byte defConfigVersion = 0x00;
 
         public ushort SyncSegmentOffset;
-        public byte LowBatteryVoltage = 0xB4;
-        public byte ValTXPower = 0x05;
-        public ushort MinRPMForStartDisplay = 0xFFFA;
+        public byte LowBatteryVoltage = defLowBatteryVoltage;
+        public byte ValTXPower = defValTXPower;
+        public ushort MinRPMForStartDisplay = defMinRPMForStartDisplay;
         public byte IdleTimeOut;
         public byte ConfigVersion;
         public ushort ConfigCRC16;
