@@ -56,7 +56,7 @@ namespace TELREVIO.Manager.Structure
                 PictureMemorySizeMB = info[56],
                 NumOfBytesPerSegment = info[57],
                 PictureSizeKB = info[58],
-                BatteryVoltage = (decimal)(BitConverter.ToUInt16(info, 59)) * 0.0000750223795573125m - 0.24583m,
+                BatteryVoltage = BitConverter.ToUInt16(info, 59) * 0.0000750223795573125m - 0.24583m,
                 DongleVoltage = BitConverter.ToInt16(info, 61),
                 SysPicsCRC32 = BitConverter.ToUInt32(info, 63),
                 BAUDCTRLA = info[67],
