@@ -75,8 +75,8 @@ namespace TELREVIO.Manager.Structure
         public string GetFirmwareFile()
         {
             string dateStr = this.FirmwareVersion.Substring(9);
-            DateTime dateStrD = DateTime.ParseExact(dateStr, "yyyyMMddHHmm", System.Globalization.CultureInfo.InvariantCulture);
-            return string.Format("{0}b{1}", this.FirmwareVersion.Substring(0, 8) , dateStrD.ToString("yyyyMMddHHmm"));
+            DateTime date = DateTime.ParseExact(dateStr, "yyyyMMddHHmm", System.Globalization.CultureInfo.InvariantCulture);
+            return string.Format("{0}b{1}", this.FirmwareVersion.Substring(0, 8) , date.ToString("yyyyMMddHHmm"));
         }
 
         public override string ToString()
