@@ -107,17 +107,17 @@ namespace DrawToolsLib.ImageManagment
         {
             // Ticks divided by 10000 gives milliseconds, so the console line reports how long
             // DrawImage took in ms.
-            long ticks = DateTime.Now.Ticks / 0x2710L;
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             int width = 0x200;
             int height = 0x200;
             // Radius of the hub that the rings leave empty, a fraction of the half-height. If both
             // propeller values are integers, the division truncates, so any rotor smaller than the
             // full propeller gives 0.
-            float r = ((float)height) / 2f * (settings.RotorPropeller / settings.FullPropeller);
+            float hubRadius = height / 2f * (settings.RotorPropeller / settings.FullPropeller);
             Bitmap bitmap = new Bitmap(width, height);
-            float num5 = ((width / 2f) - r) / ((float)settings.Rows);
-            float num6 = ((height / 2f) - r) / ((float)settings.Rows);
-            Math.Sqrt((double)(num5 * num6));
+            float ringThicknessX = ((width / 2f) - hubRadius) / settings.Rows;
+            float ringThicknessY = ((height / 2f) - hubRadius) / settings.Rows;
+            Math.Sqrt(ringThicknessX * ringThicknessY);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 // The picture is stretched to exactly 512x512 so that colorData2, whose size is
@@ -129,8 +129,8 @@ namespace DrawToolsLib.ImageManagment
                     graphics.DrawImage(source, destRect);
                 graphics.EndContainer(gContainer);
             }
-            long num3 = DateTime.Now.Ticks / 0x2710L;
-            Console.WriteLine("DrawImage " + ((long)(num3 - ticks)));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("DrawImage " + (endMs - startMs));
 
 
             // Sampling has to happen before Transform, because getColorForFill reads colorData2
@@ -140,16 +140,16 @@ namespace DrawToolsLib.ImageManagment
             bitmap.Dispose();
             BitmapEncoder encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(writeableBitmap));
-            MemoryStream stream2 = new MemoryStream();
-            encoder.Save(stream2);
-            BitmapImage image2 = new BitmapImage();
-            image2.BeginInit();
-            image2.StreamSource = stream2;
-            image2.DecodePixelWidth = (int)bitmapImage.Width;
-            image2.DecodePixelHeight = (int)bitmapImage.Height;
-            image2.CacheOption = BitmapCacheOption.OnLoad;
-            image2.EndInit();
-            this.BitmapImage = image2;
+            MemoryStream transformedStream = new MemoryStream();
+            encoder.Save(transformedStream);
+            BitmapImage transformedImage = new BitmapImage();
+            transformedImage.BeginInit();
+            transformedImage.StreamSource = transformedStream;
+            transformedImage.DecodePixelWidth = (int)bitmapImage.Width;
+            transformedImage.DecodePixelHeight = (int)bitmapImage.Height;
+            transformedImage.CacheOption = BitmapCacheOption.OnLoad;
+            transformedImage.EndInit();
+            this.BitmapImage = transformedImage;
             // Zeroes the shared sample grid so the next transform cannot pick up colours from this
             // picture.
             this.ClearData();
@@ -246,38 +246,38 @@ namespace DrawToolsLib.ImageManagment
         public WriteableBitmap Transform(BitmapImage bitmapImage, Rectangle drawRectangle, ProjectSettings projectSettings, Bitmap bitmap) {
             WriteableBitmap writeableBitmap;
             writeableBitmap = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
-            // Outer radius is half the draw height. num2 is the inner hub radius, and the rings
+            // Outer radius is half the draw height. hubRadius is the inner hub radius, and the rings
             // share the band between the two.
-            float num = ((float)drawRectangle.Height) / 2f;
-            float num2 = num * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float outerRadius = drawRectangle.Height / 2f;
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
           
             System.Windows.Point point = new System.Windows.Point(drawRectangle.Left + (drawRectangle.Width / 2), drawRectangle.Top + (drawRectangle.Height / 2));
             writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.Black);
             writeableBitmap.DrawEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.White);
             double angleFromPolygon = this.getAngleFromPolygon(projectSettings.Columns);
-            double num4 = 512.0;
-            double num5 = 256.0;
-            double num6 = 512.0;
-            double num7 = 256.0;
+            double outerX = 512.0;
+            double outerY = 256.0;
+            double innerX = 512.0;
+            double innerY = 256.0;
             Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
             Color lastColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             int polygon = projectSettings.Columns;
-            // num12 is the current ring's inner radius, stepped down from 256 by the ring
+            // ringRadius is the current ring's inner radius, stepped down from 256 by the ring
             // thickness ceil((256 - hub) / Rows). Example: hub 0, Rows 32 gives thickness 8, so
             // the first ring spans radius 248..256.
-            int num12 = 0x100;
+            int ringRadius = 0x100;
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 // Each ring is traced from its rightmost point at angle 0: outer edge x = 256 +
                 // outer radius, inner edge x reduced by one thickness. y stays at the centre line
                 // 256.
-                num4 = 256 + num12;
-                num6 = (256 + num12) - ((int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)));
-                num12 -= (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows));
-                this.DrawOneCircle(writeableBitmap, num4, num5, num6, num7, angleFromPolygon, polygon, num12, (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)), lastColor, projectSettings, i, rawDataFirst, false, null);
+                outerX = 256 + ringRadius;
+                innerX = (256 + ringRadius) - ((int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows));
+                ringRadius -= (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows);
+                this.DrawOneCircle(writeableBitmap, outerX, outerY, innerX, innerY, angleFromPolygon, polygon, ringRadius, (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows), lastColor, projectSettings, i, rawDataFirst, false, null);
             }
             // The hub is painted white last, over any ring edges that crossed into it.
-            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(num2), Convert.ToInt32(num2), System.Windows.Media.Colors.White);
+            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), System.Windows.Media.Colors.White);
             // Reorders the sampled grid and fills RawData/RawDataReversed. This is the only place
             // Transform produces device bytes.
             this.transformToCorrectRawData(rawDataFirst, projectSettings);
@@ -294,28 +294,28 @@ namespace DrawToolsLib.ImageManagment
             writeableBitmap = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             Rectangle drawRectangle = new Rectangle(0, 0, 512,512);
             float radius = 256;
-            float num2 = radius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float hubRadius = radius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
 
             System.Windows.Point point = new System.Windows.Point(drawRectangle.Left + (drawRectangle.Width / 2), drawRectangle.Top + (drawRectangle.Height / 2));
             writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.Black);
             writeableBitmap.DrawEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.White);
             double angleFromPolygon = this.getAngleFromPolygon(projectSettings.Columns);
-            double x = 512.0;
-            double y = 256.0;
-            double num6 = 512.0;
-            double num7 = 256.0;
+            double outerX = 512.0;
+            double outerY = 256.0;
+            double innerX = 512.0;
+            double innerY = 256.0;
             Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
             Color lastColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             int polygon = projectSettings.Columns;
-            int num12 = 0x100;
+            int ringRadius = 0x100;
             for (int i = 0; i < projectSettings.Rows; i++)
             {
-                x = 256 + num12;
-                num6 = (256 + num12) - ((int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)));
-                num12 -= (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows));
-                this.DrawOneCircle(writeableBitmap, x, y, num6, num7, angleFromPolygon, polygon, num12, (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)), lastColor, projectSettings, i, rawDataFirst, true, data);
+                outerX = 256 + ringRadius;
+                innerX = (256 + ringRadius) - ((int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows));
+                ringRadius -= (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows);
+                this.DrawOneCircle(writeableBitmap, outerX, outerY, innerX, innerY, angleFromPolygon, polygon, ringRadius, (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows), lastColor, projectSettings, i, rawDataFirst, true, data);
             }
-            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(num2), Convert.ToInt32(num2), System.Windows.Media.Colors.White);
+            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), System.Windows.Media.Colors.White);
 
             return writeableBitmap;
         }
