@@ -214,7 +214,7 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         private double getAFromPolygon(int n, int r)
         {
-            return ((2 * r) * Math.Sin((3.1415926535897931 / ((double)n))));
+            return ((2 * r) * Math.Sin((Math.PI / n)));
         }
 
         /// <summary>
@@ -400,33 +400,33 @@ namespace DrawToolsLib.ImageManagment
         {
             // Transposes to [column, row] and flips row order, so that row 0 becomes the innermost
             // ring (rows were sampled outermost first).
-            Color[,] color = new Color[projectSettings.Columns, projectSettings.Rows];
-            Color[,] color2 = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] transposed = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] reordered = new Color[projectSettings.Columns, projectSettings.Rows];
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 for (int j = 0; j < projectSettings.Columns; j++)
                 {
-                    color[j, (projectSettings.Rows - i) - 1] = rawDataFirst[i, j];
+                    transposed[j, (projectSettings.Rows - i) - 1] = rawDataFirst[i, j];
                 }
             }
             // Starts at the segment three-quarters of the way round and walks backwards, wrapping
             // to the end. This rotates the start point and reverses the direction. Example: 512
             // columns gives start index 384. The ceiling can equal Columns when Columns*0.75 is
             // not whole and near the end, which would step past the array.
-            double num3 = projectSettings.Columns / 360f * 270f;
-            int num4 = (int)Math.Ceiling(num3);
-            int a = 0;
+            double startColumn = projectSettings.Columns / 360f * 270f;
+            int column = (int)Math.Ceiling(startColumn);
+            int outputColumn = 0;
             for (int k = 0; k < projectSettings.Columns; k++)
             {
                 for (int m = 0; m < projectSettings.Rows; m++)
                 {
-                    color2[a, m] = color[num4, m];
+                    reordered[outputColumn, m] = transposed[column, m];
                 }
-                num4--;
-                a++;
-                if (num4 < 0)
+                column--;
+                outputColumn++;
+                if (column < 0)
                 {
-                    num4 = projectSettings.Columns - 1;
+                    column = projectSettings.Columns - 1;
                 }
             }
             // Each segment is appended with Concat/ToArray, which costs quadratic copying. Total
@@ -436,14 +436,14 @@ namespace DrawToolsLib.ImageManagment
 
             for (int n = 0; n < projectSettings.Columns; n++)
             {
-                this.rawData = this.rawData.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, color2, projectSettings.Rows), false)).ToArray<byte>();
+                this.rawData = this.rawData.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, reordered, projectSettings.Rows), false)).ToArray<byte>();
             }
 
             // The reversed stream walks the segments from last to first and packs each one with
             // reverse=true, for rotation in the other direction.
-            for (int i1 = projectSettings.Columns - 1; i1 >= 0; i1--)
+            for (int n = projectSettings.Columns - 1; n >= 0; n--)
             {
-                this.rawDataReversed = this.rawDataReversed.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(i1, color2, projectSettings.Rows), true)).ToArray<byte>();
+                this.rawDataReversed = this.rawDataReversed.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, reordered, projectSettings.Rows), true)).ToArray<byte>();
             }
 
         }
@@ -464,79 +464,79 @@ namespace DrawToolsLib.ImageManagment
         /// bits, which is 12 bytes.
         /// </summary>
         private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int segments, bool reverse) {
-            int newSize = 0;
+            int index = 0;
             byte[] data = new byte[segments];
             for (int i = 0; i < rows; i++) {
-                data[newSize] = this.getValueFromColor((int)segmentData[i].R);
-                data[newSize + 1] = this.getValueFromColor((int)segmentData[i].G);
-                data[newSize + 2] = this.getValueFromColor((int)segmentData[i].B);
-                newSize += 3;
+                data[index] = this.getValueFromColor(segmentData[i].R);
+                data[index + 1] = this.getValueFromColor(segmentData[i].G);
+                data[index + 2] = this.getValueFromColor(segmentData[i].B);
+                index += 3;
             }
             // Output bytes are filled from the last index down, so the first 8 bits end up in the
             // final byte.
-            newSize = segments / 8;
+            index = segments / 8;
             byte[] encodedData = new byte[segments / 8];
             if (reverse) {
                 // Reverse packing walks 8-bit groups from the top. Inside a byte, bit 0 is still
                 // the lowest data index, but the group order flips relative to the forward pass.
                 for (int i = segments - 1; i >= 0; i -= 8) {
-                    byte num4 = 0;
+                    byte value = 0;
                     if (data[i - 7] == 1) {
-                        num4 = (byte)(num4 + 1);
+                        value = (byte)(value + 1);
                     }
                     if (data[i - 6] == 1) {
-                        num4 = (byte)(num4 + 2);
+                        value = (byte)(value + 2);
                     }
                     if (data[i - 5] == 1) {
-                        num4 = (byte)(num4 + 4);
+                        value = (byte)(value + 4);
                     }
                     if (data[i - 4] == 1) {
-                        num4 = (byte)(num4 + 8);
+                        value = (byte)(value + 8);
                     }
                     if (data[i - 3] == 1) {
-                        num4 = (byte)(num4 + 0x10);
+                        value = (byte)(value + 0x10);
                     }
                     if (data[i - 2] == 1) {
-                        num4 = (byte)(num4 + 0x20);
+                        value = (byte)(value + 0x20);
                     }
                     if (data[i - 1] == 1) {
-                        num4 = (byte)(num4 + 0x40);
+                        value = (byte)(value + 0x40);
                     }
                     if (data[i] == 1) {
-                        num4 = (byte)(num4 + 0x80);
+                        value = (byte)(value + 0x80);
                     }
-                    encodedData[newSize - 1] = num4;
-                    newSize--;
+                    encodedData[index - 1] = value;
+                    index--;
                 }
             } else {
                 for (int i = 0; i < segments; i += 8) {
-                    byte num4 = 0;
+                    byte value = 0;
                     if (data[i] == 1) {
-                        num4 = (byte)(num4 + 1);
+                        value = (byte)(value + 1);
                     }
                     if (data[i + 1] == 1) {
-                        num4 = (byte)(num4 + 2);
+                        value = (byte)(value + 2);
                     }
                     if (data[i + 2] == 1) {
-                        num4 = (byte)(num4 + 4);
+                        value = (byte)(value + 4);
                     }
                     if (data[i + 3] == 1) {
-                        num4 = (byte)(num4 + 8);
+                        value = (byte)(value + 8);
                     }
                     if (data[i + 4] == 1) {
-                        num4 = (byte)(num4 + 0x10);
+                        value = (byte)(value + 0x10);
                     }
                     if (data[i + 5] == 1) {
-                        num4 = (byte)(num4 + 0x20);
+                        value = (byte)(value + 0x20);
                     }
                     if (data[i + 6] == 1) {
-                        num4 = (byte)(num4 + 0x40);
+                        value = (byte)(value + 0x40);
                     }
                     if (data[i + 7] == 1) {
-                        num4 = (byte)(num4 + 0x80);
+                        value = (byte)(value + 0x80);
                     }
-                    encodedData[newSize - 1] = num4;
-                    newSize--;
+                    encodedData[index - 1] = value;
+                    index--;
                 }
             }
             return encodedData;
@@ -575,27 +575,27 @@ namespace DrawToolsLib.ImageManagment
             for (int i = 1; i <= polygon; i++) {
                 // Angle at the middle of segment i, in degrees, converted to radians on the next
                 // line.
-                double num2 = ((i - 1) * uholPolygonu) + (uholPolygonu / 2.0);
-                double num3 = (3.1415926535897931 * num2) / 180.0;
-                double d = Math.Cos(num3);
-                double num5 = Math.Sin(num3);
+                double angle = ((i - 1) * uholPolygonu) + (uholPolygonu / 2.0);
+                double radians = (Math.PI * angle) / 180.0;
+                double cos = Math.Cos(radians);
+                double sin = Math.Sin(radians);
                 // Moves along the outer chord (radius r+index) by one polygon side, turning each
                 // segment. Outer and inner vertices advance separately, which builds the
                 // quadrilateral.
-                double num6 = this.getAFromPolygon(polygon, r + index) * num5;
-                double num7 = this.getAFromPolygon(polygon, r + index) * d;
+                double dx = this.getAFromPolygon(polygon, r + index) * sin;
+                double dy = this.getAFromPolygon(polygon, r + index) * cos;
                 point.X = xFirst;
                 point.Y = yFirst;
-                xFirst -= num6;
-                yFirst -= num7;
+                xFirst -= dx;
+                yFirst -= dy;
                 point2.X = xFirst;
                 point2.Y = yFirst;
-                num6 = this.getAFromPolygon(polygon, r) * num5;
-                num7 = this.getAFromPolygon(polygon, r) * d;
+                dx = this.getAFromPolygon(polygon, r) * sin;
+                dy = this.getAFromPolygon(polygon, r) * cos;
                 point3.X = xSecond;
                 point3.Y = ySecond;
-                xSecond -= num6;
-                ySecond -= num7;
+                xSecond -= dx;
+                ySecond -= dy;
                 point4.X = xSecond;
                 point4.Y = ySecond;
 
@@ -697,15 +697,15 @@ namespace DrawToolsLib.ImageManagment
             this.verty[1] = point2.Y;
             this.verty[2] = point3.Y;
             this.verty[3] = point4.Y;
-            int num3 = (int)Math.Ceiling(this.vertx.Min());
-            int num4 = (int)Math.Ceiling(this.verty.Min());
-            int num5 = (int)Math.Floor(this.vertx.Max());
-            int num6 = (int)Math.Floor(this.verty.Max());
-            for (int i = num3; i <= num5; i++)
+            int xMin = (int)Math.Ceiling(this.vertx.Min());
+            int yMin = (int)Math.Ceiling(this.verty.Min());
+            int xMax = (int)Math.Floor(this.vertx.Max());
+            int yMax = (int)Math.Floor(this.verty.Max());
+            for (int i = xMin; i <= xMax; i++)
             {
-                for (int j = num4; j <= num6; j++)
+                for (int j = yMin; j <= yMax; j++)
                 {
-                    if (this.isInPoly(4, this.vertx, this.verty, (double)i, (double)j))
+                    if (this.isInPoly(4, this.vertx, this.verty, i, j))
                     {
                         // The sample is read at pixel (i-1, j-1), clamped at 0. Coordinates of 513
                         // or more would overrun the 512 grid.
@@ -721,8 +721,8 @@ namespace DrawToolsLib.ImageManagment
                         }
                         if (this.colorList.ContainsKey(colorData2[x, y]))
                         {
-                            int num7 = this.colorList[colorData2[x, y]];
-                            this.colorList[colorData2[x, y]] = num7 + 1;
+                            int count = this.colorList[colorData2[x, y]];
+                            this.colorList[colorData2[x, y]] = count + 1;
                         }
                         else
                         {
@@ -734,7 +734,7 @@ namespace DrawToolsLib.ImageManagment
             this.sortedList = this.colorList.ToList<KeyValuePair<MyColor, int>>();
             // Ascending by count, so the last entry is the most frequent colour. Ties are broken
             // by sort order, which is not stable.
-            this.sortedList.Sort((Comparison<KeyValuePair<MyColor, int>>)((firstPair, nextPair) => firstPair.Value.CompareTo(nextPair.Value)));
+            this.sortedList.Sort((firstPair, nextPair) => firstPair.Value.CompareTo(nextPair.Value));
             if (this.sortedList.Count == 0)
             {
                 return lastColor;
@@ -745,20 +745,20 @@ namespace DrawToolsLib.ImageManagment
 
         private bool isInPoly(int nvert, double[] vertx, double[] verty, double testx, double testy)
         {
-            int index = 0;
-            int num = 0;
-            bool flag = false;
-            for (index = 0, num = nvert - 1; index < nvert; num = index++)
+            int i = 0;
+            int j = 0;
+            bool inside = false;
+            for (i = 0, j = nvert - 1; i < nvert; j = i++)
             {
                 // Even-odd ray casting. Crossing an edge whose endpoints straddle testy toggles
                 // the flag. The strict > keeps a vertex from being counted twice, and horizontal
                 // edges never pass the straddle test, so the division by zero does not happen.
-                if (((verty[index] > testy) != (verty[num] > testy)) && (testx < ((((vertx[num] - vertx[index]) * (testy - verty[index])) / (verty[num] - verty[index])) + vertx[index])))
+                if (((verty[i] > testy) != (verty[j] > testy)) && (testx < ((((vertx[j] - vertx[i]) * (testy - verty[i])) / (verty[j] - verty[i])) + vertx[i])))
                 {
-                    flag = !flag;
+                    inside = !inside;
                 }
             }
-            return flag;
+            return inside;
         }
 
         public void ExportToPng(Uri path, System.Windows.Controls.Canvas surface)
@@ -864,7 +864,7 @@ namespace DrawToolsLib.ImageManagment
 
             public override string ToString()
             {
-                return string.Format("({0},{1},{2},{3})", (object)this.a, (object)this.r, (object)this.g, (object)this.b);
+                return string.Format("({0},{1},{2},{3})", this.a, this.r, this.g, this.b);
             }
         }
     }
