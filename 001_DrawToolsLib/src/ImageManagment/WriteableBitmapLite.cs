@@ -329,7 +329,7 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public void UpdateThumbnail(byte[] bitLayerRawData, byte[] backgroundImageRawData, string backgroundColor, PropertiesGraphicsBase[] graphics, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
         {
-            long t = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             DrawingCanvas canvas = InitCanvas(pixelWidth, pixelHeight);
 
             if (canvas == null)
@@ -356,8 +356,8 @@ namespace DrawToolsLib.ImageManagment
             AddImage(canvas, bitWriteableBitmapLite);
             AddShapes(canvas, graphics);
             canvas.UpdateLayout();
-            long z = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            Console.WriteLine("Cas " + (z - t));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("Cas " + (endMs - startMs));
 
             Rect rc = new Rect(new Point(0, 0), new Point(pixelWidth, pixelHeight));
             var renderTarget = new RenderTargetBitmap((int)rc.Right, (int)rc.Bottom, 96, 96, PixelFormats.Default);
@@ -498,16 +498,16 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public void TransformShape(BitmapImage bitmapImage, ProjectSettings settings)
         {
-            long t = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             MyColor[,] colorData2 = new MyColor[512, 512];
             int height = 512;
             int width = 512;
-            float max2 = (height / 2) * (settings.RotorPropeller / settings.FullPropeller);
+            float hubRadius = (height / 2) * (settings.RotorPropeller / settings.FullPropeller);
             System.Drawing.Bitmap drawingBitmap = new System.Drawing.Bitmap(width, height);
 
-            float outerMostRadius = (width / 2 - max2) / settings.Rows;
-            float innerMostRadius = (height / 2 - max2) / settings.Rows;
-            double avgRadius = Math.Sqrt(outerMostRadius * innerMostRadius);
+            float ringThicknessX = (width / 2 - hubRadius) / settings.Rows;
+            float ringThicknessY = (height / 2 - hubRadius) / settings.Rows;
+            double avgRingThickness = Math.Sqrt(ringThicknessX * ringThicknessY);
 
             var graphics = System.Drawing.Graphics.FromImage(drawingBitmap);
             try
@@ -521,8 +521,8 @@ namespace DrawToolsLib.ImageManagment
                 graphics.EndContainer(container);
             }
             finally { graphics?.Dispose(); }
-            long z = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            Console.WriteLine("DrawImage " + (z - t));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("DrawImage " + (endMs - startMs));
 
             setColorDataFromBitmap(drawingBitmap, colorData2);
 
@@ -641,46 +641,46 @@ namespace DrawToolsLib.ImageManagment
         /// <summary>
         /// Draws the propeller view into a 512×512 image and, as a side effect, fills rawData and
         /// rawDataReversed. colorData2 must already hold the same picture sampled at 512×512. Rings
-        /// start at radius 256 and shrink by step each time, down to about the hub radius max2.
+        /// start at radius 256 and shrink by step each time, down to about the hub radius, hubRadius.
         /// </summary>
         public System.Windows.Media.Imaging.WriteableBitmap Transform(BitmapImage bitmapImage, System.Drawing.Rectangle drawRectangle, ProjectSettings projectSettings,System.Drawing.Bitmap bitmap, MyColor[,] colorData2)
         {
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
-            float max = drawRectangle.Height / 2f;
+            float outerRadius = drawRectangle.Height / 2f;
             // RotorPropeller / FullPropeller is the fraction of the radius taken by the hub. If
             // both are integers, the division truncates before the float conversion.
-            float max2 = max * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
             Point center = new Point(drawRectangle.Left + drawRectangle.Width / 2, drawRectangle.Top + drawRectangle.Height / 2);
             // Fills the height only up to 511. The last row stays as WriteableBitmap created it.
             wb.FillRectangle(0, 0, 512, 511, System.Windows.Media.Colors.Black);
 
             double uholPolygonu = getAngleFromPolygon(projectSettings.Columns);
 
-            double xa = 512;
-            double ya = 256;
+            double outerX = 512;
+            double outerY = 256;
 
-            double xb = 512;
-            double yb = 256;
+            double innerX = 512;
+            double innerY = 256;
 
-            Color[,] rawData = new Color[projectSettings.Rows, projectSettings.Columns];
+            Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
 
-            int startingPolygon = projectSettings.Columns;
-            var c = 256;
-            // Example: with max2 = 56 and 20 rows, step = round(200/20) = 10. Rounding can leave
+            int polygon = projectSettings.Columns;
+            var ringRadius = 256;
+            // Example: with hubRadius = 56 and 20 rows, step = round(200/20) = 10. Rounding can leave
             // the last ring slightly off the hub edge, and the hub fill drawn after the loop
             // covers that centre.
-            int step = (int)Math.Round((256f - max2) / projectSettings.Rows);
+            int step = (int)Math.Round((256f - hubRadius) / projectSettings.Rows);
             for (int index = 0; index < projectSettings.Rows; index++)
             {
-                xa = 256 + c;
-                xb = 256 + c - step;
-                c -= step;
-                DrawOneCircle(wb, xa, ya, xb, yb, uholPolygonu, startingPolygon, c, step, projectSettings, index, rawData, false, null, colorData2);
+                outerX = 256 + ringRadius;
+                innerX = 256 + ringRadius - step;
+                ringRadius -= step;
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, false, null, colorData2);
             }
 
-            wb.FillEllipseCentered(Convert.ToInt32(center.X), Convert.ToInt32(center.Y), Convert.ToInt32(max2), Convert.ToInt32(max2), Colors.Black);
+            wb.FillEllipseCentered(Convert.ToInt32(center.X), Convert.ToInt32(center.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), Colors.Black);
 
-            transformToCorrectRawData(rawData, projectSettings);
+            transformToCorrectRawData(rawDataFirst, projectSettings);
 
             return wb;
         }
@@ -694,31 +694,30 @@ namespace DrawToolsLib.ImageManagment
             MyColor[,] colorData2 = new MyColor[512, 512];
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             System.Drawing.Rectangle drawRectangle = new System.Drawing.Rectangle(0, 0, 512, 512);
-            float max = 256;
-            float max2 = max * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float outerRadius = 256;
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
             Point center = new Point(drawRectangle.Left + drawRectangle.Width / 2, drawRectangle.Top + drawRectangle.Height / 2);
             wb.FillRectangle(0, 0, 512, 511, System.Windows.Media.Colors.Black);
 
             double uholPolygonu = getAngleFromPolygon(projectSettings.Columns);
 
-            double xa = 512;
-            double ya = 256;
+            double outerX = 512;
+            double outerY = 256;
 
-            double xb = 512;
-            double yb = 256;
+            double innerX = 512;
+            double innerY = 256;
 
-            Color[,] rawData = new Color[projectSettings.Rows, projectSettings.Columns];
-            Color fillColor = Color.FromRgb((byte)0, (byte)0, (byte)0);
+            Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
 
-            int startingPolygon = projectSettings.Columns;
-            var c = 256;
-            int step = (int)Math.Round((256f - max2) / projectSettings.Rows);
+            int polygon = projectSettings.Columns;
+            var ringRadius = 256;
+            int step = (int)Math.Round((256f - hubRadius) / projectSettings.Rows);
             for (int index = 0; index < projectSettings.Rows; index++)
             {
-                xa = 256 + c;
-                xb = 256 + c - step;
-                c -= step;
-                DrawOneCircle(wb, xa, ya, xb, yb, uholPolygonu, startingPolygon, c, step, projectSettings, index, rawData, true, convertedData, colorData2);
+                outerX = 256 + ringRadius;
+                innerX = 256 + ringRadius - step;
+                ringRadius -= step;
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, true, convertedData, colorData2);
             }
 
             return wb;
@@ -732,38 +731,38 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         private void transformToCorrectRawData(Color[,] rawDataFirst, ProjectSettings projectSettings)
         {
-            Color[,] rawData = new Color[projectSettings.Columns, projectSettings.Rows];
-            Color[,] rawData2 = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] transposed = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] reordered = new Color[projectSettings.Columns, projectSettings.Rows];
 
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 for (int j = 0; j < projectSettings.Columns; j++)
                 {
-                    rawData[j, projectSettings.Rows - i - 1] = rawDataFirst[i, j];
+                    transposed[j, projectSettings.Rows - i - 1] = rawDataFirst[i, j];
                 }
             }
 
             // For 256 columns this gives 256/360·270 = 192, so output column 0 is input column
             // 192, then 191, and so on, wrapping from 0 to 255.
             double startColumn = ((projectSettings.Columns) / (360f)) * 270f;
-            int startColumn2 = (int)(Math.Ceiling(startColumn));
+            int column = (int)(Math.Ceiling(startColumn));
 
-            int j2 = 0;
-            for (j2 = 0; j2 < projectSettings.Columns; j2++)
+            int outputColumn = 0;
+            for (outputColumn = 0; outputColumn < projectSettings.Columns; outputColumn++)
             {
                 for (int i = 0; i < projectSettings.Rows; i++)
                 {
-                    rawData2[j2, i] = rawData[startColumn2, i];
+                    reordered[outputColumn, i] = transposed[column, i];
                 }
 
-                startColumn2--;
-                if (startColumn2 < 0)
+                column--;
+                if (column < 0)
                 {
-                    startColumn2 = projectSettings.Columns - 1;
+                    column = projectSettings.Columns - 1;
                 }
             }
 
-            rawData = null;
+            transposed = null;
 
             // Concat rebuilds the array for each segment, so the cost grows with Columns squared.
             // The result length is Columns × BytesPerSegment.
@@ -771,13 +770,13 @@ namespace DrawToolsLib.ImageManagment
             this.rawDataReversed = new byte[0];
             for (int startX = 0; startX < projectSettings.Columns; startX++)
             {
-                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, rawData2, projectSettings.Rows), false);
+                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, reordered, projectSettings.Rows), false);
                 this.rawData = this.rawData.Concat(data).ToArray();
             }
 
             for (int startX = projectSettings.Columns - 1; startX >= 0; startX--)
             {
-                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, rawData2, projectSettings.Rows), true);
+                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, reordered, projectSettings.Rows), true);
                 this.rawDataReversed = this.rawDataReversed.Concat(data).ToArray();
             }
         }
