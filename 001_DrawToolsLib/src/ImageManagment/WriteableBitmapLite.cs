@@ -172,7 +172,6 @@ namespace DrawToolsLib.ImageManagment
                 BitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(source));
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                var buffer = memoryStream.ToArray();
                 encoder.Save(memoryStream);
                 this.tempData = memoryStream.ToArray();
             }
@@ -276,7 +275,6 @@ namespace DrawToolsLib.ImageManagment
                 {
                     encoder.Frames.Add(BitmapFrame.Create(this.Image));
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    var buffer = memoryStream.ToArray();
                     encoder.Save(memoryStream);
                     this.tempData = memoryStream.ToArray();
                 }
@@ -549,7 +547,6 @@ namespace DrawToolsLib.ImageManagment
                     BitmapEncoder encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(transformedBitmapImage));
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    var buffer = memoryStream.ToArray();
                     encoder.Save(memoryStream);
                     this.tempData = memoryStream.ToArray();                        
                 }                    
