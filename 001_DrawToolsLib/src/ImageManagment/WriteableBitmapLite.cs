@@ -284,7 +284,7 @@ namespace DrawToolsLib.ImageManagment
             }
         }
 
-        public void UpdateThumbnail1(Canvas canvas, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
+        public void UpdateThumbnail(Canvas canvas, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
         {
             if (canvas == null)
             {
