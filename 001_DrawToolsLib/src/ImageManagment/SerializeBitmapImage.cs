@@ -459,13 +459,13 @@ namespace DrawToolsLib.ImageManagment
         }
 
         /// <summary>
-        /// One bit per channel, R,G,B per row, so 3*rows bits must fit in segments (=
+        /// One bit per channel, R,G,B per row, so 3*rows bits must fit in bitCount (=
         /// BytesPerSegment*8). The bit count has to be a multiple of 8. Example: 32 rows needs 96
         /// bits, which is 12 bytes.
         /// </summary>
-        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int segments, bool reverse) {
+        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int bitCount, bool reverse) {
             int index = 0;
-            byte[] data = new byte[segments];
+            byte[] data = new byte[bitCount];
             for (int i = 0; i < rows; i++) {
                 data[index] = this.getValueFromColor(segmentData[i].R);
                 data[index + 1] = this.getValueFromColor(segmentData[i].G);
@@ -474,12 +474,12 @@ namespace DrawToolsLib.ImageManagment
             }
             // Output bytes are filled from the last index down, so the first 8 bits end up in the
             // final byte.
-            index = segments / 8;
-            byte[] encodedData = new byte[segments / 8];
+            index = bitCount / 8;
+            byte[] encodedData = new byte[bitCount / 8];
             if (reverse) {
                 // Reverse packing walks 8-bit groups from the top. Inside a byte, bit 0 is still
                 // the lowest data index, but the group order flips relative to the forward pass.
-                for (int i = segments - 1; i >= 0; i -= 8) {
+                for (int i = bitCount - 1; i >= 0; i -= 8) {
                     byte value = 0;
                     if (data[i - 7] == 1) {
                         value = (byte)(value + 1);
@@ -509,7 +509,7 @@ namespace DrawToolsLib.ImageManagment
                     index--;
                 }
             } else {
-                for (int i = 0; i < segments; i += 8) {
+                for (int i = 0; i < bitCount; i += 8) {
                     byte value = 0;
                     if (data[i] == 1) {
                         value = (byte)(value + 1);
@@ -565,7 +565,7 @@ namespace DrawToolsLib.ImageManagment
             return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
         }
 
-        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int index, Color lastColor, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, byte[] data)  {
+        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, Color lastColor, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, byte[] data)  {
             System.Windows.Point point = new System.Windows.Point();
             System.Windows.Point point2 = new System.Windows.Point();
             System.Windows.Point point3 = new System.Windows.Point();
@@ -579,11 +579,11 @@ namespace DrawToolsLib.ImageManagment
                 double radians = (Math.PI * angle) / 180.0;
                 double cos = Math.Cos(radians);
                 double sin = Math.Sin(radians);
-                // Moves along the outer chord (radius r+index) by one polygon side, turning each
+                // Moves along the outer chord (radius r+thickness) by one polygon side, turning each
                 // segment. Outer and inner vertices advance separately, which builds the
                 // quadrilateral.
-                double dx = this.getAFromPolygon(polygon, r + index) * sin;
-                double dy = this.getAFromPolygon(polygon, r + index) * cos;
+                double dx = this.getAFromPolygon(polygon, r + thickness) * sin;
+                double dy = this.getAFromPolygon(polygon, r + thickness) * cos;
                 point.X = xFirst;
                 point.Y = yFirst;
                 xFirst -= dx;

@@ -792,15 +792,15 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Spreads each pixel into three 0/1 values in R, G, B order, then packs eight values per
-        /// byte into segments/8 bytes. The parameter segments is a bit count, BytesPerSegment·8,
+        /// byte into bitCount/8 bytes. The parameter bitCount is BytesPerSegment·8,
         /// and must be at least 3·rows and a multiple of 8. The forward pass puts the first values
         /// into the last byte. The reverse pass walks bits from the end but writes into bytes from
         /// the end as well. Both packings have bit i of a group at weight 2^i.
         /// </summary>
-        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int segments, bool reverse)
+        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int bitCount, bool reverse)
         {
             var index = 0;
-            byte[] data = new byte[segments];
+            byte[] data = new byte[bitCount];
             for (int i = 0; i < rows; i++)
             {
                 data[index] = getValueFromColor(segmentData[i].R);
@@ -809,12 +809,12 @@ namespace DrawToolsLib.ImageManagment
                 index += 3;
             }
 
-            index = segments / 8;
-            byte[] newData = new byte[segments / 8];
+            index = bitCount / 8;
+            byte[] newData = new byte[bitCount / 8];
 
             if (reverse)
             {
-                for (int i = segments - 1; i >= 0; i -= 8)
+                for (int i = bitCount - 1; i >= 0; i -= 8)
                 {
                     byte value = 0;
                     if (data[i - 7] == 1)
@@ -863,7 +863,7 @@ namespace DrawToolsLib.ImageManagment
             }
             else
             {
-                for (int i = 0; i < segments; i += 8)
+                for (int i = 0; i < bitCount; i += 8)
                 {
                     byte value = 0;
                     if (data[i] == 1)
@@ -937,12 +937,12 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Paints one ring of Columns quads, walking round the circle by adding chord vectors. The
-        /// ring's outer edge is at radius r + index and its inner edge at radius r, so the
-        /// parameter named index carries the ring thickness (step), not a loop counter. Each quad's
+        /// ring's outer edge is at radius r + thickness and its inner edge at radius r, thickness
+        /// being the ring thickness (step). Each quad's
         /// colour is stored at rawDataFirst[rawDataIndex, i - 1], so the array needs at least
         /// polygon columns.
         /// </summary>
-        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int index, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData2)
+        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData2)
         {
             Point point1 = new Point(), point2 = new Point(), point3 = new Point(), point4 = new Point();
             double angle;
@@ -958,8 +958,8 @@ namespace DrawToolsLib.ImageManagment
                 var tsin = Math.Sin(rad);
 
                 //2 point
-                double x1 = getAFromPolygon(polygon, r + index) * tsin;
-                double y1 = getAFromPolygon(polygon, r + index) * tcos;
+                double x1 = getAFromPolygon(polygon, r + thickness) * tsin;
+                double y1 = getAFromPolygon(polygon, r + thickness) * tcos;
 
                 point1.X = xFirst;
                 point1.Y = yFirst;
