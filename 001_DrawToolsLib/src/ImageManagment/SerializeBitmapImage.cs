@@ -27,7 +27,7 @@ namespace DrawToolsLib.ImageManagment
         /// bitmap. Indexed [x, y]. Because it is static, two transforms running at once would
         /// overwrite each other's samples.
         /// </summary>
-        private static MyColor[,] colorData2 = new MyColor[0x200, 0x200];
+        private static MyColor[,] colorData = new MyColor[0x200, 0x200];
         private BitmapImage bitmapImage;
         private Dictionary<MyColor, int> colorList = new Dictionary<MyColor, int>();
         private bool disposed;
@@ -88,7 +88,7 @@ namespace DrawToolsLib.ImageManagment
 
         private void ClearData()
         {
-            Array.Clear(colorData2, 0, colorData2.Length);
+            Array.Clear(colorData, 0, colorData.Length);
         }
 
         public static Bitmap BitmapImage2Bitmap(BitmapImage bitmapImage)
@@ -120,7 +120,7 @@ namespace DrawToolsLib.ImageManagment
             Math.Sqrt(ringThicknessX * ringThicknessY);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                // The picture is stretched to exactly 512x512 so that colorData2, whose size is
+                // The picture is stretched to exactly 512x512 so that colorData, whose size is
                 // fixed at 512, can hold every pixel.
                 graphics.Clear(System.Drawing.Color.Transparent);
                 System.Drawing.Drawing2D.GraphicsContainer gContainer = graphics.BeginContainer();
@@ -133,7 +133,7 @@ namespace DrawToolsLib.ImageManagment
             Console.WriteLine("DrawImage " + (endMs - startMs));
 
 
-            // Sampling has to happen before Transform, because getColorForFill reads colorData2
+            // Sampling has to happen before Transform, because getColorForFill reads colorData
             // while each segment is drawn.
             setColorDataFromBitmap(bitmap);
             WriteableBitmap writeableBitmap = this.Transform(bitmapImage, new Rectangle(0, 0, width, height), settings, bitmap);
@@ -175,7 +175,7 @@ namespace DrawToolsLib.ImageManagment
             {
                 // MyColor takes (a, r, g, b). GDI+ stores 32bpp pixels in memory as B,G,R,A, which
                 // is why the indices run backwards.
-                colorData2[x, y] = new MyColor(buffer[yy + 3], buffer[yy + 2], buffer[yy + 1], buffer[yy]);
+                colorData[x, y] = new MyColor(buffer[yy + 3], buffer[yy + 2], buffer[yy + 1], buffer[yy]);
                 x++;
                 if (x >= 512)
                 {
@@ -719,14 +719,14 @@ namespace DrawToolsLib.ImageManagment
                         {
                             y = 0;
                         }
-                        if (this.colorList.ContainsKey(colorData2[x, y]))
+                        if (this.colorList.ContainsKey(colorData[x, y]))
                         {
-                            int count = this.colorList[colorData2[x, y]];
-                            this.colorList[colorData2[x, y]] = count + 1;
+                            int count = this.colorList[colorData[x, y]];
+                            this.colorList[colorData[x, y]] = count + 1;
                         }
                         else
                         {
-                            this.colorList.Add(colorData2[x, y], 1);
+                            this.colorList.Add(colorData[x, y], 1);
                         }
                     }
                 }

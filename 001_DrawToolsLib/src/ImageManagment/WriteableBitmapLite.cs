@@ -472,9 +472,9 @@ namespace DrawToolsLib.ImageManagment
             this.TransformShape(bitmapImage, settings);
         }
 
-        private void ClearData(WriteableBitmapLite.MyColor[,] colorData2)
+        private void ClearData(WriteableBitmapLite.MyColor[,] colorData)
         {
-            Array.Clear(colorData2, 0, colorData2.Length);
+            Array.Clear(colorData, 0, colorData.Length);
         }
 
         public static System.Drawing.Bitmap BitmapImage2Bitmap(BitmapImage bitmapImage)
@@ -497,7 +497,7 @@ namespace DrawToolsLib.ImageManagment
         public void TransformShape(BitmapImage bitmapImage, ProjectSettings settings)
         {
             long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            MyColor[,] colorData2 = new MyColor[512, 512];
+            MyColor[,] colorData = new MyColor[512, 512];
             int height = 512;
             int width = 512;
             float hubRadius = (height / 2) * (settings.RotorPropeller / settings.FullPropeller);
@@ -522,10 +522,10 @@ namespace DrawToolsLib.ImageManagment
             long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             Console.WriteLine("DrawImage " + (endMs - startMs));
 
-            setColorDataFromBitmap(drawingBitmap, colorData2);
+            setColorDataFromBitmap(drawingBitmap, colorData);
 
             // Transform also rewrites rawData and rawDataReversed from the sampled colours.
-            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, width, height), settings, drawingBitmap, colorData2);
+            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, width, height), settings, drawingBitmap, colorData);
             drawingBitmap.Dispose();
 
             BitmapEncoder transformedEncoder = new PngBitmapEncoder();
@@ -552,15 +552,15 @@ namespace DrawToolsLib.ImageManagment
                 }                    
             }
 
-            ClearData(colorData2);
+            ClearData(colorData);
         }
 
         /// <summary>
-        /// Reads pixels row by row into colorData2[x, y], where x is the column. It assumes a
+        /// Reads pixels row by row into colorData[x, y], where x is the column. It assumes a
         /// stride of exactly 512·4 bytes, which holds for the 32bpp 512-wide bitmap made in
         /// TransformShape. A 24bpp bitmap would fail on i + 3 and on the row wrap.
         /// </summary>
-        private void setColorDataFromBitmap(System.Drawing.Bitmap bitmap, MyColor[,] colorData2)
+        private void setColorDataFromBitmap(System.Drawing.Bitmap bitmap, MyColor[,] colorData)
         {
             var bmpData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
             var bitsPerPixel = GetBitsPerPixel(bmpData.PixelFormat);
@@ -574,7 +574,7 @@ namespace DrawToolsLib.ImageManagment
             int colorDataY = 0;
             for (int i = 0; i < size - 1; i += bitsPerPixel / 8)
             {
-                colorData2[colorDataX, colorDataY] = new MyColor() { b = data[i], g = data[i + 1], r = data[i + 2], a = data[i + 3] };
+                colorData[colorDataX, colorDataY] = new MyColor() { b = data[i], g = data[i + 1], r = data[i + 2], a = data[i + 3] };
                 colorDataX++;
                 if (colorDataX >= 512)
                 {
@@ -637,10 +637,10 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Draws the propeller view into a 512×512 image and, as a side effect, fills rawData and
-        /// rawDataReversed. colorData2 must already hold the same picture sampled at 512×512. Rings
+        /// rawDataReversed. colorData must already hold the same picture sampled at 512×512. Rings
         /// start at radius 256 and shrink by step each time, down to about the hub radius, hubRadius.
         /// </summary>
-        public System.Windows.Media.Imaging.WriteableBitmap Transform(BitmapImage bitmapImage, System.Drawing.Rectangle drawRectangle, ProjectSettings projectSettings,System.Drawing.Bitmap bitmap, MyColor[,] colorData2)
+        public System.Windows.Media.Imaging.WriteableBitmap Transform(BitmapImage bitmapImage, System.Drawing.Rectangle drawRectangle, ProjectSettings projectSettings,System.Drawing.Bitmap bitmap, MyColor[,] colorData)
         {
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             float outerRadius = drawRectangle.Height / 2f;
@@ -672,7 +672,7 @@ namespace DrawToolsLib.ImageManagment
                 outerX = 256 + ringRadius;
                 innerX = 256 + ringRadius - step;
                 ringRadius -= step;
-                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, false, null, colorData2);
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, false, null, colorData);
             }
 
             wb.FillEllipseCentered(Convert.ToInt32(center.X), Convert.ToInt32(center.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), Colors.Black);
@@ -688,7 +688,7 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public System.Windows.Media.Imaging.WriteableBitmap TransformBack(ProjectSettings projectSettings, Color[,] convertedData)
         {
-            MyColor[,] colorData2 = new MyColor[512, 512];
+            MyColor[,] colorData = new MyColor[512, 512];
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             System.Drawing.Rectangle drawRectangle = new System.Drawing.Rectangle(0, 0, 512, 512);
             float outerRadius = 256;
@@ -714,7 +714,7 @@ namespace DrawToolsLib.ImageManagment
                 outerX = 256 + ringRadius;
                 innerX = 256 + ringRadius - step;
                 ringRadius -= step;
-                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, true, convertedData, colorData2);
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, true, convertedData, colorData);
             }
 
             return wb;
@@ -942,7 +942,7 @@ namespace DrawToolsLib.ImageManagment
         /// colour is stored at rawDataFirst[rawDataIndex, i - 1], so the array needs at least
         /// polygon columns.
         /// </summary>
-        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData2)
+        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData)
         {
             Point point1 = new Point(), point2 = new Point(), point3 = new Point(), point4 = new Point();
             double angle;
@@ -989,7 +989,7 @@ namespace DrawToolsLib.ImageManagment
                 {
                     // The majority colour inside the quad is found first, then reduced to the
                     // device format, so the stored raw colour is already quantised.
-                    fillColor = getColorForFill(colorData2, point1, point2, point4, point3, lastColor);
+                    fillColor = getColorForFill(colorData, point1, point2, point4, point3, lastColor);
                     fillColor = transformColor(fillColor, projectSettings);
                 }
 
@@ -1091,7 +1091,7 @@ namespace DrawToolsLib.ImageManagment
         /// passes the vertices in the drawing order 1, 2, 4, 3, so the pixels counted are those of
         /// the drawn quad.
         /// </summary>
-        private Color getColorForFill(MyColor[,] colorData2, Point point1, Point point2, Point point3, Point point4, Color lastColor)
+        private Color getColorForFill(MyColor[,] colorData, Point point1, Point point2, Point point3, Point point4, Color lastColor)
         {
             colorList.Clear();
             int x = 0;
@@ -1114,7 +1114,7 @@ namespace DrawToolsLib.ImageManagment
             int yMax = (int)Math.Floor(verty.Max());
 
           
-            lock (colorData2)
+            lock (colorData)
             {
                 for (int checkCoordinateX = xMin; checkCoordinateX <= xMax; checkCoordinateX++)
                 {
@@ -1124,7 +1124,7 @@ namespace DrawToolsLib.ImageManagment
                         {
                             // Sampling is shifted up and left by one pixel and clamped at 0. No
                             // upper clamp exists, so xMax or yMax above 512 would index past
-                            // colorData2.
+                            // colorData.
                             x = checkCoordinateX - 1;
                             y = checkCoordinateY - 1;
                             if (x < 0)
@@ -1135,14 +1135,14 @@ namespace DrawToolsLib.ImageManagment
                             {
                                 y = 0;
                             }
-                            if (colorList.ContainsKey(colorData2[x, y]))
+                            if (colorList.ContainsKey(colorData[x, y]))
                             {
-                                var count = colorList[colorData2[x, y]];
-                                colorList[colorData2[x, y]] = count + 1;
+                                var count = colorList[colorData[x, y]];
+                                colorList[colorData[x, y]] = count + 1;
                             }
                             else
                             {
-                                colorList.Add(colorData2[x, y], 1);
+                                colorList.Add(colorData[x, y], 1);
                             }
                         }
                     }
