@@ -161,21 +161,21 @@ namespace DrawToolsLib.ImageManagment
 
             byte bitsPerPixel = GetBitsPerPixel(bitmapData.PixelFormat);
 
-            var pixels = bitmapData.Stride * bitmapData.Height;
-            byte[] buffer = new byte[pixels];
-            Marshal.Copy(bitmapData.Scan0, buffer, 0, pixels);
+            var size = bitmapData.Stride * bitmapData.Height;
+            byte[] buffer = new byte[size];
+            Marshal.Copy(bitmapData.Scan0, buffer, 0, size);
 
             int x = 0;
             int y = 0;
             // Walks the locked buffer one pixel at a time and wraps x after 512 pixels. The walk
             // assumes that stride equals 512 * bytes per pixel and that the buffer is in B,G,R,A
-            // order. For 24bpp data, buffer[yy + 3] reads the next pixel's first byte, not an
+            // order. For 24bpp data, buffer[i + 3] reads the next pixel's first byte, not an
             // alpha value.
-            for (int yy = 0; yy < pixels - 1; yy += bitsPerPixel / 8)
+            for (int i = 0; i < size - 1; i += bitsPerPixel / 8)
             {
                 // MyColor takes (a, r, g, b). GDI+ stores 32bpp pixels in memory as B,G,R,A, which
                 // is why the indices run backwards.
-                colorData[x, y] = new MyColor(buffer[yy + 3], buffer[yy + 2], buffer[yy + 1], buffer[yy]);
+                colorData[x, y] = new MyColor(buffer[i + 3], buffer[i + 2], buffer[i + 1], buffer[i]);
                 x++;
                 if (x >= 512)
                 {
