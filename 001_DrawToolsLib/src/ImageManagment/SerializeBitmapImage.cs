@@ -571,7 +571,7 @@ namespace DrawToolsLib.ImageManagment
             System.Windows.Point point3 = new System.Windows.Point();
             System.Windows.Point point4 = new System.Windows.Point();
             
-            int[] numArray = new int[10];
+            int[] polygonPoints = new int[10];
             for (int i = 1; i <= polygon; i++) {
                 // Angle at the middle of segment i, in degrees, converted to radians on the next
                 // line.
@@ -608,19 +608,19 @@ namespace DrawToolsLib.ImageManagment
                     fillColor = this.transformColor(fillColor, projectSettings);
                 }
                 rawDataFirst[rawDataIndex, i-1] = fillColor;
-                numArray[0] = Convert.ToInt32(point.X);
-                numArray[1] = Convert.ToInt32(point.Y);
-                numArray[2] = Convert.ToInt32(point2.X);
-                numArray[3] = Convert.ToInt32(point2.Y);
-                numArray[4] = Convert.ToInt32(point4.X);
-                numArray[5] = Convert.ToInt32(point4.Y);
-                numArray[6] = Convert.ToInt32(point3.X);
-                numArray[7] = Convert.ToInt32(point3.Y);
-                numArray[8] = Convert.ToInt32(point.X);
-                numArray[9] = Convert.ToInt32(point.Y);
+                polygonPoints[0] = Convert.ToInt32(point.X);
+                polygonPoints[1] = Convert.ToInt32(point.Y);
+                polygonPoints[2] = Convert.ToInt32(point2.X);
+                polygonPoints[3] = Convert.ToInt32(point2.Y);
+                polygonPoints[4] = Convert.ToInt32(point4.X);
+                polygonPoints[5] = Convert.ToInt32(point4.Y);
+                polygonPoints[6] = Convert.ToInt32(point3.X);
+                polygonPoints[7] = Convert.ToInt32(point3.Y);
+                polygonPoints[8] = Convert.ToInt32(point.X);
+                polygonPoints[9] = Convert.ToInt32(point.Y);
                 // Closed polygon: the first point is repeated at the end, and the order outer,
                 // outer, inner, inner keeps the shape from crossing itself.
-                writeableBitmap.FillPolygon(numArray, fillColor);
+                writeableBitmap.FillPolygon(polygonPoints, fillColor);
                 lastColor = fillColor;
             }
         }

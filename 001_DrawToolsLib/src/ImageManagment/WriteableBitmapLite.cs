@@ -948,7 +948,7 @@ namespace DrawToolsLib.ImageManagment
             double angle;
             for (int i = 1; i <= polygon; i++)
             {
-                int[] rpt = new int[10];
+                int[] polygonPoints = new int[10];
                 // Each chord is turned by half a segment angle, so the walk follows a closed
                 // polygon. With 256 columns the angle is 1.40625, and the first chord is at
                 // 0.703125 degrees.
@@ -998,22 +998,22 @@ namespace DrawToolsLib.ImageManagment
                 // The vertices go 1, 2, 4, 3 and back to 1. Points 3 and 4 sit on the inner ring
                 // in the same walking direction as 1 and 2, so this order keeps the outline from
                 // crossing itself. FillPolygon wants the first point repeated to close the shape.
-                rpt[0] = Convert.ToInt32(point1.X);
-                rpt[1] = Convert.ToInt32(point1.Y);
+                polygonPoints[0] = Convert.ToInt32(point1.X);
+                polygonPoints[1] = Convert.ToInt32(point1.Y);
 
-                rpt[2] = Convert.ToInt32(point2.X);
-                rpt[3] = Convert.ToInt32(point2.Y);
+                polygonPoints[2] = Convert.ToInt32(point2.X);
+                polygonPoints[3] = Convert.ToInt32(point2.Y);
 
-                rpt[4] = Convert.ToInt32(point4.X);               
-                rpt[5] = Convert.ToInt32(point4.Y);
+                polygonPoints[4] = Convert.ToInt32(point4.X);               
+                polygonPoints[5] = Convert.ToInt32(point4.Y);
 
-                rpt[6] = Convert.ToInt32(point3.X);                
-                rpt[7] = Convert.ToInt32(point3.Y);
+                polygonPoints[6] = Convert.ToInt32(point3.X);                
+                polygonPoints[7] = Convert.ToInt32(point3.Y);
 
-                rpt[8] = Convert.ToInt32(point1.X);
-                rpt[9] = Convert.ToInt32(point1.Y);
+                polygonPoints[8] = Convert.ToInt32(point1.X);
+                polygonPoints[9] = Convert.ToInt32(point1.Y);
 
-                writeableBitmap.FillPolygon(rpt, fillColor);
+                writeableBitmap.FillPolygon(polygonPoints, fillColor);
                 // Later quads that cover no whole pixel reuse this colour. The field keeps its
                 // value across rings and across calls.
                 lastColor = fillColor;
