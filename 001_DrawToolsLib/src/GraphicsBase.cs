@@ -230,7 +230,7 @@ namespace DrawToolsLib
             // The point is already in the shape's local coordinates, so the rectangle and the body
             // are tested untransformed. A selected shape's handle area wins with 999999999.
             if (IsSelected && rectangle.Contains(point))
-                return 999999999;
+                return GraphicsShape.ROTATION;
             if (Contains(point))
                 return 0;
 

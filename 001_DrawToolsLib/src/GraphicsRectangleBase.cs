@@ -392,7 +392,7 @@ namespace DrawToolsLib
                 case 8:
                     return Cursors.SizeWE;
                 // 999999999 is the rotation handle number, also handled in DoMoveHandleTo.
-                case 999999999:
+                case ROTATION:
                     return Cursors.ScrollAll;
                 default:
                     return HelperFunctions.DefaultCursor;
@@ -461,7 +461,7 @@ namespace DrawToolsLib
                     leftChange = true;
                     CheckAspectRation(Width,Height, leftChange, topChange);
                     break;
-                case 999999999://Rotate
+                case ROTATION://Rotate
                     base.DoMoveHandleTo( point, handleNumber );
                     break;
             }
