@@ -363,7 +363,7 @@ namespace DrawToolsLib
             var point = new Point(circle.X, RotationCirclePoint.Y);
             // Dividing by the scale keeps the grab area 12 units on screen at any zoom. For
             // example, a scale of 2 gives 6.
-            double extentSize = 12 / graphicsActualScale;
+            double extentSize = HandleSize / graphicsActualScale;
 
             var handleRectangle = new Rect(point.X - extentSize / 2, point.Y - extentSize / 2, extentSize, extentSize);
             return handleRectangle;

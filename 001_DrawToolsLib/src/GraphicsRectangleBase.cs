@@ -552,7 +552,7 @@ namespace DrawToolsLib
             x = xCenter;
             y = rectangleTop - 30;
             Point p = new Point(x, y);
-            double size = 12 / graphicsActualScale;
+            double size = HandleSize / graphicsActualScale;
             // Thick lines lift the handle further. With ActualLineWidth 20 and size 12, lineSize =
             // 8 / 2 + 6 = 10, so the top is 16 units above the anchor point.
             double lineSize = ActualLineWidth - size > 0 ? ActualLineWidth - size : 0;
