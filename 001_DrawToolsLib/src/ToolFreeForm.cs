@@ -54,7 +54,7 @@ namespace DrawToolsLib {
             // new one at the click point.
             if (newFreeForm == null) {
                 var point = e.GetPosition(drawingCanvas);
-                uint brushId = 1;
+                uint lineWidth = 1;
                 var fillColor = Colors.Transparent;
                 var rotateAngle = 0.0;
                 var aspectRatio = 1.0;
@@ -70,7 +70,7 @@ namespace DrawToolsLib {
                                                    point.Y,
                                                    point.X + 1.0,
                                                    point.Y + 1.0,
-                                                   brushId,
+                                                   lineWidth,
                                                    drawingCanvas.ObjectColor,
                                                    drawingCanvas.ActualScale,
                                                    fillColor,

@@ -63,9 +63,9 @@ namespace DrawToolsLib {
             var point = e.GetPosition(drawingCanvas);
 
             // Create new picture.
-            uint brushId = 0;
-            var hAlign = 0;
-            var vAlign = 1;
+            uint lineWidth = 0;
+            var rotateAngle = 0;
+            var aspectRatio = 1;
             var keepAspectRatio = true;
             var stretch = false;
             uint width = 1;
@@ -78,11 +78,11 @@ namespace DrawToolsLib {
                     point.Y,
                     point.X + 1.0,
                     point.Y + 1.0,
-                    brushId,
+                    lineWidth,
                     drawingCanvas.ObjectColor,
                     drawingCanvas.ActualScale,
-                    hAlign,
-                    vAlign,
+                    rotateAngle,
+                    aspectRatio,
                     keepAspectRatio,
                     stretch,
                     (uint) drawingCanvas.Count,
