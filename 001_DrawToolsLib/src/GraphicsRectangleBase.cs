@@ -313,8 +313,7 @@ namespace DrawToolsLib
                 case 2:
                     x = xCenter;
                     y = rectangleTop;
-                    Rect rectangle1 = Rectangle;
-                    x = (rectangle1.Left + Rectangle.Right) / 2 + worldLineWidth / 2;
+                    x = (Rectangle.Left + Rectangle.Right) / 2 + worldLineWidth / 2;
                     break;
                 case 3:
                     x = rectangleRight + worldLineWidth;
