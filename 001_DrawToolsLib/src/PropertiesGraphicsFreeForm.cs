@@ -396,8 +396,8 @@ namespace DrawToolsLib
         {
             // A new list, so neither a copy nor a restored shape shares points with these
             // properties.
-            List<Point> pointss = CreateCopyOfPoints(this.points);
-            GraphicsShape freeForm = new GraphicsFreeForm(pointss, this.left, this.top,
+            List<Point> pointsCopy = CreateCopyOfPoints(this.points);
+            GraphicsShape freeForm = new GraphicsFreeForm(pointsCopy, this.left, this.top,
                 this.right, this.bottom, this.lineWidth, this.objectColor, this.actualScale, this.fillColor,
                 this.rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch,this.layerDepth,this.width,this.height, this.IsVisible, true);
 
@@ -439,9 +439,9 @@ namespace DrawToolsLib
         {
             // No canvas is given, so the change and history delegates stay unset. The point list
             // is copied, so edits to the new shape leave these properties unchanged.
-            List<Point> pointss= CreateCopyOfPoints(this.points);
+            List<Point> pointsCopy= CreateCopyOfPoints(this.points);
 
-            GraphicsShape freeForm = new GraphicsFreeForm(pointss, this.left, this.top,
+            GraphicsShape freeForm = new GraphicsFreeForm(pointsCopy, this.left, this.top,
                 this.right, this.bottom, this.lineWidth, this.objectColor, this.actualScale, this.fillColor,
                 this.rotateAngle, this.aspectRation, this.keepAspectRation, this.stretch, this.layerDepth, this.width, this.height, this.IsVisible, true);
             //is needed for serialize
