@@ -128,7 +128,7 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// Creates a deep copy PropertlinessGraphicsBase class, 
+        /// Creates a deep copy PropertiesGraphicsBase class, 
         /// which will be serialized to save the object.
         /// </summary>
         /// <returns>Copy of the <see cref="PropertiesGraphicsBase"/> class.</returns>
