@@ -958,24 +958,24 @@ namespace DrawToolsLib.ImageManagment
                 var tsin = Math.Sin(rad);
 
                 //2 point
-                double x1 = getAFromPolygon(polygon, r + thickness) * tsin;
-                double y1 = getAFromPolygon(polygon, r + thickness) * tcos;
+                double outerDx = getAFromPolygon(polygon, r + thickness) * tsin;
+                double outerDy = getAFromPolygon(polygon, r + thickness) * tcos;
 
                 point1.X = xFirst;
                 point1.Y = yFirst;
-                xFirst = xFirst - x1;
-                yFirst = yFirst - y1;
+                xFirst = xFirst - outerDx;
+                yFirst = yFirst - outerDy;
                 point2.X = xFirst;
                 point2.Y = yFirst;
 
                 //4 point
-                double x2 = getAFromPolygon(polygon, r) * tsin;
-                double y2 = getAFromPolygon(polygon, r) * tcos;
+                double innerDx = getAFromPolygon(polygon, r) * tsin;
+                double innerDy = getAFromPolygon(polygon, r) * tcos;
 
                 point3.X = xSecond;
                 point3.Y = ySecond;
-                xSecond = xSecond - x2;
-                ySecond = ySecond - y2;
+                xSecond = xSecond - innerDx;
+                ySecond = ySecond - innerDy;
                 point4.X = xSecond;
                 point4.Y = ySecond;
             
