@@ -20,10 +20,10 @@ namespace DrawToolsLib
         {
             Point point = e.GetPosition(drawingCanvas);
 
-            int cornerRadius = 0;
-            int penType = 1;
-            bool isFilled = false;
-            bool isRound = false;
+            int rotateAngle = 0;
+            int aspectRation = 1;
+            bool keepAspectRation = false;
+            bool stretch = false;
             uint width = 1;
             uint height = 1;
 
@@ -31,7 +31,7 @@ namespace DrawToolsLib
             // 1, so it is never zero-sized before it is resized.
             ToolObject.AddNewObject(drawingCanvas, new GraphicsRectangle(point.X, point.Y, point.X + 1, point.Y + 1, 1,
                 drawingCanvas.ObjectColor, drawingCanvas.ActualScale, drawingCanvas.FillColor,
-                cornerRadius, penType, isFilled, isRound, (uint)drawingCanvas.Count,
+                rotateAngle, aspectRation, keepAspectRation, stretch, (uint)drawingCanvas.Count,
                 width, height, true)); // true == isNewShape
         }
     }
