@@ -179,7 +179,7 @@ namespace DrawToolsLib
                 }
                 else
                 {
-                    return (double)graphicsLineWidth;
+                    return graphicsLineWidth;
                 }
             }
         }

@@ -226,7 +226,7 @@ namespace DrawToolsLib
             // becomes 550.
             defaultSize = (defaultSize > rectangleLeft + minSize) ? defaultSize : defaultSize+ rectangleLeft;
             width = (uint)defaultSize;
-            height = (uint)(((double)defaultSize) / aspectRation);
+            height = (uint)(defaultSize / aspectRation);
             rectangleRight = defaultSize;
             rectangleBottom = rectangleTop + defaultSize / aspectRation;
             Console.WriteLine(aspectRation);
