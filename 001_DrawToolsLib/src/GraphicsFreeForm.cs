@@ -162,8 +162,7 @@ namespace DrawToolsLib
             // its start.
             figure.IsClosed = showFullPolygon;
 
-            PathGeometry pathGeometry = new PathGeometry() { Figures = { figure } };
-            return pathGeometry;
+            return new PathGeometry() { Figures = { figure } };
         }
 
         /// <summary>

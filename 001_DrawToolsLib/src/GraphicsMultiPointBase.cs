@@ -365,8 +365,7 @@ namespace DrawToolsLib
             // example, a scale of 2 gives 6.
             double extentSize = HandleSize / graphicsActualScale;
 
-            var handleRectangle = new Rect(point.X - extentSize / 2, point.Y - extentSize / 2, extentSize, extentSize);
-            return handleRectangle;
+            return new Rect(point.X - extentSize / 2, point.Y - extentSize / 2, extentSize, extentSize);
         }
         //-------------------------------------------------------------------
         public override void Move(double deltaX, double deltaY)
@@ -397,8 +396,7 @@ namespace DrawToolsLib
         //-------------------------------------------------------------------
         public override Point TranslatePoint(Point point)
         {
-            Point transformedPoint = TranslateTransform.Inverse.Transform(point);
-            return transformedPoint;
+            return TranslateTransform.Inverse.Transform(point);
         }
         //-------------------------------------------------------------------
         public override void StartMove(Point startPoint, int handleNumber)

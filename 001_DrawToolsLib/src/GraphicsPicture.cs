@@ -174,8 +174,7 @@ namespace DrawToolsLib
         }
         public GraphicsPicture Copy()
         {
-            GraphicsPicture graphicsPicture = new GraphicsPicture(this);
-            return graphicsPicture;
+            return new GraphicsPicture(this);
         }
 
         [Browsable(false)]

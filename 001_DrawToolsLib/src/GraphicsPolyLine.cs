@@ -162,8 +162,7 @@ namespace DrawToolsLib
             figure.IsClosed = false;
             figure.IsFilled = false;
 
-            PathGeometry pathGeometry = new PathGeometry() { Figures = { figure } };
-            return pathGeometry;
+            return new PathGeometry() { Figures = { figure } };
         }
 
         public override void Draw(DrawingContext drawingContext)

@@ -556,8 +556,7 @@ namespace DrawToolsLib
             // 8 / 2 + 6 = 10, so the top is 16 units above the anchor point.
             double lineSize = ActualLineWidth - size > 0 ? ActualLineWidth - size : 0;
             lineSize = lineSize / 2 + size / 2;
-            Rect r = new Rect(p.X - size / 2, p.Y - lineSize - size / 2, size, size);
-            return r;
+            return new Rect(p.X - size / 2, p.Y - lineSize - size / 2, size, size);
         }
 
         public double GetRenderRadius()
