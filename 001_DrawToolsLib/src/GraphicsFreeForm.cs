@@ -162,8 +162,7 @@ namespace DrawToolsLib
             // its start.
             figure.IsClosed = showFullPolygon;
 
-            PathGeometry pathGeometry = new PathGeometry() { Figures = { figure } };
-            return pathGeometry;
+            return new PathGeometry() { Figures = { figure } };
         }
 
         /// <summary>
@@ -223,7 +222,7 @@ namespace DrawToolsLib
         }
 
         /// <summary>
-        /// Creates a deep copy PropertlinessGraphicsBase class,
+        /// Creates a deep copy PropertiesGraphicsBase class,
         /// which will be serialized to save the object.
         /// </summary>
         /// <returns>Copy of the <see cref="PropertiesGraphicsBase"/> class.</returns>

@@ -363,10 +363,9 @@ namespace DrawToolsLib
             var point = new Point(circle.X, RotationCirclePoint.Y);
             // Dividing by the scale keeps the grab area 12 units on screen at any zoom. For
             // example, a scale of 2 gives 6.
-            double extentSize = 12 / graphicsActualScale;
+            double extentSize = HandleSize / graphicsActualScale;
 
-            var handleRectangle = new Rect(point.X - extentSize / 2, point.Y - extentSize / 2, extentSize, extentSize);
-            return handleRectangle;
+            return new Rect(point.X - extentSize / 2, point.Y - extentSize / 2, extentSize, extentSize);
         }
         //-------------------------------------------------------------------
         public override void Move(double deltaX, double deltaY)
@@ -397,8 +396,7 @@ namespace DrawToolsLib
         //-------------------------------------------------------------------
         public override Point TranslatePoint(Point point)
         {
-            Point transformedPoint = TranslateTransform.Inverse.Transform(point);
-            return transformedPoint;
+            return TranslateTransform.Inverse.Transform(point);
         }
         //-------------------------------------------------------------------
         public override void StartMove(Point startPoint, int handleNumber)

@@ -174,8 +174,7 @@ namespace DrawToolsLib
         }
         public GraphicsPicture Copy()
         {
-            GraphicsPicture graphicsPicture = new GraphicsPicture(this);
-            return graphicsPicture;
+            return new GraphicsPicture(this);
         }
 
         [Browsable(false)]
@@ -226,7 +225,7 @@ namespace DrawToolsLib
             // becomes 550.
             defaultSize = (defaultSize > rectangleLeft + minSize) ? defaultSize : defaultSize+ rectangleLeft;
             width = (uint)defaultSize;
-            height = (uint)(((double)defaultSize) / aspectRation);
+            height = (uint)(defaultSize / aspectRation);
             rectangleRight = defaultSize;
             rectangleBottom = rectangleTop + defaultSize / aspectRation;
             Console.WriteLine(aspectRation);

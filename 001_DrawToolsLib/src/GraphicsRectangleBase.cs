@@ -313,8 +313,7 @@ namespace DrawToolsLib
                 case 2:
                     x = xCenter;
                     y = rectangleTop;
-                    Rect rectangle1 = Rectangle;
-                    x = (rectangle1.Left + Rectangle.Right) / 2 + worldLineWidth / 2;
+                    x = (Rectangle.Left + Rectangle.Right) / 2 + worldLineWidth / 2;
                     break;
                 case 3:
                     x = rectangleRight + worldLineWidth;
@@ -392,7 +391,7 @@ namespace DrawToolsLib
                 case 8:
                     return Cursors.SizeWE;
                 // 999999999 is the rotation handle number, also handled in DoMoveHandleTo.
-                case 999999999:
+                case ROTATION:
                     return Cursors.ScrollAll;
                 default:
                     return HelperFunctions.DefaultCursor;
@@ -461,7 +460,7 @@ namespace DrawToolsLib
                     leftChange = true;
                     CheckAspectRation(Width,Height, leftChange, topChange);
                     break;
-                case 999999999://Rotate
+                case ROTATION://Rotate
                     base.DoMoveHandleTo( point, handleNumber );
                     break;
             }
@@ -552,13 +551,12 @@ namespace DrawToolsLib
             x = xCenter;
             y = rectangleTop - 30;
             Point p = new Point(x, y);
-            double size = 12 / graphicsActualScale;
+            double size = HandleSize / graphicsActualScale;
             // Thick lines lift the handle further. With ActualLineWidth 20 and size 12, lineSize =
             // 8 / 2 + 6 = 10, so the top is 16 units above the anchor point.
             double lineSize = ActualLineWidth - size > 0 ? ActualLineWidth - size : 0;
             lineSize = lineSize / 2 + size / 2;
-            Rect r = new Rect(p.X - size / 2, p.Y - lineSize - size / 2, size, size);
-            return r;
+            return new Rect(p.X - size / 2, p.Y - lineSize - size / 2, size, size);
         }
 
         public double GetRenderRadius()

@@ -27,7 +27,7 @@ namespace DrawToolsLib.ImageManagment
         /// bitmap. Indexed [x, y]. Because it is static, two transforms running at once would
         /// overwrite each other's samples.
         /// </summary>
-        private static MyColor[,] colorData2 = new MyColor[0x200, 0x200];
+        private static MyColor[,] colorData = new MyColor[0x200, 0x200];
         private BitmapImage bitmapImage;
         private Dictionary<MyColor, int> colorList = new Dictionary<MyColor, int>();
         private bool disposed;
@@ -88,7 +88,7 @@ namespace DrawToolsLib.ImageManagment
 
         private void ClearData()
         {
-            Array.Clear(colorData2, 0, colorData2.Length);
+            Array.Clear(colorData, 0, colorData.Length);
         }
 
         public static Bitmap BitmapImage2Bitmap(BitmapImage bitmapImage)
@@ -107,20 +107,20 @@ namespace DrawToolsLib.ImageManagment
         {
             // Ticks divided by 10000 gives milliseconds, so the console line reports how long
             // DrawImage took in ms.
-            long ticks = DateTime.Now.Ticks / 0x2710L;
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             int width = 0x200;
             int height = 0x200;
             // Radius of the hub that the rings leave empty, a fraction of the half-height. If both
             // propeller values are integers, the division truncates, so any rotor smaller than the
             // full propeller gives 0.
-            float r = ((float)height) / 2f * (settings.RotorPropeller / settings.FullPropeller);
+            float hubRadius = height / 2f * (settings.RotorPropeller / settings.FullPropeller);
             Bitmap bitmap = new Bitmap(width, height);
-            float num5 = ((width / 2f) - r) / ((float)settings.Rows);
-            float num6 = ((height / 2f) - r) / ((float)settings.Rows);
-            Math.Sqrt((double)(num5 * num6));
+            float ringThicknessX = ((width / 2f) - hubRadius) / settings.Rows;
+            float ringThicknessY = ((height / 2f) - hubRadius) / settings.Rows;
+            Math.Sqrt(ringThicknessX * ringThicknessY);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                // The picture is stretched to exactly 512x512 so that colorData2, whose size is
+                // The picture is stretched to exactly 512x512 so that colorData, whose size is
                 // fixed at 512, can hold every pixel.
                 graphics.Clear(System.Drawing.Color.Transparent);
                 System.Drawing.Drawing2D.GraphicsContainer gContainer = graphics.BeginContainer();
@@ -129,27 +129,27 @@ namespace DrawToolsLib.ImageManagment
                     graphics.DrawImage(source, destRect);
                 graphics.EndContainer(gContainer);
             }
-            long num3 = DateTime.Now.Ticks / 0x2710L;
-            Console.WriteLine("DrawImage " + ((long)(num3 - ticks)));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("DrawImage " + (endMs - startMs));
 
 
-            // Sampling has to happen before Transform, because getColorForFill reads colorData2
+            // Sampling has to happen before Transform, because getColorForFill reads colorData
             // while each segment is drawn.
             setColorDataFromBitmap(bitmap);
             WriteableBitmap writeableBitmap = this.Transform(bitmapImage, new Rectangle(0, 0, width, height), settings, bitmap);
             bitmap.Dispose();
             BitmapEncoder encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(writeableBitmap));
-            MemoryStream stream2 = new MemoryStream();
-            encoder.Save(stream2);
-            BitmapImage image2 = new BitmapImage();
-            image2.BeginInit();
-            image2.StreamSource = stream2;
-            image2.DecodePixelWidth = (int)bitmapImage.Width;
-            image2.DecodePixelHeight = (int)bitmapImage.Height;
-            image2.CacheOption = BitmapCacheOption.OnLoad;
-            image2.EndInit();
-            this.BitmapImage = image2;
+            MemoryStream transformedStream = new MemoryStream();
+            encoder.Save(transformedStream);
+            BitmapImage transformedImage = new BitmapImage();
+            transformedImage.BeginInit();
+            transformedImage.StreamSource = transformedStream;
+            transformedImage.DecodePixelWidth = (int)bitmapImage.Width;
+            transformedImage.DecodePixelHeight = (int)bitmapImage.Height;
+            transformedImage.CacheOption = BitmapCacheOption.OnLoad;
+            transformedImage.EndInit();
+            this.BitmapImage = transformedImage;
             // Zeroes the shared sample grid so the next transform cannot pick up colours from this
             // picture.
             this.ClearData();
@@ -161,21 +161,21 @@ namespace DrawToolsLib.ImageManagment
 
             byte bitsPerPixel = GetBitsPerPixel(bitmapData.PixelFormat);
 
-            var pixels = bitmapData.Stride * bitmapData.Height;
-            byte[] buffer = new byte[pixels];
-            Marshal.Copy(bitmapData.Scan0, buffer, 0, pixels);
+            var size = bitmapData.Stride * bitmapData.Height;
+            byte[] buffer = new byte[size];
+            Marshal.Copy(bitmapData.Scan0, buffer, 0, size);
 
             int x = 0;
             int y = 0;
             // Walks the locked buffer one pixel at a time and wraps x after 512 pixels. The walk
             // assumes that stride equals 512 * bytes per pixel and that the buffer is in B,G,R,A
-            // order. For 24bpp data, buffer[yy + 3] reads the next pixel's first byte, not an
+            // order. For 24bpp data, buffer[i + 3] reads the next pixel's first byte, not an
             // alpha value.
-            for (int yy = 0; yy < pixels - 1; yy += bitsPerPixel / 8)
+            for (int i = 0; i < size - 1; i += bitsPerPixel / 8)
             {
                 // MyColor takes (a, r, g, b). GDI+ stores 32bpp pixels in memory as B,G,R,A, which
                 // is why the indices run backwards.
-                colorData2[x, y] = new MyColor(buffer[yy + 3], buffer[yy + 2], buffer[yy + 1], buffer[yy]);
+                colorData[x, y] = new MyColor(buffer[i + 3], buffer[i + 2], buffer[i + 1], buffer[i]);
                 x++;
                 if (x >= 512)
                 {
@@ -214,7 +214,7 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         private double getAFromPolygon(int n, int r)
         {
-            return ((2 * r) * Math.Sin((3.1415926535897931 / ((double)n))));
+            return ((2 * r) * Math.Sin((Math.PI / n)));
         }
 
         /// <summary>
@@ -246,38 +246,38 @@ namespace DrawToolsLib.ImageManagment
         public WriteableBitmap Transform(BitmapImage bitmapImage, Rectangle drawRectangle, ProjectSettings projectSettings, Bitmap bitmap) {
             WriteableBitmap writeableBitmap;
             writeableBitmap = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
-            // Outer radius is half the draw height. num2 is the inner hub radius, and the rings
+            // Outer radius is half the draw height. hubRadius is the inner hub radius, and the rings
             // share the band between the two.
-            float num = ((float)drawRectangle.Height) / 2f;
-            float num2 = num * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float outerRadius = drawRectangle.Height / 2f;
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
           
             System.Windows.Point point = new System.Windows.Point(drawRectangle.Left + (drawRectangle.Width / 2), drawRectangle.Top + (drawRectangle.Height / 2));
             writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.Black);
             writeableBitmap.DrawEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.White);
             double angleFromPolygon = this.getAngleFromPolygon(projectSettings.Columns);
-            double num4 = 512.0;
-            double num5 = 256.0;
-            double num6 = 512.0;
-            double num7 = 256.0;
+            double outerX = 512.0;
+            double outerY = 256.0;
+            double innerX = 512.0;
+            double innerY = 256.0;
             Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
             Color lastColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             int polygon = projectSettings.Columns;
-            // num12 is the current ring's inner radius, stepped down from 256 by the ring
+            // ringRadius is the current ring's inner radius, stepped down from 256 by the ring
             // thickness ceil((256 - hub) / Rows). Example: hub 0, Rows 32 gives thickness 8, so
             // the first ring spans radius 248..256.
-            int num12 = 0x100;
+            int ringRadius = 0x100;
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 // Each ring is traced from its rightmost point at angle 0: outer edge x = 256 +
                 // outer radius, inner edge x reduced by one thickness. y stays at the centre line
                 // 256.
-                num4 = 256 + num12;
-                num6 = (256 + num12) - ((int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)));
-                num12 -= (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows));
-                this.DrawOneCircle(writeableBitmap, num4, num5, num6, num7, angleFromPolygon, polygon, num12, (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)), lastColor, projectSettings, i, rawDataFirst, false, null);
+                outerX = 256 + ringRadius;
+                innerX = (256 + ringRadius) - ((int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows));
+                ringRadius -= (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows);
+                this.DrawOneCircle(writeableBitmap, outerX, outerY, innerX, innerY, angleFromPolygon, polygon, ringRadius, (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows), lastColor, projectSettings, i, rawDataFirst, false, null);
             }
             // The hub is painted white last, over any ring edges that crossed into it.
-            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(num2), Convert.ToInt32(num2), System.Windows.Media.Colors.White);
+            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), System.Windows.Media.Colors.White);
             // Reorders the sampled grid and fills RawData/RawDataReversed. This is the only place
             // Transform produces device bytes.
             this.transformToCorrectRawData(rawDataFirst, projectSettings);
@@ -294,28 +294,28 @@ namespace DrawToolsLib.ImageManagment
             writeableBitmap = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             Rectangle drawRectangle = new Rectangle(0, 0, 512,512);
             float radius = 256;
-            float num2 = radius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float hubRadius = radius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
 
             System.Windows.Point point = new System.Windows.Point(drawRectangle.Left + (drawRectangle.Width / 2), drawRectangle.Top + (drawRectangle.Height / 2));
             writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.Black);
             writeableBitmap.DrawEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(drawRectangle.Width / 2), Convert.ToInt32(drawRectangle.Width / 2), System.Windows.Media.Colors.White);
             double angleFromPolygon = this.getAngleFromPolygon(projectSettings.Columns);
-            double x = 512.0;
-            double y = 256.0;
-            double num6 = 512.0;
-            double num7 = 256.0;
+            double outerX = 512.0;
+            double outerY = 256.0;
+            double innerX = 512.0;
+            double innerY = 256.0;
             Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
             Color lastColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             int polygon = projectSettings.Columns;
-            int num12 = 0x100;
+            int ringRadius = 0x100;
             for (int i = 0; i < projectSettings.Rows; i++)
             {
-                x = 256 + num12;
-                num6 = (256 + num12) - ((int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)));
-                num12 -= (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows));
-                this.DrawOneCircle(writeableBitmap, x, y, num6, num7, angleFromPolygon, polygon, num12, (int)Math.Ceiling((double)((256f - num2) / projectSettings.Rows)), lastColor, projectSettings, i, rawDataFirst, true, data);
+                outerX = 256 + ringRadius;
+                innerX = (256 + ringRadius) - ((int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows));
+                ringRadius -= (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows);
+                this.DrawOneCircle(writeableBitmap, outerX, outerY, innerX, innerY, angleFromPolygon, polygon, ringRadius, (int)Math.Ceiling((256f - hubRadius) / projectSettings.Rows), lastColor, projectSettings, i, rawDataFirst, true, data);
             }
-            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(num2), Convert.ToInt32(num2), System.Windows.Media.Colors.White);
+            writeableBitmap.FillEllipseCentered(Convert.ToInt32(point.X), Convert.ToInt32(point.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), System.Windows.Media.Colors.White);
 
             return writeableBitmap;
         }
@@ -400,33 +400,33 @@ namespace DrawToolsLib.ImageManagment
         {
             // Transposes to [column, row] and flips row order, so that row 0 becomes the innermost
             // ring (rows were sampled outermost first).
-            Color[,] color = new Color[projectSettings.Columns, projectSettings.Rows];
-            Color[,] color2 = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] transposed = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] reordered = new Color[projectSettings.Columns, projectSettings.Rows];
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 for (int j = 0; j < projectSettings.Columns; j++)
                 {
-                    color[j, (projectSettings.Rows - i) - 1] = rawDataFirst[i, j];
+                    transposed[j, (projectSettings.Rows - i) - 1] = rawDataFirst[i, j];
                 }
             }
             // Starts at the segment three-quarters of the way round and walks backwards, wrapping
             // to the end. This rotates the start point and reverses the direction. Example: 512
             // columns gives start index 384. The ceiling can equal Columns when Columns*0.75 is
             // not whole and near the end, which would step past the array.
-            double num3 = projectSettings.Columns / 360f * 270f;
-            int num4 = (int)Math.Ceiling(num3);
-            int a = 0;
+            double startColumn = projectSettings.Columns / 360f * 270f;
+            int column = (int)Math.Ceiling(startColumn);
+            int outputColumn = 0;
             for (int k = 0; k < projectSettings.Columns; k++)
             {
                 for (int m = 0; m < projectSettings.Rows; m++)
                 {
-                    color2[a, m] = color[num4, m];
+                    reordered[outputColumn, m] = transposed[column, m];
                 }
-                num4--;
-                a++;
-                if (num4 < 0)
+                column--;
+                outputColumn++;
+                if (column < 0)
                 {
-                    num4 = projectSettings.Columns - 1;
+                    column = projectSettings.Columns - 1;
                 }
             }
             // Each segment is appended with Concat/ToArray, which costs quadratic copying. Total
@@ -436,14 +436,14 @@ namespace DrawToolsLib.ImageManagment
 
             for (int n = 0; n < projectSettings.Columns; n++)
             {
-                this.rawData = this.rawData.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, color2, projectSettings.Rows), false)).ToArray<byte>();
+                this.rawData = this.rawData.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, reordered, projectSettings.Rows), false)).ToArray<byte>();
             }
 
             // The reversed stream walks the segments from last to first and packs each one with
             // reverse=true, for rotation in the other direction.
-            for (int i1 = projectSettings.Columns - 1; i1 >= 0; i1--)
+            for (int n = projectSettings.Columns - 1; n >= 0; n--)
             {
-                this.rawDataReversed = this.rawDataReversed.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(i1, color2, projectSettings.Rows), true)).ToArray<byte>();
+                this.rawDataReversed = this.rawDataReversed.Concat<byte>(this.convertRawDataToBinary(projectSettings, this.getSegment(n, reordered, projectSettings.Rows), true)).ToArray<byte>();
             }
 
         }
@@ -459,84 +459,84 @@ namespace DrawToolsLib.ImageManagment
         }
 
         /// <summary>
-        /// One bit per channel, R,G,B per row, so 3*rows bits must fit in segments (=
+        /// One bit per channel, R,G,B per row, so 3*rows bits must fit in bitCount (=
         /// BytesPerSegment*8). The bit count has to be a multiple of 8. Example: 32 rows needs 96
         /// bits, which is 12 bytes.
         /// </summary>
-        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int segments, bool reverse) {
-            int newSize = 0;
-            byte[] data = new byte[segments];
+        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int bitCount, bool reverse) {
+            int index = 0;
+            byte[] data = new byte[bitCount];
             for (int i = 0; i < rows; i++) {
-                data[newSize] = this.getValueFromColor((int)segmentData[i].R);
-                data[newSize + 1] = this.getValueFromColor((int)segmentData[i].G);
-                data[newSize + 2] = this.getValueFromColor((int)segmentData[i].B);
-                newSize += 3;
+                data[index] = this.getValueFromColor(segmentData[i].R);
+                data[index + 1] = this.getValueFromColor(segmentData[i].G);
+                data[index + 2] = this.getValueFromColor(segmentData[i].B);
+                index += 3;
             }
             // Output bytes are filled from the last index down, so the first 8 bits end up in the
             // final byte.
-            newSize = segments / 8;
-            byte[] encodedData = new byte[segments / 8];
+            index = bitCount / 8;
+            byte[] encodedData = new byte[bitCount / 8];
             if (reverse) {
                 // Reverse packing walks 8-bit groups from the top. Inside a byte, bit 0 is still
                 // the lowest data index, but the group order flips relative to the forward pass.
-                for (int i = segments - 1; i >= 0; i -= 8) {
-                    byte num4 = 0;
+                for (int i = bitCount - 1; i >= 0; i -= 8) {
+                    byte value = 0;
                     if (data[i - 7] == 1) {
-                        num4 = (byte)(num4 + 1);
+                        value = (byte)(value + 1);
                     }
                     if (data[i - 6] == 1) {
-                        num4 = (byte)(num4 + 2);
+                        value = (byte)(value + 2);
                     }
                     if (data[i - 5] == 1) {
-                        num4 = (byte)(num4 + 4);
+                        value = (byte)(value + 4);
                     }
                     if (data[i - 4] == 1) {
-                        num4 = (byte)(num4 + 8);
+                        value = (byte)(value + 8);
                     }
                     if (data[i - 3] == 1) {
-                        num4 = (byte)(num4 + 0x10);
+                        value = (byte)(value + 0x10);
                     }
                     if (data[i - 2] == 1) {
-                        num4 = (byte)(num4 + 0x20);
+                        value = (byte)(value + 0x20);
                     }
                     if (data[i - 1] == 1) {
-                        num4 = (byte)(num4 + 0x40);
+                        value = (byte)(value + 0x40);
                     }
                     if (data[i] == 1) {
-                        num4 = (byte)(num4 + 0x80);
+                        value = (byte)(value + 0x80);
                     }
-                    encodedData[newSize - 1] = num4;
-                    newSize--;
+                    encodedData[index - 1] = value;
+                    index--;
                 }
             } else {
-                for (int i = 0; i < segments; i += 8) {
-                    byte num4 = 0;
+                for (int i = 0; i < bitCount; i += 8) {
+                    byte value = 0;
                     if (data[i] == 1) {
-                        num4 = (byte)(num4 + 1);
+                        value = (byte)(value + 1);
                     }
                     if (data[i + 1] == 1) {
-                        num4 = (byte)(num4 + 2);
+                        value = (byte)(value + 2);
                     }
                     if (data[i + 2] == 1) {
-                        num4 = (byte)(num4 + 4);
+                        value = (byte)(value + 4);
                     }
                     if (data[i + 3] == 1) {
-                        num4 = (byte)(num4 + 8);
+                        value = (byte)(value + 8);
                     }
                     if (data[i + 4] == 1) {
-                        num4 = (byte)(num4 + 0x10);
+                        value = (byte)(value + 0x10);
                     }
                     if (data[i + 5] == 1) {
-                        num4 = (byte)(num4 + 0x20);
+                        value = (byte)(value + 0x20);
                     }
                     if (data[i + 6] == 1) {
-                        num4 = (byte)(num4 + 0x40);
+                        value = (byte)(value + 0x40);
                     }
                     if (data[i + 7] == 1) {
-                        num4 = (byte)(num4 + 0x80);
+                        value = (byte)(value + 0x80);
                     }
-                    encodedData[newSize - 1] = num4;
-                    newSize--;
+                    encodedData[index - 1] = value;
+                    index--;
                 }
             }
             return encodedData;
@@ -565,37 +565,37 @@ namespace DrawToolsLib.ImageManagment
             return this.convertRawDataToBinary3Bpp(projectSettings.Rows, segmentData, projectSettings.Device.Platform.BytesPerSegment * 8, reverse);
         }
 
-        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int index, Color lastColor, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, byte[] data)  {
+        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, Color lastColor, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, byte[] data)  {
             System.Windows.Point point = new System.Windows.Point();
             System.Windows.Point point2 = new System.Windows.Point();
             System.Windows.Point point3 = new System.Windows.Point();
             System.Windows.Point point4 = new System.Windows.Point();
             
-            int[] numArray = new int[10];
+            int[] polygonPoints = new int[10];
             for (int i = 1; i <= polygon; i++) {
                 // Angle at the middle of segment i, in degrees, converted to radians on the next
                 // line.
-                double num2 = ((i - 1) * uholPolygonu) + (uholPolygonu / 2.0);
-                double num3 = (3.1415926535897931 * num2) / 180.0;
-                double d = Math.Cos(num3);
-                double num5 = Math.Sin(num3);
-                // Moves along the outer chord (radius r+index) by one polygon side, turning each
+                double angle = ((i - 1) * uholPolygonu) + (uholPolygonu / 2.0);
+                double radians = (Math.PI * angle) / 180.0;
+                double cos = Math.Cos(radians);
+                double sin = Math.Sin(radians);
+                // Moves along the outer chord (radius r+thickness) by one polygon side, turning each
                 // segment. Outer and inner vertices advance separately, which builds the
                 // quadrilateral.
-                double num6 = this.getAFromPolygon(polygon, r + index) * num5;
-                double num7 = this.getAFromPolygon(polygon, r + index) * d;
+                double dx = this.getAFromPolygon(polygon, r + thickness) * sin;
+                double dy = this.getAFromPolygon(polygon, r + thickness) * cos;
                 point.X = xFirst;
                 point.Y = yFirst;
-                xFirst -= num6;
-                yFirst -= num7;
+                xFirst -= dx;
+                yFirst -= dy;
                 point2.X = xFirst;
                 point2.Y = yFirst;
-                num6 = this.getAFromPolygon(polygon, r) * num5;
-                num7 = this.getAFromPolygon(polygon, r) * d;
+                dx = this.getAFromPolygon(polygon, r) * sin;
+                dy = this.getAFromPolygon(polygon, r) * cos;
                 point3.X = xSecond;
                 point3.Y = ySecond;
-                xSecond -= num6;
-                ySecond -= num7;
+                xSecond -= dx;
+                ySecond -= dy;
                 point4.X = xSecond;
                 point4.Y = ySecond;
 
@@ -608,19 +608,19 @@ namespace DrawToolsLib.ImageManagment
                     fillColor = this.transformColor(fillColor, projectSettings);
                 }
                 rawDataFirst[rawDataIndex, i-1] = fillColor;
-                numArray[0] = Convert.ToInt32(point.X);
-                numArray[1] = Convert.ToInt32(point.Y);
-                numArray[2] = Convert.ToInt32(point2.X);
-                numArray[3] = Convert.ToInt32(point2.Y);
-                numArray[4] = Convert.ToInt32(point4.X);
-                numArray[5] = Convert.ToInt32(point4.Y);
-                numArray[6] = Convert.ToInt32(point3.X);
-                numArray[7] = Convert.ToInt32(point3.Y);
-                numArray[8] = Convert.ToInt32(point.X);
-                numArray[9] = Convert.ToInt32(point.Y);
+                polygonPoints[0] = Convert.ToInt32(point.X);
+                polygonPoints[1] = Convert.ToInt32(point.Y);
+                polygonPoints[2] = Convert.ToInt32(point2.X);
+                polygonPoints[3] = Convert.ToInt32(point2.Y);
+                polygonPoints[4] = Convert.ToInt32(point4.X);
+                polygonPoints[5] = Convert.ToInt32(point4.Y);
+                polygonPoints[6] = Convert.ToInt32(point3.X);
+                polygonPoints[7] = Convert.ToInt32(point3.Y);
+                polygonPoints[8] = Convert.ToInt32(point.X);
+                polygonPoints[9] = Convert.ToInt32(point.Y);
                 // Closed polygon: the first point is repeated at the end, and the order outer,
                 // outer, inner, inner keeps the shape from crossing itself.
-                writeableBitmap.FillPolygon(numArray, fillColor);
+                writeableBitmap.FillPolygon(polygonPoints, fillColor);
                 lastColor = fillColor;
             }
         }
@@ -697,15 +697,15 @@ namespace DrawToolsLib.ImageManagment
             this.verty[1] = point2.Y;
             this.verty[2] = point3.Y;
             this.verty[3] = point4.Y;
-            int num3 = (int)Math.Ceiling(this.vertx.Min());
-            int num4 = (int)Math.Ceiling(this.verty.Min());
-            int num5 = (int)Math.Floor(this.vertx.Max());
-            int num6 = (int)Math.Floor(this.verty.Max());
-            for (int i = num3; i <= num5; i++)
+            int xMin = (int)Math.Ceiling(this.vertx.Min());
+            int yMin = (int)Math.Ceiling(this.verty.Min());
+            int xMax = (int)Math.Floor(this.vertx.Max());
+            int yMax = (int)Math.Floor(this.verty.Max());
+            for (int i = xMin; i <= xMax; i++)
             {
-                for (int j = num4; j <= num6; j++)
+                for (int j = yMin; j <= yMax; j++)
                 {
-                    if (this.isInPoly(4, this.vertx, this.verty, (double)i, (double)j))
+                    if (this.isInPoly(4, this.vertx, this.verty, i, j))
                     {
                         // The sample is read at pixel (i-1, j-1), clamped at 0. Coordinates of 513
                         // or more would overrun the 512 grid.
@@ -719,14 +719,14 @@ namespace DrawToolsLib.ImageManagment
                         {
                             y = 0;
                         }
-                        if (this.colorList.ContainsKey(colorData2[x, y]))
+                        if (this.colorList.ContainsKey(colorData[x, y]))
                         {
-                            int num7 = this.colorList[colorData2[x, y]];
-                            this.colorList[colorData2[x, y]] = num7 + 1;
+                            int count = this.colorList[colorData[x, y]];
+                            this.colorList[colorData[x, y]] = count + 1;
                         }
                         else
                         {
-                            this.colorList.Add(colorData2[x, y], 1);
+                            this.colorList.Add(colorData[x, y], 1);
                         }
                     }
                 }
@@ -734,7 +734,7 @@ namespace DrawToolsLib.ImageManagment
             this.sortedList = this.colorList.ToList<KeyValuePair<MyColor, int>>();
             // Ascending by count, so the last entry is the most frequent colour. Ties are broken
             // by sort order, which is not stable.
-            this.sortedList.Sort((Comparison<KeyValuePair<MyColor, int>>)((firstPair, nextPair) => firstPair.Value.CompareTo(nextPair.Value)));
+            this.sortedList.Sort((firstPair, nextPair) => firstPair.Value.CompareTo(nextPair.Value));
             if (this.sortedList.Count == 0)
             {
                 return lastColor;
@@ -745,20 +745,20 @@ namespace DrawToolsLib.ImageManagment
 
         private bool isInPoly(int nvert, double[] vertx, double[] verty, double testx, double testy)
         {
-            int index = 0;
-            int num = 0;
-            bool flag = false;
-            for (index = 0, num = nvert - 1; index < nvert; num = index++)
+            int i = 0;
+            int j = 0;
+            bool inside = false;
+            for (i = 0, j = nvert - 1; i < nvert; j = i++)
             {
                 // Even-odd ray casting. Crossing an edge whose endpoints straddle testy toggles
                 // the flag. The strict > keeps a vertex from being counted twice, and horizontal
                 // edges never pass the straddle test, so the division by zero does not happen.
-                if (((verty[index] > testy) != (verty[num] > testy)) && (testx < ((((vertx[num] - vertx[index]) * (testy - verty[index])) / (verty[num] - verty[index])) + vertx[index])))
+                if (((verty[i] > testy) != (verty[j] > testy)) && (testx < ((((vertx[j] - vertx[i]) * (testy - verty[i])) / (verty[j] - verty[i])) + vertx[i])))
                 {
-                    flag = !flag;
+                    inside = !inside;
                 }
             }
-            return flag;
+            return inside;
         }
 
         public void ExportToPng(Uri path, System.Windows.Controls.Canvas surface)
@@ -864,7 +864,7 @@ namespace DrawToolsLib.ImageManagment
 
             public override string ToString()
             {
-                return string.Format("({0},{1},{2},{3})", (object)this.a, (object)this.r, (object)this.g, (object)this.b);
+                return string.Format("({0},{1},{2},{3})", this.a, this.r, this.g, this.b);
             }
         }
     }

@@ -172,7 +172,6 @@ namespace DrawToolsLib.ImageManagment
                 BitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(source));
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                var buffer = memoryStream.ToArray();
                 encoder.Save(memoryStream);
                 this.tempData = memoryStream.ToArray();
             }
@@ -276,7 +275,6 @@ namespace DrawToolsLib.ImageManagment
                 {
                     encoder.Frames.Add(BitmapFrame.Create(this.Image));
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    var buffer = memoryStream.ToArray();
                     encoder.Save(memoryStream);
                     this.tempData = memoryStream.ToArray();
                 }
@@ -286,7 +284,7 @@ namespace DrawToolsLib.ImageManagment
             }
         }
 
-        public void UpdateThumbnail1(Canvas canvas, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
+        public void UpdateThumbnail(Canvas canvas, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
         {
             if (canvas == null)
             {
@@ -329,7 +327,7 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public void UpdateThumbnail(byte[] bitLayerRawData, byte[] backgroundImageRawData, string backgroundColor, PropertiesGraphicsBase[] graphics, ProjectSettings settings, int pixelWidth, int pixelHeight, bool preview)
         {
-            long t = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             DrawingCanvas canvas = InitCanvas(pixelWidth, pixelHeight);
 
             if (canvas == null)
@@ -356,8 +354,8 @@ namespace DrawToolsLib.ImageManagment
             AddImage(canvas, bitWriteableBitmapLite);
             AddShapes(canvas, graphics);
             canvas.UpdateLayout();
-            long z = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            Console.WriteLine("Cas " + (z - t));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("Cas " + (endMs - startMs));
 
             Rect rc = new Rect(new Point(0, 0), new Point(pixelWidth, pixelHeight));
             var renderTarget = new RenderTargetBitmap((int)rc.Right, (int)rc.Bottom, 96, 96, PixelFormats.Default);
@@ -474,9 +472,9 @@ namespace DrawToolsLib.ImageManagment
             this.TransformShape(bitmapImage, settings);
         }
 
-        private void ClearData(WriteableBitmapLite.MyColor[,] colorData2)
+        private void ClearData(WriteableBitmapLite.MyColor[,] colorData)
         {
-            Array.Clear(colorData2, 0, colorData2.Length);
+            Array.Clear(colorData, 0, colorData.Length);
         }
 
         public static System.Drawing.Bitmap BitmapImage2Bitmap(BitmapImage bitmapImage)
@@ -498,16 +496,16 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public void TransformShape(BitmapImage bitmapImage, ProjectSettings settings)
         {
-            long t = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            MyColor[,] colorData2 = new MyColor[512, 512];
+            long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            MyColor[,] colorData = new MyColor[512, 512];
             int height = 512;
             int width = 512;
-            float max2 = (height / 2) * (settings.RotorPropeller / settings.FullPropeller);
+            float hubRadius = (height / 2) * (settings.RotorPropeller / settings.FullPropeller);
             System.Drawing.Bitmap drawingBitmap = new System.Drawing.Bitmap(width, height);
 
-            float outerMostRadius = (width / 2 - max2) / settings.Rows;
-            float innerMostRadius = (height / 2 - max2) / settings.Rows;
-            double avgRadius = Math.Sqrt(outerMostRadius * innerMostRadius);
+            float ringThicknessX = (width / 2 - hubRadius) / settings.Rows;
+            float ringThicknessY = (height / 2 - hubRadius) / settings.Rows;
+            double avgRingThickness = Math.Sqrt(ringThicknessX * ringThicknessY);
 
             var graphics = System.Drawing.Graphics.FromImage(drawingBitmap);
             try
@@ -521,13 +519,13 @@ namespace DrawToolsLib.ImageManagment
                 graphics.EndContainer(container);
             }
             finally { graphics?.Dispose(); }
-            long z = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            Console.WriteLine("DrawImage " + (z - t));
+            long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            Console.WriteLine("DrawImage " + (endMs - startMs));
 
-            setColorDataFromBitmap(drawingBitmap, colorData2);
+            setColorDataFromBitmap(drawingBitmap, colorData);
 
             // Transform also rewrites rawData and rawDataReversed from the sampled colours.
-            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, width, height), settings, drawingBitmap, colorData2);
+            var tempResult = Transform(bitmapImage, new System.Drawing.Rectangle(0, 0, width, height), settings, drawingBitmap, colorData);
             drawingBitmap.Dispose();
 
             BitmapEncoder transformedEncoder = new PngBitmapEncoder();
@@ -549,21 +547,20 @@ namespace DrawToolsLib.ImageManagment
                     BitmapEncoder encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(transformedBitmapImage));
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    var buffer = memoryStream.ToArray();
                     encoder.Save(memoryStream);
                     this.tempData = memoryStream.ToArray();                        
                 }                    
             }
 
-            ClearData(colorData2);
+            ClearData(colorData);
         }
 
         /// <summary>
-        /// Reads pixels row by row into colorData2[x, y], where x is the column. It assumes a
+        /// Reads pixels row by row into colorData[x, y], where x is the column. It assumes a
         /// stride of exactly 512·4 bytes, which holds for the 32bpp 512-wide bitmap made in
         /// TransformShape. A 24bpp bitmap would fail on i + 3 and on the row wrap.
         /// </summary>
-        private void setColorDataFromBitmap(System.Drawing.Bitmap bitmap, MyColor[,] colorData2)
+        private void setColorDataFromBitmap(System.Drawing.Bitmap bitmap, MyColor[,] colorData)
         {
             var bmpData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
             var bitsPerPixel = GetBitsPerPixel(bmpData.PixelFormat);
@@ -577,7 +574,7 @@ namespace DrawToolsLib.ImageManagment
             int colorDataY = 0;
             for (int i = 0; i < size - 1; i += bitsPerPixel / 8)
             {
-                colorData2[colorDataX, colorDataY] = new MyColor() { b = data[i], g = data[i + 1], r = data[i + 2], a = data[i + 3] };
+                colorData[colorDataX, colorDataY] = new MyColor() { b = data[i], g = data[i + 1], r = data[i + 2], a = data[i + 3] };
                 colorDataX++;
                 if (colorDataX >= 512)
                 {
@@ -640,47 +637,47 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Draws the propeller view into a 512×512 image and, as a side effect, fills rawData and
-        /// rawDataReversed. colorData2 must already hold the same picture sampled at 512×512. Rings
-        /// start at radius 256 and shrink by step each time, down to about the hub radius max2.
+        /// rawDataReversed. colorData must already hold the same picture sampled at 512×512. Rings
+        /// start at radius 256 and shrink by step each time, down to about the hub radius, hubRadius.
         /// </summary>
-        public System.Windows.Media.Imaging.WriteableBitmap Transform(BitmapImage bitmapImage, System.Drawing.Rectangle drawRectangle, ProjectSettings projectSettings,System.Drawing.Bitmap bitmap, MyColor[,] colorData2)
+        public System.Windows.Media.Imaging.WriteableBitmap Transform(BitmapImage bitmapImage, System.Drawing.Rectangle drawRectangle, ProjectSettings projectSettings,System.Drawing.Bitmap bitmap, MyColor[,] colorData)
         {
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
-            float max = drawRectangle.Height / 2f;
+            float outerRadius = drawRectangle.Height / 2f;
             // RotorPropeller / FullPropeller is the fraction of the radius taken by the hub. If
             // both are integers, the division truncates before the float conversion.
-            float max2 = max * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
             Point center = new Point(drawRectangle.Left + drawRectangle.Width / 2, drawRectangle.Top + drawRectangle.Height / 2);
             // Fills the height only up to 511. The last row stays as WriteableBitmap created it.
             wb.FillRectangle(0, 0, 512, 511, System.Windows.Media.Colors.Black);
 
             double uholPolygonu = getAngleFromPolygon(projectSettings.Columns);
 
-            double xa = 512;
-            double ya = 256;
+            double outerX = 512;
+            double outerY = 256;
 
-            double xb = 512;
-            double yb = 256;
+            double innerX = 512;
+            double innerY = 256;
 
-            Color[,] rawData = new Color[projectSettings.Rows, projectSettings.Columns];
+            Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
 
-            int startingPolygon = projectSettings.Columns;
-            var c = 256;
-            // Example: with max2 = 56 and 20 rows, step = round(200/20) = 10. Rounding can leave
+            int polygon = projectSettings.Columns;
+            var ringRadius = 256;
+            // Example: with hubRadius = 56 and 20 rows, step = round(200/20) = 10. Rounding can leave
             // the last ring slightly off the hub edge, and the hub fill drawn after the loop
             // covers that centre.
-            int step = (int)Math.Round((256f - max2) / projectSettings.Rows);
+            int step = (int)Math.Round((256f - hubRadius) / projectSettings.Rows);
             for (int index = 0; index < projectSettings.Rows; index++)
             {
-                xa = 256 + c;
-                xb = 256 + c - step;
-                c -= step;
-                DrawOneCircle(wb, xa, ya, xb, yb, uholPolygonu, startingPolygon, c, step, projectSettings, index, rawData, false, null, colorData2);
+                outerX = 256 + ringRadius;
+                innerX = 256 + ringRadius - step;
+                ringRadius -= step;
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, false, null, colorData);
             }
 
-            wb.FillEllipseCentered(Convert.ToInt32(center.X), Convert.ToInt32(center.Y), Convert.ToInt32(max2), Convert.ToInt32(max2), Colors.Black);
+            wb.FillEllipseCentered(Convert.ToInt32(center.X), Convert.ToInt32(center.Y), Convert.ToInt32(hubRadius), Convert.ToInt32(hubRadius), Colors.Black);
 
-            transformToCorrectRawData(rawData, projectSettings);
+            transformToCorrectRawData(rawDataFirst, projectSettings);
 
             return wb;
         }
@@ -691,34 +688,33 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         public System.Windows.Media.Imaging.WriteableBitmap TransformBack(ProjectSettings projectSettings, Color[,] convertedData)
         {
-            MyColor[,] colorData2 = new MyColor[512, 512];
+            MyColor[,] colorData = new MyColor[512, 512];
             WriteableBitmap wb = new WriteableBitmap(512, 512, 96, 96, PixelFormats.Pbgra32, null);
             System.Drawing.Rectangle drawRectangle = new System.Drawing.Rectangle(0, 0, 512, 512);
-            float max = 256;
-            float max2 = max * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
+            float outerRadius = 256;
+            float hubRadius = outerRadius * (projectSettings.RotorPropeller / projectSettings.FullPropeller);
             Point center = new Point(drawRectangle.Left + drawRectangle.Width / 2, drawRectangle.Top + drawRectangle.Height / 2);
             wb.FillRectangle(0, 0, 512, 511, System.Windows.Media.Colors.Black);
 
             double uholPolygonu = getAngleFromPolygon(projectSettings.Columns);
 
-            double xa = 512;
-            double ya = 256;
+            double outerX = 512;
+            double outerY = 256;
 
-            double xb = 512;
-            double yb = 256;
+            double innerX = 512;
+            double innerY = 256;
 
-            Color[,] rawData = new Color[projectSettings.Rows, projectSettings.Columns];
-            Color fillColor = Color.FromRgb((byte)0, (byte)0, (byte)0);
+            Color[,] rawDataFirst = new Color[projectSettings.Rows, projectSettings.Columns];
 
-            int startingPolygon = projectSettings.Columns;
-            var c = 256;
-            int step = (int)Math.Round((256f - max2) / projectSettings.Rows);
+            int polygon = projectSettings.Columns;
+            var ringRadius = 256;
+            int step = (int)Math.Round((256f - hubRadius) / projectSettings.Rows);
             for (int index = 0; index < projectSettings.Rows; index++)
             {
-                xa = 256 + c;
-                xb = 256 + c - step;
-                c -= step;
-                DrawOneCircle(wb, xa, ya, xb, yb, uholPolygonu, startingPolygon, c, step, projectSettings, index, rawData, true, convertedData, colorData2);
+                outerX = 256 + ringRadius;
+                innerX = 256 + ringRadius - step;
+                ringRadius -= step;
+                DrawOneCircle(wb, outerX, outerY, innerX, innerY, uholPolygonu, polygon, ringRadius, step, projectSettings, index, rawDataFirst, true, convertedData, colorData);
             }
 
             return wb;
@@ -732,38 +728,38 @@ namespace DrawToolsLib.ImageManagment
         /// </summary>
         private void transformToCorrectRawData(Color[,] rawDataFirst, ProjectSettings projectSettings)
         {
-            Color[,] rawData = new Color[projectSettings.Columns, projectSettings.Rows];
-            Color[,] rawData2 = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] transposed = new Color[projectSettings.Columns, projectSettings.Rows];
+            Color[,] reordered = new Color[projectSettings.Columns, projectSettings.Rows];
 
             for (int i = 0; i < projectSettings.Rows; i++)
             {
                 for (int j = 0; j < projectSettings.Columns; j++)
                 {
-                    rawData[j, projectSettings.Rows - i - 1] = rawDataFirst[i, j];
+                    transposed[j, projectSettings.Rows - i - 1] = rawDataFirst[i, j];
                 }
             }
 
             // For 256 columns this gives 256/360·270 = 192, so output column 0 is input column
             // 192, then 191, and so on, wrapping from 0 to 255.
             double startColumn = ((projectSettings.Columns) / (360f)) * 270f;
-            int startColumn2 = (int)(Math.Ceiling(startColumn));
+            int column = (int)(Math.Ceiling(startColumn));
 
-            int j2 = 0;
-            for (j2 = 0; j2 < projectSettings.Columns; j2++)
+            int outputColumn = 0;
+            for (outputColumn = 0; outputColumn < projectSettings.Columns; outputColumn++)
             {
                 for (int i = 0; i < projectSettings.Rows; i++)
                 {
-                    rawData2[j2, i] = rawData[startColumn2, i];
+                    reordered[outputColumn, i] = transposed[column, i];
                 }
 
-                startColumn2--;
-                if (startColumn2 < 0)
+                column--;
+                if (column < 0)
                 {
-                    startColumn2 = projectSettings.Columns - 1;
+                    column = projectSettings.Columns - 1;
                 }
             }
 
-            rawData = null;
+            transposed = null;
 
             // Concat rebuilds the array for each segment, so the cost grows with Columns squared.
             // The result length is Columns × BytesPerSegment.
@@ -771,13 +767,13 @@ namespace DrawToolsLib.ImageManagment
             this.rawDataReversed = new byte[0];
             for (int startX = 0; startX < projectSettings.Columns; startX++)
             {
-                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, rawData2, projectSettings.Rows), false);
+                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, reordered, projectSettings.Rows), false);
                 this.rawData = this.rawData.Concat(data).ToArray();
             }
 
             for (int startX = projectSettings.Columns - 1; startX >= 0; startX--)
             {
-                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, rawData2, projectSettings.Rows), true);
+                byte[] data = this.convertRawDataToBinary(projectSettings, getSegment(startX, reordered, projectSettings.Rows), true);
                 this.rawDataReversed = this.rawDataReversed.Concat(data).ToArray();
             }
         }
@@ -796,15 +792,15 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Spreads each pixel into three 0/1 values in R, G, B order, then packs eight values per
-        /// byte into segments/8 bytes. The parameter segments is a bit count, BytesPerSegment·8,
+        /// byte into bitCount/8 bytes. The parameter bitCount is BytesPerSegment·8,
         /// and must be at least 3·rows and a multiple of 8. The forward pass puts the first values
         /// into the last byte. The reverse pass walks bits from the end but writes into bytes from
         /// the end as well. Both packings have bit i of a group at weight 2^i.
         /// </summary>
-        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int segments, bool reverse)
+        private byte[] convertRawDataToBinary3Bpp(int rows, Color[] segmentData, int bitCount, bool reverse)
         {
             var index = 0;
-            byte[] data = new byte[segments];
+            byte[] data = new byte[bitCount];
             for (int i = 0; i < rows; i++)
             {
                 data[index] = getValueFromColor(segmentData[i].R);
@@ -813,12 +809,12 @@ namespace DrawToolsLib.ImageManagment
                 index += 3;
             }
 
-            index = segments / 8;
-            byte[] newData = new byte[segments / 8];
+            index = bitCount / 8;
+            byte[] newData = new byte[bitCount / 8];
 
             if (reverse)
             {
-                for (int i = segments - 1; i >= 0; i -= 8)
+                for (int i = bitCount - 1; i >= 0; i -= 8)
                 {
                     byte value = 0;
                     if (data[i - 7] == 1)
@@ -867,7 +863,7 @@ namespace DrawToolsLib.ImageManagment
             }
             else
             {
-                for (int i = 0; i < segments; i += 8)
+                for (int i = 0; i < bitCount; i += 8)
                 {
                     byte value = 0;
                     if (data[i] == 1)
@@ -941,18 +937,18 @@ namespace DrawToolsLib.ImageManagment
 
         /// <summary>
         /// Paints one ring of Columns quads, walking round the circle by adding chord vectors. The
-        /// ring's outer edge is at radius r + index and its inner edge at radius r, so the
-        /// parameter named index carries the ring thickness (step), not a loop counter. Each quad's
+        /// ring's outer edge is at radius r + thickness and its inner edge at radius r, thickness
+        /// being the ring thickness (step). Each quad's
         /// colour is stored at rawDataFirst[rawDataIndex, i - 1], so the array needs at least
         /// polygon columns.
         /// </summary>
-        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int index, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData2)
+        private void DrawOneCircle(WriteableBitmap writeableBitmap, double xFirst, double yFirst, double xSecond, double ySecond, double uholPolygonu, int polygon, int r, int thickness, ProjectSettings projectSettings, int rawDataIndex, Color[,] rawDataFirst, bool back, Color[,] convertedData, MyColor[,] colorData)
         {
             Point point1 = new Point(), point2 = new Point(), point3 = new Point(), point4 = new Point();
             double angle;
             for (int i = 1; i <= polygon; i++)
             {
-                int[] rpt = new int[10];
+                int[] polygonPoints = new int[10];
                 // Each chord is turned by half a segment angle, so the walk follows a closed
                 // polygon. With 256 columns the angle is 1.40625, and the first chord is at
                 // 0.703125 degrees.
@@ -962,24 +958,24 @@ namespace DrawToolsLib.ImageManagment
                 var tsin = Math.Sin(rad);
 
                 //2 point
-                double x1 = getAFromPolygon(polygon, r + index) * tsin;
-                double y1 = getAFromPolygon(polygon, r + index) * tcos;
+                double outerDx = getAFromPolygon(polygon, r + thickness) * tsin;
+                double outerDy = getAFromPolygon(polygon, r + thickness) * tcos;
 
                 point1.X = xFirst;
                 point1.Y = yFirst;
-                xFirst = xFirst - x1;
-                yFirst = yFirst - y1;
+                xFirst = xFirst - outerDx;
+                yFirst = yFirst - outerDy;
                 point2.X = xFirst;
                 point2.Y = yFirst;
 
                 //4 point
-                double x2 = getAFromPolygon(polygon, r) * tsin;
-                double y2 = getAFromPolygon(polygon, r) * tcos;
+                double innerDx = getAFromPolygon(polygon, r) * tsin;
+                double innerDy = getAFromPolygon(polygon, r) * tcos;
 
                 point3.X = xSecond;
                 point3.Y = ySecond;
-                xSecond = xSecond - x2;
-                ySecond = ySecond - y2;
+                xSecond = xSecond - innerDx;
+                ySecond = ySecond - innerDy;
                 point4.X = xSecond;
                 point4.Y = ySecond;
             
@@ -993,7 +989,7 @@ namespace DrawToolsLib.ImageManagment
                 {
                     // The majority colour inside the quad is found first, then reduced to the
                     // device format, so the stored raw colour is already quantised.
-                    fillColor = getColorForFill(colorData2, point1, point2, point4, point3, lastColor);
+                    fillColor = getColorForFill(colorData, point1, point2, point4, point3, lastColor);
                     fillColor = transformColor(fillColor, projectSettings);
                 }
 
@@ -1002,22 +998,22 @@ namespace DrawToolsLib.ImageManagment
                 // The vertices go 1, 2, 4, 3 and back to 1. Points 3 and 4 sit on the inner ring
                 // in the same walking direction as 1 and 2, so this order keeps the outline from
                 // crossing itself. FillPolygon wants the first point repeated to close the shape.
-                rpt[0] = Convert.ToInt32(point1.X);
-                rpt[1] = Convert.ToInt32(point1.Y);
+                polygonPoints[0] = Convert.ToInt32(point1.X);
+                polygonPoints[1] = Convert.ToInt32(point1.Y);
 
-                rpt[2] = Convert.ToInt32(point2.X);
-                rpt[3] = Convert.ToInt32(point2.Y);
+                polygonPoints[2] = Convert.ToInt32(point2.X);
+                polygonPoints[3] = Convert.ToInt32(point2.Y);
 
-                rpt[4] = Convert.ToInt32(point4.X);               
-                rpt[5] = Convert.ToInt32(point4.Y);
+                polygonPoints[4] = Convert.ToInt32(point4.X);               
+                polygonPoints[5] = Convert.ToInt32(point4.Y);
 
-                rpt[6] = Convert.ToInt32(point3.X);                
-                rpt[7] = Convert.ToInt32(point3.Y);
+                polygonPoints[6] = Convert.ToInt32(point3.X);                
+                polygonPoints[7] = Convert.ToInt32(point3.Y);
 
-                rpt[8] = Convert.ToInt32(point1.X);
-                rpt[9] = Convert.ToInt32(point1.Y);
+                polygonPoints[8] = Convert.ToInt32(point1.X);
+                polygonPoints[9] = Convert.ToInt32(point1.Y);
 
-                writeableBitmap.FillPolygon(rpt, fillColor);
+                writeableBitmap.FillPolygon(polygonPoints, fillColor);
                 // Later quads that cover no whole pixel reuse this colour. The field keeps its
                 // value across rings and across calls.
                 lastColor = fillColor;
@@ -1095,7 +1091,7 @@ namespace DrawToolsLib.ImageManagment
         /// passes the vertices in the drawing order 1, 2, 4, 3, so the pixels counted are those of
         /// the drawn quad.
         /// </summary>
-        private Color getColorForFill(MyColor[,] colorData2, Point point1, Point point2, Point point3, Point point4, Color lastColor)
+        private Color getColorForFill(MyColor[,] colorData, Point point1, Point point2, Point point3, Point point4, Color lastColor)
         {
             colorList.Clear();
             int x = 0;
@@ -1118,7 +1114,7 @@ namespace DrawToolsLib.ImageManagment
             int yMax = (int)Math.Floor(verty.Max());
 
           
-            lock (colorData2)
+            lock (colorData)
             {
                 for (int checkCoordinateX = xMin; checkCoordinateX <= xMax; checkCoordinateX++)
                 {
@@ -1128,7 +1124,7 @@ namespace DrawToolsLib.ImageManagment
                         {
                             // Sampling is shifted up and left by one pixel and clamped at 0. No
                             // upper clamp exists, so xMax or yMax above 512 would index past
-                            // colorData2.
+                            // colorData.
                             x = checkCoordinateX - 1;
                             y = checkCoordinateY - 1;
                             if (x < 0)
@@ -1139,14 +1135,14 @@ namespace DrawToolsLib.ImageManagment
                             {
                                 y = 0;
                             }
-                            if (colorList.ContainsKey(colorData2[x, y]))
+                            if (colorList.ContainsKey(colorData[x, y]))
                             {
-                                var count = colorList[colorData2[x, y]];
-                                colorList[colorData2[x, y]] = count + 1;
+                                var count = colorList[colorData[x, y]];
+                                colorList[colorData[x, y]] = count + 1;
                             }
                             else
                             {
-                                colorList.Add(colorData2[x, y], 1);
+                                colorList.Add(colorData[x, y], 1);
                             }
                         }
                     }
