@@ -9,7 +9,7 @@ namespace PelneTia
 	using PelneTia.Dialogs;
 	using PelneTia.Models;
 	using Clip = PelneTia.Models.Clip;
-	using PelneTia.Models.ThreadPool1;
+	using PelneTia.Models.ThreadPool;
     using System;
     using System.ComponentModel;
 	using System.Diagnostics;

@@ -3,7 +3,7 @@ using DrawToolsLib.ImageManagment;
 using PelneTia.Controls;
 using PelneTia.Controls.ControlProperty;
 using PelneTia.Models;
-using PelneTia.Models.ThreadPool1;
+using PelneTia.Models.ThreadPool;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

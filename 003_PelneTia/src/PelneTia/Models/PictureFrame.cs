@@ -2,7 +2,7 @@ using DrawToolsLib;
 using DrawToolsLib.ImageManagment;
 using Ionic.Zip;
 using PelneTia.Controls.ControlProperty;
-using PelneTia.Models.ThreadPool1;
+using PelneTia.Models.ThreadPool;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ using Ionic.Zip;
 using TELREVIO.Entities;
 using TELREVIO.Manager.Entities;
 using PelneTia.Controls.ControlProperty;
-using PelneTia.Models.ThreadPool1;
+using PelneTia.Models.ThreadPool;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

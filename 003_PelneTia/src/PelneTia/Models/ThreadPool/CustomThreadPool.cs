@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace PelneTia.Models.ThreadPool1
+namespace PelneTia.Models.ThreadPool
 {
     /// <summary>
     /// The pool that renders frame previews in the background. A few STA worker threads (the
