@@ -312,10 +312,10 @@ namespace PelneTia
 			{
 				return;
 			}
-			bool? flag = this.ShowProjectSettingsDialog(true, null);
+			bool? dialogResult = this.ShowProjectSettingsDialog(true, null);
 			// True only when the dialog returned true; false and null both skip creating a
 			// project.
-			if (flag.GetValueOrDefault() && flag.HasValue)
+			if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
 			{
 				try
 				{
@@ -425,8 +425,8 @@ namespace PelneTia
 			{
 				return;
 			}
-			bool? flag = this.saveFileDialog.ShowDialog();
-			if (flag.GetValueOrDefault() && flag.HasValue)
+			bool? dialogResult = this.saveFileDialog.ShowDialog();
+			if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
 			{
 				string fileName = this.saveFileDialog.FileName;
 				this.Project.Reload();
@@ -442,8 +442,8 @@ namespace PelneTia
 			{
 				return;
 			}
-			bool? flag = this.openFileDialog.ShowDialog();
-			if (!flag.GetValueOrDefault() || !flag.HasValue)
+			bool? dialogResult = this.openFileDialog.ShowDialog();
+			if (!dialogResult.GetValueOrDefault() || !dialogResult.HasValue)
 			{
 				return;
 			}
@@ -531,34 +531,34 @@ namespace PelneTia
 		private void setCopiesOfPictureFrames()
 		{
 			PictureFrame pictureFrame = null;
-            bool flag = true;
+            bool isFirstClip = true;
 			ObservableCollectionExt<PictureFrame> observableCollectionExt;
-            foreach (Clip current in this.Project.PlaylistEditor.Clip)
+            foreach (Clip clip in this.Project.PlaylistEditor.Clip)
 			{
 				observableCollectionExt = new ObservableCollectionExt<PictureFrame>();
-				foreach (PictureFrame current2 in current.ListOfFrames)
+				foreach (PictureFrame clipFrame in clip.ListOfFrames)
 				{
-					foreach (PictureFrame current3 in this.Project.Editor.Frames)
+					foreach (PictureFrame editorFrame in this.Project.Editor.Frames)
 					{
-						if (current2.Name == current3.Name)
+						if (clipFrame.Name == editorFrame.Name)
 						{
-							pictureFrame = new PictureFrame(current3, false);
-							current3.PictureFrameCopies.Add(pictureFrame);
-							pictureFrame.Canvas.CanvasThumbnailImage = current3.Canvas.CanvasThumbnailImage;
-							pictureFrame.SetPreviewFrame(current3.PreviewFrame);
-							pictureFrame.PictureHashCode = current3.PictureHashCode;
-							pictureFrame.Canvas = current3.Canvas;
-							pictureFrame.Id = current3.Id;
+							pictureFrame = new PictureFrame(editorFrame, false);
+							editorFrame.PictureFrameCopies.Add(pictureFrame);
+							pictureFrame.Canvas.CanvasThumbnailImage = editorFrame.Canvas.CanvasThumbnailImage;
+							pictureFrame.SetPreviewFrame(editorFrame.PreviewFrame);
+							pictureFrame.PictureHashCode = editorFrame.PictureHashCode;
+							pictureFrame.Canvas = editorFrame.Canvas;
+							pictureFrame.Id = editorFrame.Id;
 							observableCollectionExt.Add(pictureFrame);
 						}
 					}
 					Project.DoEvents();
 				}
-				current.ListOfFrames = observableCollectionExt;
-				if (flag)
+				clip.ListOfFrames = observableCollectionExt;
+				if (isFirstClip)
 				{
-					this.Project.PlaylistEditor.ActualClip = current;
-					flag = false;
+					this.Project.PlaylistEditor.ActualClip = clip;
+					isFirstClip = false;
 				}
 			}
 			// With no clips, ActualClip stays as it was and the picture list's AllowDrop is left
@@ -594,8 +594,8 @@ namespace PelneTia
 					}
 					else
 					{
-						bool? flag = this.saveFileDialog.ShowDialog();
-						if (flag.GetValueOrDefault() && flag.HasValue)
+						bool? dialogResult = this.saveFileDialog.ShowDialog();
+						if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
 						{
 							this.Project.Reload();
 							ImageManager.Instance.ChangeProjectFilePath(this.saveFileDialog.FileName);
@@ -656,18 +656,18 @@ namespace PelneTia
 			}
 			if (UpdateChecker.Result != null)
 			{
-				string text = string.Empty;
+				string changes = string.Empty;
 				// Each change goes on its own line prefixed with "- ", followed by a separator
 				// line under the version message.
 				if (UpdateChecker.Result.Changes.Count > 0)
 				{
 					for (int i = 0; i < UpdateChecker.Result.Changes.Count; i++)
 					{
-						text = text + "\n- " + UpdateChecker.Result.Changes[i].ToString();
+						changes = changes + "\n- " + UpdateChecker.Result.Changes[i].ToString();
 					}
 				}
-				text += "\n----------------------------------------------------------------------";
-				MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show(string.Format(Strings.msgNewUpdateFound, UpdateChecker.Result.Version) + text, Strings.information, MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
+				changes += "\n----------------------------------------------------------------------";
+				MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show(string.Format(Strings.msgNewUpdateFound, UpdateChecker.Result.Version) + changes, Strings.information, MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
 				if (messageBoxResult == MessageBoxResult.Yes)
 				{
 					// Yes hands the result URL to the shell to open.
@@ -783,8 +783,8 @@ namespace PelneTia
 			// opened.
 			if (Environment.GetCommandLineArgs().Length > 1)
 			{
-				string text = Environment.GetCommandLineArgs()[1];
-				if (Path.HasExtension(text) && Path.GetExtension(text) == "." + this.openFileDialog.DefaultExt)
+				string fileName = Environment.GetCommandLineArgs()[1];
+				if (Path.HasExtension(fileName) && Path.GetExtension(fileName) == "." + this.openFileDialog.DefaultExt)
 				{
 					this.IsBusy = true;
 					Project.DoEvents();
@@ -792,7 +792,7 @@ namespace PelneTia
 					try
 					{
 						Project.DoEvents();
-						Project project = Project.Open(text);
+						Project project = Project.Open(fileName);
 						if (project == null)
 						{
 							this.ResetProject();
@@ -800,7 +800,7 @@ namespace PelneTia
 						}
 						Project.DoEvents();
 						this.CheckVersion(project);
-						ImageManager.Instance.ChangeProjectFilePath(text);
+						ImageManager.Instance.ChangeProjectFilePath(fileName);
 						this.LoadProject(project);
 						Project.DoEvents();
 						this.ShowImageEditor();
@@ -810,7 +810,7 @@ namespace PelneTia
 					{
 						this.ResetProject();
                         // At startup, load errors go to MessageManager instead of a message box.
-                        MessageManager.Instance.SetMessage(Strings.errLoadingProject + ": " + text + " <" + ex.Message + ">");
+                        MessageManager.Instance.SetMessage(Strings.errLoadingProject + ": " + fileName + " <" + ex.Message + ">");
 					}
 					finally
 					{

@@ -15,19 +15,19 @@ namespace PelneTia.Dialogs {
         public ExceptionDialog(Exception exception) {
             InitializeComponent();
             StringBuilder stringBuilder = new StringBuilder();
-            Exception exception2 = exception;
+            Exception current = exception;
             int counter = 0;
 
-            while (exception2 != null) {
+            while (current != null) {
                 // A separator goes only between entries, never before the first one.
                 if (counter > 0)
                     stringBuilder.AppendLine("-----------------------------------------------------------------------------------------------");
 
-                stringBuilder.AppendLine(String.Format("{0}: {1}", exception2.GetType().Name, exception2.Message));
+                stringBuilder.AppendLine(String.Format("{0}: {1}", current.GetType().Name, current.Message));
                 // StackTrace is null for an exception that was never thrown; AppendLine then adds
                 // just an empty line.
-                stringBuilder.AppendLine(exception2.StackTrace);
-                exception2 = exception2.InnerException;
+                stringBuilder.AppendLine(current.StackTrace);
+                current = current.InnerException;
                 counter++;
             }
 

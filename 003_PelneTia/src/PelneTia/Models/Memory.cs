@@ -388,10 +388,9 @@ namespace PelneTia.Models
 			{
 				// The three stored bytes are read as a little-endian number into a zeroed uint.
 				// For example, 05 00 00 becomes 5, and then 6 is written back.
-				uint[] num = new uint[1];
-				Buffer.BlockCopy(PatTable.header.PatNumOfPatWrites, 0, num, 0, 3);
-				uint number = num[0];
-				PatTable.header.PatNumOfPatWrites = BitConverter.GetBytes(number + 1);
+				uint[] writes = new uint[1];
+				Buffer.BlockCopy(PatTable.header.PatNumOfPatWrites, 0, writes, 0, 3);
+				PatTable.header.PatNumOfPatWrites = BitConverter.GetBytes(writes[0] + 1);
 			}
 
 			Array.Copy(PatTable.header.PatVersion, 0, pat, position, PatTable.header.PatVersion.Length);
@@ -709,9 +708,9 @@ namespace PelneTia.Models
 			int segmentbyteSize = Project.Settings.Device.Platform.BytesPerSegment;
 
 			int index = 0;
-			int in2 = 0;
+			int column = 0;
 
-			if (direction == Direction.LEFT) in2 = Project.Settings.Columns - 1;
+			if (direction == Direction.LEFT) column = Project.Settings.Columns - 1;
 
 			byte[] subs = new byte[segmentbyteSize];
 
@@ -721,13 +720,13 @@ namespace PelneTia.Models
 				Color[] temp = convertToColor(subs, direction);
 				for (int i = 0; i < temp.Length; i++)
 				{
-					colors[in2, i] = temp[i];
+					colors[column, i] = temp[i];
 				}
 				index += segmentbyteSize;
 				if (direction == Direction.LEFT)
-					in2--;
+					column--;
 				else
-					in2++;
+					column++;
 			}
 
 			Color[,] colors2 = new Color[Project.Settings.Columns, Project.Settings.Rows];
@@ -777,22 +776,22 @@ namespace PelneTia.Models
 			Color[] colors = new Color[Project.Settings.Rows];
 			System.Collections.BitArray bitArray = new System.Collections.BitArray(tmp);
 			int position = 0;
-			int i2 = 0;
+			int led = 0;
 
 			while (position < bitArray.Length - 2)
 			{
-				Byte b1 = 0;
-				Byte b2 = 0;
-				Byte b3 = 0;
+				Byte red = 0;
+				Byte green = 0;
+				Byte blue = 0;
 				if (bitArray[position])
-					b1 = 255;
+					red = 255;
 				if (bitArray[position + 1])
-					b2 = 255;
+					green = 255;
 				if (bitArray[position + 2])
-					b3 = 255;
+					blue = 255;
 
-				colors[i2] = Color.FromRgb(b1, b2, b3);
-				i2++;
+				colors[led] = Color.FromRgb(red, green, blue);
+				led++;
 				position += 3;
 			}
 			return colors;
