@@ -158,7 +158,7 @@ namespace PelneTia.Models
 			this.Project = project;
 		}
 
-		public void DeleteSectorsForPicture(uint address, int sectors, out byte[] oldData)
+		public void ReadSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
 			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
@@ -167,7 +167,7 @@ namespace PelneTia.Models
 		/// <summary>
 		/// oldData receives the current contents of the given sectors, read from the device.
 		/// </summary>
-		public void DeleteSectorsForSystemPicture(uint address, int sectors, out byte[] oldData)
+		public void ReadSectorsForSystemPicture(uint address, int sectors, out byte[] oldData)
 		{
 			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
@@ -515,10 +515,10 @@ namespace PelneTia.Models
 
 					picturesReaded.Add(i, address1);//name index 0 in pat - address
 
-					var test = new Picture();
-					test.name = BitConverter.ToInt32(PatTable.dataPictures[i].PictureIdName, 0);
-					test.checkSum = BitConverter.ToUInt32(PatTable.dataPictures[i].PictureCRC32, 0);
-					flashPictureNames.Add(i, test);
+					var flashPicture = new Picture();
+					flashPicture.name = BitConverter.ToInt32(PatTable.dataPictures[i].PictureIdName, 0);
+					flashPicture.checkSum = BitConverter.ToUInt32(PatTable.dataPictures[i].PictureCRC32, 0);
+					flashPictureNames.Add(i, flashPicture);
 				}
 			}
 
@@ -540,8 +540,8 @@ namespace PelneTia.Models
 				// byte of loops, a 2-byte display time in ticks, 1 trigger byte, 3 bytes per
 				// picture address, and a 2-byte CRC16. All values are little-endian. For example,
 				// 4 frames give a record of 8 + 12 + 2 = 22 bytes.
-				byte length1 = playlistData[position++];
-				byte length2 = playlistData[position++];
+				byte nextLow = playlistData[position++];
+				byte nextHigh = playlistData[position++];
 				long numberOfPictures = playlistData[position++] + playlistData[position++] * 256;
 				Byte repetitions = playlistData[position++];
 				long time = playlistData[position++] + playlistData[position++] * 256;
@@ -554,17 +554,17 @@ namespace PelneTia.Models
 					addresses[j] = (playlistData[position++] + (playlistData[position++] * 256U) + (playlistData[position++] * 65536U));
 				}
 
-				UInt32 tmpCRC = (playlistData[position++] + playlistData[position++] * 256U);
+				UInt32 storedCRC = (playlistData[position++] + playlistData[position++] * 256U);
 				// The CRC16 covers the record from its first byte up to, but not including, the
 				// CRC itself. Any mismatch aborts the whole read.
 				UInt32 checkSum = RS232Device.CRC16(playlistData, beginPositionOfCRC16, position - 2 - beginPositionOfCRC16);
 
-				if(tmpCRC != checkSum)
+				if(storedCRC != checkSum)
 					throw new InvalidOperationException("Invalid checkSum");
 
 				// The next-record value is an absolute offset within the playlist area. An offset
 				// of 0 ends the chain.
-				position = length1 + length2 * 256;
+				position = nextLow + nextHigh * 256;
 
 				Clip clip = new Clip();
 				clip.ClipIndex = "0";
@@ -578,30 +578,30 @@ namespace PelneTia.Models
 				for (int index = 0; index < numberOfPictures; index++) {
 					// The flash address is turned back into a PAT data index, using the same
 					// layout used to compute the addresses above.
-					int position1 = (int)(((addresses[index] - startPictureAddress) / pictureSize));
+					int patIndex = (int)(((addresses[index] - startPictureAddress) / pictureSize));
 
-					PictureFrame pictureFrame = pictureFrameAlreadyExists(flashPictureNames[position1].name);
+					PictureFrame pictureFrame = pictureFrameAlreadyExists(flashPictureNames[patIndex].name);
 
-					PictureFrame pictureFrame1 = null;
+					PictureFrame clipFrame = null;
 
 					if (pictureFrame == null)
 					{
-						pictureFrame = readPicture(readPictures[position1], pictureSize, direction);
-						pictureFrame.PictureHashCode = flashPictureNames[position1].name;
+						pictureFrame = readPicture(readPictures[patIndex], pictureSize, direction);
+						pictureFrame.PictureHashCode = flashPictureNames[patIndex].name;
 						Project.AddFrame(pictureFrame);
 					}
 
 					// Each clip slot gets its own copy frame that shares the drawing list and
 					// preview of the source frame. The source tracks its copies.
-					pictureFrame1 = new PictureFrame(pictureFrame, false);
-					pictureFrame1.Canvas.CanvasThumbnailImage = pictureFrame.Canvas.CanvasThumbnailImage;
-					pictureFrame1.SetPreviewFrame(pictureFrame.PreviewFrame);
-					pictureFrame1.PictureHashCode = pictureFrame.PictureHashCode;
-					pictureFrame1.Canvas.GraphicsList = pictureFrame.Canvas.GraphicsList;
-					pictureFrame1.Id = pictureFrame.Id;
-					pictureFrame.PictureFrameCopies.Add(pictureFrame1);
+					clipFrame = new PictureFrame(pictureFrame, false);
+					clipFrame.Canvas.CanvasThumbnailImage = pictureFrame.Canvas.CanvasThumbnailImage;
+					clipFrame.SetPreviewFrame(pictureFrame.PreviewFrame);
+					clipFrame.PictureHashCode = pictureFrame.PictureHashCode;
+					clipFrame.Canvas.GraphicsList = pictureFrame.Canvas.GraphicsList;
+					clipFrame.Id = pictureFrame.Id;
+					pictureFrame.PictureFrameCopies.Add(clipFrame);
 
-					clip.addFrame(pictureFrame1, -1);
+					clip.addFrame(clipFrame, -1);
 					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.decodingPictures + " " + (index + 1) + "/" + numberOfPictures);
 					Project.DoEvents();
 				}
