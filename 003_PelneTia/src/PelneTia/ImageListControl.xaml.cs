@@ -64,16 +64,16 @@ namespace PelneTia
         private void pictureListView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             
-                ListView senderTmp = sender as ListView;
+                ListView listView = sender as ListView;
 
-                if (senderTmp != null && senderTmp.SelectedItems.Count == 1)
+                if (listView != null && listView.SelectedItems.Count == 1)
                 {
                     
                     PictureFrame frame = GetSelectedFrame(sender);
                     
                     if (frame != null)
                     {
-                        project.Editor.SelectFrame();
+                        project.Editor.RaiseBeforeFrameChange();
                         EditObject(frame);
                     }
                 }
@@ -92,25 +92,25 @@ namespace PelneTia
         private PictureFrame GetSelectedFrame(object sender)
         {
             PictureFrame frame = null;
-            ListView senderTmp = sender as ListView;
-            if (senderTmp != null)
+            ListView listView = sender as ListView;
+            if (listView != null)
             {
-                if (senderTmp.SelectedItems.Count == 1)
+                if (listView.SelectedItems.Count == 1)
                 {
                     if (Project != null)
                     {
-                        frame = senderTmp.SelectedItem as PictureFrame;
+                        frame = listView.SelectedItem as PictureFrame;
                     }
                 }
                 else
                 {
                     if (Project != null)
                     {
-                        frame = senderTmp.SelectedItem as PictureFrame;
+                        frame = listView.SelectedItem as PictureFrame;
                     }
                 }
 
-                if (senderTmp.SelectedItem != null)
+                if (listView.SelectedItem != null)
                 {
                     ContextMenuItemsVisibility(true);
                 }

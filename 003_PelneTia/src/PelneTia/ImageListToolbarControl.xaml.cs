@@ -281,7 +281,7 @@ namespace PelneTia
                         frame.GenerateNewName(frame.Name);                        
                         frame.AddReferenceFromCopies();
 
-                        if (frame.changeHashCode(frame))
+                        if (frame.IsHashCodeTaken(frame))
                         {
                             frame.PictureHashCode = frame.GetHashCode();
                         }

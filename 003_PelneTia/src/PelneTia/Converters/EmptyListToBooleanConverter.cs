@@ -16,8 +16,8 @@ namespace PelneTia.Converters {
                 return PictureFrameList.Count == 0 ? false : true;
             }
             else if(value is ObservableCollectionExt<Clip>) {
-                ObservableCollectionExt<Clip> PictureFrameList = value as ObservableCollectionExt<Clip>;
-                return PictureFrameList.Count == 0 ? false : true;
+                ObservableCollectionExt<Clip> clipList = value as ObservableCollectionExt<Clip>;
+                return clipList.Count == 0 ? false : true;
             }
             else {
                 return false;

@@ -64,9 +64,9 @@ namespace PelneTia.Dialogs
             {
                 comboBoxBladeSize.SelectedValue = project.Settings.PartNumber;
                 int i = 0;
-                foreach (TELREVIO.Manager.Entities.Device pn in comboBoxBladeSize.Items)
+                foreach (TELREVIO.Manager.Entities.Device device in comboBoxBladeSize.Items)
                 {
-                    if (pn.PartNumber == project.Settings.PartNumber)
+                    if (device.PartNumber == project.Settings.PartNumber)
                     {
                         comboBoxBladeSize.SelectedIndex = i;
                     }
@@ -145,10 +145,10 @@ namespace PelneTia.Dialogs
         /// </summary>
         private void BladeSizeType_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            System.Windows.Controls.ComboBox senderTmp = sender as System.Windows.Controls.ComboBox;
-            if (senderTmp != null)
+            System.Windows.Controls.ComboBox comboBox = sender as System.Windows.Controls.ComboBox;
+            if (comboBox != null)
             {
-                TELREVIO.Manager.Entities.Device device = senderTmp.SelectedItem as TELREVIO.Manager.Entities.Device;
+                TELREVIO.Manager.Entities.Device device = comboBox.SelectedItem as TELREVIO.Manager.Entities.Device;
                 if (device != null)
                     PartNumber = device.PartNumber;
             }

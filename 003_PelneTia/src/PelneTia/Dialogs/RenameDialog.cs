@@ -16,7 +16,7 @@ namespace PelneTia.Dialogs
     public partial class RenameDialog : Window
     {
         public string Message { get; set; }
-        private string textBlockText;
+        private string textBoxText;
         /// <summary>
         /// The TextBox binding writes here, so every update from the box is checked by SetName.
         /// </summary>
@@ -24,7 +24,7 @@ namespace PelneTia.Dialogs
         {
             get
             {
-                return textBlockText;
+                return textBoxText;
             }
             set
             {
@@ -43,7 +43,7 @@ namespace PelneTia.Dialogs
             {
                 MessageBox.Show(Strings.errEmptyName, Strings.msgRenamePicture, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 // Puts the last stored name back in the box before the blank value replaces it.
-                textBox.Text = textBlockText;
+                textBox.Text = textBoxText;
                 InitTextBox();
             }
             else if (PictureFrame.InvalidFileRegex.Match(name).Success)
@@ -55,7 +55,7 @@ namespace PelneTia.Dialogs
                 ret = true;
             }
             //Докидываем всё в переменную класса.
-            textBlockText = name;
+            textBoxText = name;
             return ret;
         }
 

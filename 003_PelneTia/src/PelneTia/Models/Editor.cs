@@ -102,7 +102,7 @@ namespace PelneTia.Models
                         actualFrame.Canvas.IsActiveCanvas = false;
                     // BeforeFrameChange is raised while the old frame is still hooked and still
                     // holds its image.
-                    SelectFrame();
+                    RaiseBeforeFrameChange();
                 }
                 if (actualFrame != null)
                 {
@@ -364,7 +364,7 @@ namespace PelneTia.Models
                 }
             }
         }
-        public void SelectFrame()
+        public void RaiseBeforeFrameChange()
         {
             if (BeforeFrameChange != null) 
                 BeforeFrameChange(this,new EventArgs());

@@ -436,7 +436,7 @@ namespace PelneTia.Models
         /// True when frame needs a new picture id: another frame of the editor has its id (a
         /// pasted or imported frame has that of its original).
         /// </summary>
-        public bool changeHashCode(PictureFrame frame)
+        public bool IsHashCodeTaken(PictureFrame frame)
         {
             return Editor != null && Editor.Frames.Any(other => other != frame && other.PictureHashCode == frame.PictureHashCode);
         }
@@ -1109,7 +1109,7 @@ namespace PelneTia.Models
                     frame.Editor = editor;
                     frame.GenerateNewId();
                     frame.GenerateNewName(newFrameName);
-                    if (frame.changeHashCode(frame))
+                    if (frame.IsHashCodeTaken(frame))
                         frame.PictureHashCode = frame.GetHashCode();
                     frame.BitLayer = ImageManager.Instance.GetBitLayerImageFromZip(zipFile, fileId);
                     frame.ImportImages(fullPath);

@@ -68,10 +68,9 @@ namespace PelneTia.Controls.Editor
 
             // Suscribe eventos para el scroll ViewBox
             canvasScrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
-            // Despite its name, this handler is attached to PreviewMouseLeftButtonUp, so any
-            // left-button release inside the scroll viewer resets the cursor, releases mouse
+            // Any left-button release inside the scroll viewer resets the cursor, releases mouse
             // capture and clears the drag point.
-            canvasScrollViewer.PreviewMouseLeftButtonUp += OnMouseRightButtonUp;
+            canvasScrollViewer.PreviewMouseLeftButtonUp += OnScrollViewerMouseLeftButtonUp;
             canvasScrollViewer.PreviewMouseWheel += OnPreviewMouseWheel;
 
             // Asigna los eventos de pintura para la forma transparente que queda por encima
@@ -395,7 +394,7 @@ namespace PelneTia.Controls.Editor
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        void OnScrollViewerMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             canvasScrollViewer.Cursor = Cursors.Arrow;
             canvasScrollViewer.ReleaseMouseCapture();

@@ -36,7 +36,7 @@ namespace PelneTia.Controls.Playlist
             set { playlistEditorControl = value;
                 // Forwarded straight to the toolbar, so setting this before or after Project both
                 // work.
-                ClipEditor.PlaylistEditorControl = value; }
+                ClipEditorToolbar.PlaylistEditorControl = value; }
         }
 
 
@@ -50,10 +50,10 @@ namespace PelneTia.Controls.Playlist
         private void LoadProject()
         {
             this.ClipEditorDisplay.Project = Project;
-            ClipEditor.Project = Project;
+            ClipEditorToolbar.Project = Project;
             // The toolbar gets the display's picture list here, so the display must exist first;
             // calling this again re-links the current list.
-            ClipEditor.PictureListView = this.ClipEditorDisplay.pictureListView;
+            ClipEditorToolbar.PictureListView = this.ClipEditorDisplay.pictureListView;
             this.ClipEditorFrameControl.Project = Project;
         }
     }

@@ -107,21 +107,21 @@ namespace PelneTia.Controls.Playlist
 
         private void PictureList_DragEnter(object sender, DragEventArgs e)
         {
-            ListView playListListView = sender as ListView;
+            ListView listView = sender as ListView;
 
             // Dropping is allowed only while the playlist has at least one clip, because dropped
             // frames go into the current clip.
             if (Project.PlaylistEditor.Clip.Count == 0)
             {
-                playListListView.AllowDrop = false;
+                listView.AllowDrop = false;
             }
             else
             {
-                playListListView.AllowDrop = true;
+                listView.AllowDrop = true;
             }
         }
 
-        private void CopyClip_Executed(object sender, ExecutedRoutedEventArgs e)
+        private void CopyFrames_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Copy with nothing selected keeps the previous copy buffer unchanged.
             if (pictureListView.SelectedIndex != -1)
@@ -138,7 +138,7 @@ namespace PelneTia.Controls.Playlist
         /// Pasting an empty buffer does nothing, and so does pasting while the playlist has no clip
         /// to take the frames (as DragEnter refuses drops then).
         /// </summary>
-        private void PasteClip_Executed(object sender, ExecutedRoutedEventArgs e)
+        private void PasteFrames_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (pictureFrameCollection.Count > 0 && Project.PlaylistEditor.Clip.Count != 0)
             {
@@ -162,7 +162,7 @@ namespace PelneTia.Controls.Playlist
             }
         }
 
-        private void DeleteClip_Executed(object sender, ExecutedRoutedEventArgs e)
+        private void DeleteFrames_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Delete on an empty frame list does nothing.
             if (Project.PlaylistEditor.ActualListOfFrames.Count != 0)

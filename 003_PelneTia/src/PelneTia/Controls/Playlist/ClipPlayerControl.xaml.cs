@@ -112,11 +112,11 @@ namespace PelneTia.Controls.Playlist
                         }
 
                         // PictureDuration is in seconds; 0.5 gives 500 ms.
-                        TimeSpan s = TimeSpan.FromMilliseconds(clip.PictureDuration * 1000d);
+                        TimeSpan frameDuration = TimeSpan.FromMilliseconds(clip.PictureDuration * 1000d);
                         // Waiting against previousFrameTime rather than the moment each frame
                         // appeared keeps drawing time from adding up, so frames stay on the
                         // music's timing.
-                        while ((previousFrameTime + s) >= DateTime.Now.TimeOfDay)
+                        while ((previousFrameTime + frameDuration) >= DateTime.Now.TimeOfDay)
                         {
                             edPlaybackTime.Content = (DateTime.Now - startTime).ToString(@"HH\:mm\:ss\.ff0");
                             Thread.Sleep(5);
@@ -134,7 +134,7 @@ namespace PelneTia.Controls.Playlist
                         }
                         // Advanced by exactly one duration, so each frame's deadline is start time
                         // plus the sum of prior durations.
-                        previousFrameTime += s;
+                        previousFrameTime += frameDuration;
                     }
                 }
                 //Update canvasImage

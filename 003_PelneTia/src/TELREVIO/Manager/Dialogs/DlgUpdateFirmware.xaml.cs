@@ -15,7 +15,7 @@ namespace TELREVIO.Manager.Dialogs
     public partial class DlgUpdateFirmware : Window, IDisposable
     {
         public UpdateFirmwareContext Context { get; set; }
-        public Thread Status;
+        public Thread Worker;
         public ObservableCollectionExt<string> ListPorts
         {
             get;
@@ -29,7 +29,7 @@ namespace TELREVIO.Manager.Dialogs
         public
         DlgUpdateFirmware()
         {
-            Status = null;
+            Worker = null;
             this.DataContext = this;
             Context = new UpdateFirmwareContext();
             Context.UpdateType = UpdateType.System;
@@ -56,22 +56,22 @@ namespace TELREVIO.Manager.Dialogs
         }
 
         /// <summary>
-        /// Status is cleared after Abort, so a second Dispose does nothing.
+        /// Worker is cleared after Abort, so a second Dispose does nothing.
         /// </summary>
         public void Dispose()
         {
-            if (Status != null)
+            if (Worker != null)
             {
-                Status.Abort();
-                Status = null;
+                Worker.Abort();
+                Worker = null;
             }
         }
 
         private void OnClose(object pSender, EventArgs e)
         {
-            if (Status != null)
+            if (Worker != null)
             {
-                Status.Abort();
+                Worker.Abort();
                 Serial.Instance.Close();
             }
         }
@@ -118,7 +118,7 @@ namespace TELREVIO.Manager.Dialogs
             this.pnlDlgButtons.Visibility = Visibility.Collapsed;
             this.pnlProgress.Visibility = Visibility.Visible;
             this.pnlProgress.IsEnabled = true;
-            Status = new Thread(new ThreadStart(delegate()
+            Worker = new Thread(new ThreadStart(delegate()
             {
                 try
                 {
@@ -201,15 +201,15 @@ namespace TELREVIO.Manager.Dialogs
                     }, null);
                 }
             }));
-            Status.Start();
+            Worker.Start();
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            if (Status != null)
+            if (Worker != null)
             {
                 // The worker is stopped and the serial port closed before the window closes.
-                Status.Abort();
+                Worker.Abort();
                 Serial.Instance.Close();
             }
             this.Close();
