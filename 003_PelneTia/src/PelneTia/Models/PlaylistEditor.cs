@@ -275,7 +275,7 @@ namespace PelneTia.Models
             {
                 MemoryStream stream = new MemoryStream();
                 zipFile[FILE_ENTRY_CLIPS].Extract(stream);
-                stream.Seek((long)0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<Clip>));
                 clips = (List<Clip>)xmlSerializer.Deserialize(stream);
             }

@@ -558,7 +558,7 @@ namespace PelneTia.Models
                 zipEntry.Extract(stream);
                 // Extract leaves the stream positioned at its end, so it is rewound before being
                 // deserialized.
-                stream.Seek((long)0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 project = LoadProject(stream);
                 if (project != null)
                 {
@@ -572,7 +572,7 @@ namespace PelneTia.Models
                 stream = new MemoryStream();
                 zipEntry = zipFile["images/imageManager.xml"];
                 zipEntry.Extract(stream);
-                stream.Seek((long)0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 ImageManager.LoadManager(stream);
 
                 if (project.Editor.Frames != null)

@@ -148,7 +148,7 @@ namespace PelneTia.Controls.Playlist
 
                     if (newIndex >= 0)
                     {
-                        ((Collection<Clip>)Project.PlaylistEditor.Clip).Remove(clip);
+                        Project.PlaylistEditor.Clip.Remove(clip);
                         Project.PlaylistEditor.Clip.Insert(newIndex, clip);
                     }
                 }
@@ -200,7 +200,7 @@ namespace PelneTia.Controls.Playlist
 
                 foreach (Clip clip in selected)
                 {
-                    ((Collection<Clip>)Project.PlaylistEditor.Clip).Remove(clip);
+                    Project.PlaylistEditor.Clip.Remove(clip);
                     Project.PlaylistEditor.Clip.Insert(index + selected.Count, clip);
                 }
                 // The selection follows the moved block to its new position.
