@@ -39,14 +39,13 @@ namespace PelneTia
             // placeholder pane instead of failing the restore.
             this.dockManager.DeserializationCallback += new DockingManager.DeserializationCallbackHandler((object s, DeserializationCallbackEventArgs e) =>
             {
-                DockableContent contentToRemove;
                 DockableContent newContent = new DockableContent
                 {
                     Name = "mynewContent",
                     Title = "New Dock Content!"
                 };
 
-                e.Content = contentToRemove = newContent;
+                e.Content = newContent;
             });
 
         }

@@ -247,8 +247,7 @@ namespace PelneTia
                 }
                 frame.Load();
             }
-            PictureFrame frameDeepCopy = new PictureFrame(frame, true);
-            return frameDeepCopy;
+            return new PictureFrame(frame, true);
         }
 
         public void PasteSelectedFrame()

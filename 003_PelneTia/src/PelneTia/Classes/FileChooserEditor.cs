@@ -70,8 +70,7 @@ namespace PelneTia.Classes
                 tb.SetCurrentValue(TextBox.TextProperty, ofd.FileName);
                 // Setting Text does not push to the source until focus is lost, so the update is
                 // forced here.
-                var exp = tb.GetBindingExpression(TextBox.TextProperty);
-                exp.UpdateSource();
+                tb.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             }
 
         }

@@ -14,12 +14,10 @@ namespace PelneTia.Controls
         /// Should be invoked in the Loaded event of the ToolBar.
         /// 
         /// </summary>
-        public static void HideToolBarOverflow(ToolBar sender)
+        public static void HideToolBarOverflow(ToolBar toolBar)
         {
-            if (sender != null)
+            if (toolBar != null)
             {
-                ToolBar toolBar = sender;
-
                 // FindName works only once the template is applied, which is why this runs in
                 // Loaded.
                 var overflowGrid = toolBar.Template.FindName("OverflowGrid", toolBar) as FrameworkElement;

@@ -531,7 +531,6 @@ namespace PelneTia.Models
             if ( pictureFrame != null && !pictureFrame.IsLoaded)
             {
                 pictureFrame.Load();
-                DrawingCanvas dummy = DrawingCanvas;
             }
         }
 

@@ -160,7 +160,6 @@ namespace PelneTia.Models
 
 		public void ReadSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
-			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
@@ -169,14 +168,12 @@ namespace PelneTia.Models
 		/// </summary>
 		public void ReadSectorsForSystemPicture(uint address, int sectors, out byte[] oldData)
 		{
-			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		public Byte[] ReadPictureOneSector(uint address)
 		{
-			byte[] data = Device.DataFlashRead(address, Project.SECTOR_SIZE);
-			return data;
+			return Device.DataFlashRead(address, Project.SECTOR_SIZE);
 		}
 
 		public void WritePictureData(uint address, Byte[] data)

@@ -13,12 +13,11 @@ namespace TELREVIO.Manager.Dialogs.UpdateFirmware
             // Null when no platform is set.
             get
             {
-                string path = null;
                 if (this.Platform != null)
                 {
                     return this.Platform.FirmwarePath;
                 }
-                return path;
+                return null;
             }
         }
         public string FirmwarePath
