@@ -100,15 +100,15 @@ namespace PelneTia
         private void RestoreLayout()
         {
 
-            if (File.Exists("EditorLayout.xml"))
+            if (File.Exists(Project.EditorLayoutFileName))
             {
-                dockManager.RestoreLayout("EditorLayout.xml");
+                dockManager.RestoreLayout(Project.EditorLayoutFileName);
                 return;
             }
         }
         public void SaveLayout()
         {
-            dockManager.SaveLayout("EditorLayout.xml");
+            dockManager.SaveLayout(Project.EditorLayoutFileName);
         }
 
         /// <summary>

@@ -186,8 +186,8 @@ namespace PelneTia
                     uint id = 0;
                     int left = 0;
                     int top = 0;
-                    int right = 512;
-                    int bottom = 512;
+                    int right = PictureFrame.CANVAS_SIZE;
+                    int bottom = PictureFrame.CANVAS_SIZE;
                     bool freeForm = true;
                     bool filled = false;
                     bool pixelInserting = true;

@@ -452,9 +452,9 @@ namespace PelneTia.Models
 
 			// The CRC covers only the bytes after the 64-byte header, so the header fields patched
 			// here do not change it. It is stored at offset 1, right after the version byte.
-			uint checkSum = RS232Device.CRC32(pat, 64, pat.Length - PAT_HEADER_SIZE);
+			uint checkSum = RS232Device.CRC32(pat, PAT_HEADER_SIZE, pat.Length - PAT_HEADER_SIZE);
 			PatTable.header.PatCRC32 = BitConverter.GetBytes(checkSum);
-			Array.Copy(PatTable.header.PatCRC32, 0, pat, 1, PatTable.header.PatCRC32.Length);
+			Array.Copy(PatTable.header.PatCRC32, 0, pat, PAT_VERSION_SIZE, PatTable.header.PatCRC32.Length);
 
 			// The PAT block is erased first because flash cannot be overwritten in place.
 			deletePatTable();
@@ -466,7 +466,7 @@ namespace PelneTia.Models
 		{
 			// The CRC is computed over the same range used when writing: everything after the
 			// 64-byte header.
-			return RS232Device.CRC32(PatTable.data, 64, PatTable.data.Length - PAT_HEADER_SIZE);
+			return RS232Device.CRC32(PatTable.data, PAT_HEADER_SIZE, PatTable.data.Length - PAT_HEADER_SIZE);
 		}
 
 		public void deletePatTable()
@@ -501,7 +501,7 @@ namespace PelneTia.Models
 			int pictureSize = Project.Settings.Columns * Project.Settings.Device.Platform.BytesPerSegment;
 			// Data pictures follow the 8 system picture slots. For example, with pictureSize 100,
 			// data entry i starts at 131072 + 800 + 100 * i.
-			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (8 * (uint)pictureSize);
+			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (PAT_SYSTEMPICTURE_COUNT * (uint)pictureSize);
 
 			Dictionary<int, uint> picturesReaded = new Dictionary<int, uint>();
 			Dictionary<int, Picture> flashPictureNames = new Dictionary<int, Picture>();
@@ -625,7 +625,7 @@ namespace PelneTia.Models
 		/// </summary>
 		private Dictionary<int, byte[]> getPictureData(Dictionary<int, uint> picturesPat, int pictureSize)
 		{
-			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (8 * (uint)pictureSize);
+			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (PAT_SYSTEMPICTURE_COUNT * (uint)pictureSize);
 			Dictionary<uint, uint> sectorsPictures = new Dictionary<uint, uint>();
 			Dictionary<int, uint> picturesPat2 = new Dictionary<int, uint>(picturesPat);
 			uint currentAddress = picturesPat.ElementAt(0).Value;
@@ -813,8 +813,8 @@ namespace PelneTia.Models
 			thumbnail.StreamSource = ms;
 			// The thumbnail is decoded at 512x512. OnLoad reads the stream fully at EndInit, so
 			// the bitmap does not depend on the stream afterwards.
-			thumbnail.DecodePixelWidth = 512;
-			thumbnail.DecodePixelHeight = 512;
+			thumbnail.DecodePixelWidth = PictureFrame.CANVAS_SIZE;
+			thumbnail.DecodePixelHeight = PictureFrame.CANVAS_SIZE;
 			thumbnail.CacheOption = BitmapCacheOption.OnLoad;
 			thumbnail.EndInit();
 
