@@ -42,12 +42,12 @@ namespace PelneTia
             if (cultureId != 1033 && cultureId != 1031 && cultureId != 1036)
                 cultureId = 1033;
 
-            CultureInfo culturaInfo = new CultureInfo(cultureId);
+            CultureInfo cultureInfo = new CultureInfo(cultureId);
 
             // Set on this thread before the main window from StartupUri is built, so its text uses
             // the chosen language.
-            System.Threading.Thread.CurrentThread.CurrentCulture = culturaInfo;
-            System.Threading.Thread.CurrentThread.CurrentUICulture = culturaInfo;
+            System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo;
   		  
             // 16 colors is too much
             ColorPickerAvaiableColors.SetEightColors(true);
@@ -62,7 +62,7 @@ namespace PelneTia
             UpdateChecker.CheckForUpdateAsync();
         }
 
-        public static void SetConstrolEnabled(Control control, bool enabled)
+        public static void SetControlEnabled(Control control, bool enabled)
         {
             control.IsEnabled = enabled;
         }

@@ -25,7 +25,7 @@ namespace PelneTia
         /// True right after CopyFrames, while FrameCopies still holds unused copies; the first
         /// paste then uses those and sets it to false.
         /// </summary>
-        private bool isFistCopy;
+        private bool isFirstCopy;
         private OpenFileDialog openFileDialog;
         private SaveFileDialog saveFileDialog;
         public Project Project 
@@ -235,7 +235,7 @@ namespace PelneTia
                 }
             }
 
-            isFistCopy = true;
+            isFirstCopy = true;
         }
 
         private PictureFrame DeepCopy(PictureFrame frame) {
@@ -258,7 +258,7 @@ namespace PelneTia
                 {
                     // Every paste after the first makes new deep copies from the originals, so one
                     // frame object is never added twice.
-                    if (!isFistCopy)
+                    if (!isFirstCopy)
                     {
                         ObservableCollectionExt<PictureFrame> copyFrameCopies = new ObservableCollectionExt<PictureFrame>();
                         foreach (PictureFrame frame in SelectedFramesToCopy)
@@ -294,7 +294,7 @@ namespace PelneTia
                     SelectFrameAtIndex(newIndex);
 
                     // The next paste will make new copies from SelectedFramesToCopy.
-                    isFistCopy = false;
+                    isFirstCopy = false;
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace PelneTia
 
 		public bool isProjectOpen;
 
-		private bool isBussy;
+		private bool isBusy;
 
 		private Project project;
 
@@ -85,11 +85,11 @@ namespace PelneTia
 		{
 			get
 			{
-				return this.isBussy;
+				return this.isBusy;
 			}
 			set
 			{
-				this.isBussy = value;
+				this.isBusy = value;
 				this.OnPropertyChanged("IsBusy");
 			}
 		}
@@ -349,12 +349,12 @@ namespace PelneTia
 		/// A null project is ignored. The handler is removed before Dispose, so a disposed project
 		/// never retitles the window.
 		/// </summary>
-		private void RemoveOldProject(Project odlProject)
+		private void RemoveOldProject(Project oldProject)
 		{
-			if (odlProject != null)
+			if (oldProject != null)
 			{
-				odlProject.PropertyChanged -= new PropertyChangedEventHandler(this.ProjectPropertyChanged);
-				odlProject.Dispose();
+				oldProject.PropertyChanged -= new PropertyChangedEventHandler(this.ProjectPropertyChanged);
+				oldProject.Dispose();
 				GC.Collect();
 			}
 		}

@@ -408,12 +408,12 @@ namespace PelneTia.Models
                 ZoomIndex = 1;
             }
         }
-        public void SetZoom(int zommPercent)
+        public void SetZoom(int zoomPercent)
         {
             // ZoomIndex is the inverse of the percent: 10% gives 10, 100% gives 1, and 1000% gives
             // 0.1. Values outside 10 to 1000 are ignored.
-            if (zommPercent >= 10 && zommPercent <= 1000) 
-                ZoomIndex =100f/zommPercent;
+            if (zoomPercent >= 10 && zoomPercent <= 1000) 
+                ZoomIndex =100f/zoomPercent;
         }
         private void InitFrame(PictureFrame frame)
         {

@@ -831,23 +831,23 @@ namespace PelneTia.Models
 		/// </summary>
 		public void ReadPAT(bool readFromDevice = true)
 		{
-			byte[] memmoryMap = new byte[FIRST_PICTURE_ADDRESS];
+			byte[] memoryMap = new byte[FIRST_PICTURE_ADDRESS];
 
 			if (!readFromDevice)
 			{
-				for (int i = 0; i < memmoryMap.Length; i++)
+				for (int i = 0; i < memoryMap.Length; i++)
 				{
-					memmoryMap[i] = 0xFF;
+					memoryMap[i] = 0xFF;
 				}
 			}
 			else
 			{
-				memmoryMap = Device.DataFlashRead(0x000000, FIRST_PICTURE_ADDRESS);
+				memoryMap = Device.DataFlashRead(0x000000, FIRST_PICTURE_ADDRESS);
 			}
 
-			playlistData = getPLAYLIST(memmoryMap);
+			playlistData = getPLAYLIST(memoryMap);
 
-			Byte[] patData = getPAT(memmoryMap);
+			Byte[] patData = getPAT(memoryMap);
 
 			PATPICTURE[] dataPictures = getPATPictures(patData, PAT_DATAPICTURE_COUNT, PAT_SYSTEMPICTURE_COUNT * (PAT_PICTURE_IDNAME_SIZE + PAT_PICTURE_CRC32_SIZE + PAT_PICTURE_STATUS_SIZE + PAT_PICTURE_RESERVED_SIZE));
 

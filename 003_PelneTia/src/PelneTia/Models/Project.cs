@@ -38,7 +38,7 @@ namespace PelneTia.Models
         private Editor editor;
         private string fullPath;
         private bool isModified;
-        private bool isBussy;
+        private bool isBusy;
         private bool isLoadFromNewerVersion;
         private ProjectSettings settings;
 
@@ -187,10 +187,10 @@ namespace PelneTia.Models
         [XmlIgnore()]
         public bool IsBusy
         {
-            get { return this.isBussy; }
+            get { return this.isBusy; }
             set
             {
-                this.isBussy = value;
+                this.isBusy = value;
                 this.OnPropertyChanged("IsBusy");
             }
         }

@@ -307,7 +307,7 @@ namespace PelneTia.Controls.Editor
         {
             rect = null;
 
-            DipsplayUpdate();
+            DisplayUpdate();
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace PelneTia.Controls.Editor
         /// <summary>
         /// Reconstruye la miniatura del frame de manera asincrona
         /// </summary>
-        private void DipsplayUpdate()
+        private void DisplayUpdate()
         {
             // This checks only Project and assumes that ActualFrame is not null.
             if (Project != null) Project.Editor.ActualFrame.RefreshThumbnail();
