@@ -50,7 +50,7 @@ namespace PelneTia.Models
         public static void DoEvents()
         {
             DispatcherFrame frame = new DispatcherFrame();
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(Update), frame);
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(ExitFrame), frame);
             Dispatcher.PushFrame(frame);
         }
 
@@ -58,7 +58,7 @@ namespace PelneTia.Models
         /// Ends the frame pushed by DoEvents. It runs only after higher-priority queued work has
         /// been processed.
         /// </summary>
-        static object Update(object f)
+        static object ExitFrame(object f)
         {
             ((DispatcherFrame)f).Continue = false;
             return null;

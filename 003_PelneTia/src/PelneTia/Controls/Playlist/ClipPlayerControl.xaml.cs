@@ -158,7 +158,7 @@ namespace PelneTia.Controls.Playlist
         }
 
         // This object is passed to the pushframe
-        private object Update(Object f)
+        private object ExitFrame(Object f)
         {
             ((System.Windows.Threading.DispatcherFrame)f).Continue = false;
             return null;
