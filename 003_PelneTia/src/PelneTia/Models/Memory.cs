@@ -190,69 +190,69 @@ namespace PelneTia.Models
 		public void writePictureDataToFlash(Dictionary<uint, byte[]> writeMapIn)
 		{
 			bool performanceMode = false;
-			Dictionary<uint, List<byte>> writeMapTmp = new Dictionary<uint, List<byte>>();
-			foreach (KeyValuePair<uint, byte[]> key in writeMapIn)
+			Dictionary<uint, List<byte>> sectors = new Dictionary<uint, List<byte>>();
+			foreach (KeyValuePair<uint, byte[]> entry in writeMapIn)
 			{
-				writeMapTmp.Add(key.Key, key.Value.ToList());
+				sectors.Add(entry.Key, entry.Value.ToList());
 			}
 
-			Dictionary<uint, List<byte>> writeMap = new Dictionary<uint, List<byte>>();//wszystkie
-			Dictionary<uint, List<byte>> writeMap3 = new Dictionary<uint, List<byte>>(writeMapTmp);//dane
-			uint keytmp = writeMap3.ElementAt(0).Key;
-			uint lastKeyTmp = 0;
-			writeMap3.Remove(keytmp);
-			for (int ii = 0; ii < writeMapTmp.Count; ii++)
+			Dictionary<uint, List<byte>> runs = new Dictionary<uint, List<byte>>();//wszystkie
+			Dictionary<uint, List<byte>> nextSectors = new Dictionary<uint, List<byte>>(sectors);//dane
+			uint runStart = nextSectors.ElementAt(0).Key;
+			uint sectorAddress = 0;
+			nextSectors.Remove(runStart);
+			for (int ii = 0; ii < sectors.Count; ii++)
 			{
-				lastKeyTmp = writeMapTmp.ElementAt(ii).Key;
+				sectorAddress = sectors.ElementAt(ii).Key;
 				// An entry larger than one sector is reported but is still processed.
-				if (writeMapTmp.ElementAt(ii).Value.Count > Project.SECTOR_SIZE)
+				if (sectors.ElementAt(ii).Value.Count > Project.SECTOR_SIZE)
 				{
-					System.Windows.MessageBox.Show(TELREVIO.Core.Strings.unknown + "\n------------------------------------------------------------------------\n Wrong sector size at address: " + writeMapTmp.ElementAt(ii).Key.ToString("X4") + " Size: " + writeMapTmp.ElementAt(ii).Value.Count + "\n------------------------------------------------------------------------\n", TELREVIO.Core.Strings.error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-					Console.WriteLine("writePictureDataToFlash input error: Not whole sector at address: " + writeMapTmp.ElementAt(ii).Key.ToString("X4") + " Bytes count: " + writeMapTmp.ElementAt(ii).Value.Count);
+					System.Windows.MessageBox.Show(TELREVIO.Core.Strings.unknown + "\n------------------------------------------------------------------------\n Wrong sector size at address: " + sectors.ElementAt(ii).Key.ToString("X4") + " Size: " + sectors.ElementAt(ii).Value.Count + "\n------------------------------------------------------------------------\n", TELREVIO.Core.Strings.error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+					Console.WriteLine("writePictureDataToFlash input error: Not whole sector at address: " + sectors.ElementAt(ii).Key.ToString("X4") + " Bytes count: " + sectors.ElementAt(ii).Value.Count);
 				}
-				if (ii < writeMap3.Count)
+				if (ii < nextSectors.Count)
 				{
-					uint currentTmp = writeMap3.ElementAt(ii).Key; //adres ostatniego dopisanego 
+					uint nextAddress = nextSectors.ElementAt(ii).Key; //adres ostatniego dopisanego 
 					// The next key follows the current one directly, so its bytes are appended to
-					// the run that starts at keytmp.
-					if (lastKeyTmp + (uint)Project.SECTOR_SIZE == currentTmp) //jeœli przyleg³e scalamy
+					// the run that starts at runStart.
+					if (sectorAddress + (uint)Project.SECTOR_SIZE == nextAddress) //jeœli przyleg³e scalamy
 					{
-						if (writeMap.ContainsKey(keytmp))
+						if (runs.ContainsKey(runStart))
 						{
-							writeMap[keytmp].AddRange(writeMap3.ElementAt(ii).Value);
+							runs[runStart].AddRange(nextSectors.ElementAt(ii).Value);
 						}
 						else
 						{
-							List<byte> values = new List<byte>(writeMapTmp[keytmp]);
-							values.AddRange(writeMapTmp[currentTmp]);
-							writeMap.Add(keytmp, values);
+							List<byte> values = new List<byte>(sectors[runStart]);
+							values.AddRange(sectors[nextAddress]);
+							runs.Add(runStart, values);
 						}
 
 					}
 					else
 					{
-						if (!writeMap.ContainsKey(keytmp))
+						if (!runs.ContainsKey(runStart))
 						{
-							writeMap[lastKeyTmp] = writeMapTmp[lastKeyTmp];
+							runs[sectorAddress] = sectors[sectorAddress];
 						}
-						keytmp = currentTmp;
+						runStart = nextAddress;
 					}
 				}
 				else
 				{
-					if (!writeMap.ContainsKey(keytmp))
+					if (!runs.ContainsKey(runStart))
 					{
-						writeMap.Add(lastKeyTmp, writeMapTmp[lastKeyTmp]);
+						runs.Add(sectorAddress, sectors[sectorAddress]);
 					}
 				}
 			}
 
 			if (!performanceMode)
 			{
-				for (int i = 0; i < writeMap.Count; i++)
+				for (int i = 0; i < runs.Count; i++)
 				{
-					uint key = writeMap.ElementAt(i).Key;
-					List<byte> value = writeMap.ElementAt(i).Value;
+					uint key = runs.ElementAt(i).Key;
+					List<byte> value = runs.ElementAt(i).Value;
 					// The sector count is rounded up, so a run of 2.5 sectors erases 3 sectors
 					// before the write.
 					double sec = value.Count / (double)Project.SECTOR_SIZE;
@@ -265,7 +265,7 @@ namespace PelneTia.Models
 						Device.DataFlashSectorErase((uint)(key + Project.SECTOR_SIZE * j));
 					}
 
-					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + writeMap.Count);
+					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + runs.Count);
 					Project.DoEvents();
 					Device.DataFlashWrite(key, value.ToArray());
 				}
@@ -627,19 +627,19 @@ namespace PelneTia.Models
 		{
 			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (PAT_SYSTEMPICTURE_COUNT * (uint)pictureSize);
 			Dictionary<uint, uint> sectorsPictures = new Dictionary<uint, uint>();
-			Dictionary<int, uint> picturesPat2 = new Dictionary<int, uint>(picturesPat);
+			Dictionary<int, uint> nextPictures = new Dictionary<int, uint>(picturesPat);
 			uint currentAddress = picturesPat.ElementAt(0).Value;
 			uint lastAddress = 0;
 
-			picturesPat2.Remove(picturesPat.ElementAt(0).Key);
+			nextPictures.Remove(picturesPat.ElementAt(0).Key);
 
 			for (int j = 0; j < picturesPat.Count; j++)
 			{
 				lastAddress = picturesPat.ElementAt(j).Value;
 
-				if (j < picturesPat2.Count)
+				if (j < nextPictures.Count)
 				{
-					uint current = picturesPat2.ElementAt(j).Value;
+					uint current = nextPictures.ElementAt(j).Value;
 					if (lastAddress + pictureSize == current)
 					{
 						if (sectorsPictures.ContainsKey(currentAddress))
@@ -670,23 +670,23 @@ namespace PelneTia.Models
 			Dictionary<int, byte[]> pictures = new Dictionary<int, byte[]>();
 			for (int i = 0; i < sectors.Count; i++)
 			{
-				int readedData = 0;
-				while (readedData < sectors.ElementAt(i).Value.Length)
+				int offset = 0;
+				while (offset < sectors.ElementAt(i).Value.Length)
 				{
 					uint sectorAddress = sectors.ElementAt(i).Key;
 					// The PAT index is recomputed from the absolute address of each piece within
 					// the run.
-					int index = (int)(((sectorAddress + readedData - startPictureAddress) / pictureSize));
+					int index = (int)(((sectorAddress + offset - startPictureAddress) / pictureSize));
 
-					byte[] temp = new byte[pictureSize];
+					byte[] picture = new byte[pictureSize];
 
 					KeyValuePair<uint, byte[]> sector = sectors.ElementAt(i);
 
-					Array.Copy(sector.Value, readedData, temp, 0, pictureSize);
+					Array.Copy(sector.Value, offset, picture, 0, pictureSize);
 
-					pictures.Add(index, temp);
+					pictures.Add(index, picture);
 
-					readedData += pictureSize;
+					offset += pictureSize;
 				}
 			}
 
@@ -709,15 +709,15 @@ namespace PelneTia.Models
 
 			if (direction == Direction.LEFT) column = Project.Settings.Columns - 1;
 
-			byte[] subs = new byte[segmentbyteSize];
+			byte[] segment = new byte[segmentbyteSize];
 
 			while (index < data.Length)
 			{
-				Array.Copy(data, index, subs, 0, segmentbyteSize);
-				Color[] temp = convertToColor(subs, direction);
-				for (int i = 0; i < temp.Length; i++)
+				Array.Copy(data, index, segment, 0, segmentbyteSize);
+				Color[] segmentColors = convertToColor(segment, direction);
+				for (int i = 0; i < segmentColors.Length; i++)
 				{
-					colors[column, i] = temp[i];
+					colors[column, i] = segmentColors[i];
 				}
 				index += segmentbyteSize;
 				if (direction == Direction.LEFT)
@@ -726,36 +726,36 @@ namespace PelneTia.Models
 					column++;
 			}
 
-			Color[,] colors2 = new Color[Project.Settings.Columns, Project.Settings.Rows];
+			Color[,] shifted = new Color[Project.Settings.Columns, Project.Settings.Rows];
 
 			// For example, with 360 columns, source column 0 lands at column 270 and the following
 			// columns move down from there, wrapping from 0 to 359. It is worked out in float, as
 			// the encoder (WriteableBitmapLite) does: for 512 columns that gives 384, not 385.
 			double offset = (Project.Settings.Columns / 360f) * 270f;
-			int intP = (int)(Math.Ceiling(offset));
+			int shiftedColumn = (int)(Math.Ceiling(offset));
 
 			for (int i = 0; i < Project.Settings.Columns; i++)
 			{
 				for (int j = 0; j < Project.Settings.Rows; j++)
 				{
-					colors2[intP, j] = colors[i, j];
+					shifted[shiftedColumn, j] = colors[i, j];
 				}
-				intP -= 1;
-				if (intP < 0)
-					intP = Project.Settings.Columns - 1;
+				shiftedColumn -= 1;
+				if (shiftedColumn < 0)
+					shiftedColumn = Project.Settings.Columns - 1;
 			}
 
 
-			Color[,] colors3 = new Color[Project.Settings.Rows, Project.Settings.Columns];
+			Color[,] transposed = new Color[Project.Settings.Rows, Project.Settings.Columns];
 
 			for (int i = 0; i < Project.Settings.Columns; i++)
 			{
 				for (int j = 0; j < Project.Settings.Rows; j++)
 				{
-					colors3[Project.Settings.Rows - j - 1, i] = colors2[i, j];
+					transposed[Project.Settings.Rows - j - 1, i] = shifted[i, j];
 				}
 			}
-			return colors3;
+			return transposed;
 		}
 
 		/// <summary>
@@ -765,13 +765,13 @@ namespace PelneTia.Models
 		/// </summary>
 		private Color[] convertToColor(Byte[] data, Direction direction)
 		{
-			byte[] tmp = data;
+			byte[] bytes = data;
 
 			if (direction == Direction.RIGHT)
-				tmp = data.Reverse().ToArray();
+				bytes = data.Reverse().ToArray();
 
 			Color[] colors = new Color[Project.Settings.Rows];
-			System.Collections.BitArray bitArray = new System.Collections.BitArray(tmp);
+			System.Collections.BitArray bitArray = new System.Collections.BitArray(bytes);
 			int position = 0;
 			int led = 0;
 
