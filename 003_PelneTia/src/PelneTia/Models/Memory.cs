@@ -279,64 +279,64 @@ namespace PelneTia.Models
 			long olds = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 			Console.WriteLine("transformToCorrectRawData: " + (olds - start));
 
-			Dictionary<uint, byte[]> writeMap2 = new Dictionary<uint, byte[]>();
-			Dictionary<uint, byte[]> writeMap3 = new Dictionary<uint, byte[]>(writeMap);
-			uint key = writeMap3.ElementAt(0).Key;
+			Dictionary<uint, byte[]> runs = new Dictionary<uint, byte[]>();
+			Dictionary<uint, byte[]> nextSectors = new Dictionary<uint, byte[]>(writeMap);
+			uint key = nextSectors.ElementAt(0).Key;
 			uint lastKey = 0;
-			writeMap3.Remove(writeMap3.Keys.First());
+			nextSectors.Remove(nextSectors.Keys.First());
 			for (int i = 0; i < writeMap.Count; i++)
 			{
 				lastKey = writeMap.ElementAt(i).Key;
-				if (i < writeMap3.Count)
+				if (i < nextSectors.Count)
 				{
-					uint current = writeMap3.ElementAt(i).Key; //adres ostatniego dopisanego 
+					uint current = nextSectors.ElementAt(i).Key; //adres ostatniego dopisanego 
 					if (lastKey + (uint)Project.SECTOR_SIZE == current) //jeœli przyleg³e scalamy
 					{
-						if (writeMap2.ContainsKey(key))
+						if (runs.ContainsKey(key))
 						{
-							writeMap2[key] = writeMap2[key].Concat(writeMap3.ElementAt(i).Value).ToArray();
+							runs[key] = runs[key].Concat(nextSectors.ElementAt(i).Value).ToArray();
 						}
 						else
 						{
-							writeMap2.Add(key, writeMap[key].Concat(writeMap[current]).ToArray()); //po³¹cz wiersze 
+							runs.Add(key, writeMap[key].Concat(writeMap[current]).ToArray()); //po³¹cz wiersze 
 						}
 
 					}
 					else
 					{
-						if (!writeMap2.ContainsKey(key))
+						if (!runs.ContainsKey(key))
 						{
-							writeMap2[lastKey] = writeMap[lastKey];
+							runs[lastKey] = writeMap[lastKey];
 						}
 						key = current;
 					}
 				}
 				else
 				{
-					if (!writeMap2.ContainsKey(key))
+					if (!runs.ContainsKey(key))
 					{
-						writeMap2.Add(lastKey, writeMap[lastKey]);
+						runs.Add(lastKey, writeMap[lastKey]);
 					}
 				}
 			}
 
 
-			for (int i = 0; i < writeMap2.Count; i++)
+			for (int i = 0; i < runs.Count; i++)
 			{
-				uint key2 = writeMap2.ElementAt(i).Key;
-				byte[] value = writeMap2.ElementAt(i).Value;
+				uint runStart = runs.ElementAt(i).Key;
+				byte[] value = runs.ElementAt(i).Value;
 				int sec = (int)Math.Ceiling((double)value.Length / Project.SECTOR_SIZE);
 				for (int j = 0; j < sec; j++)
 				{
 					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingSectors + " " + (j + 1) + "/" + sec);
 					Project.DoEvents();
-					Device.DataFlashSectorErase((uint)(key2 + Project.SECTOR_SIZE * j));
+					Device.DataFlashSectorErase((uint)(runStart + Project.SECTOR_SIZE * j));
 				}
 
 
-				MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + writeMap2.Count);
+				MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + runs.Count);
 				Project.DoEvents();
-				Device.DataFlashWrite(key2, value);
+				Device.DataFlashWrite(runStart, value);
 			}
 		}
 
@@ -508,9 +508,9 @@ namespace PelneTia.Models
 
 			for (int i = 0; i < PatTable.dataPictures.Length; i++) {
 				if (PatTable.dataPictures[i].PictureStatus[0] == 0x02) {
-					uint address1 = (uint)(startPictureAddress + pictureSize * i);
+					uint address = (uint)(startPictureAddress + pictureSize * i);
 
-					picturesReaded.Add(i, address1);//name index 0 in pat - address
+					picturesReaded.Add(i, address);//name index 0 in pat - address
 
 					var flashPicture = new Picture();
 					flashPicture.name = BitConverter.ToInt32(PatTable.dataPictures[i].PictureIdName, 0);
