@@ -532,10 +532,10 @@ namespace PelneTia
 		{
 			PictureFrame pictureFrame = null;
             bool isFirstClip = true;
-			ObservableCollectionExt<PictureFrame> observableCollectionExt;
+			ObservableCollectionExt<PictureFrame> linkedFrames;
             foreach (Clip clip in this.Project.PlaylistEditor.Clip)
 			{
-				observableCollectionExt = new ObservableCollectionExt<PictureFrame>();
+				linkedFrames = new ObservableCollectionExt<PictureFrame>();
 				foreach (PictureFrame clipFrame in clip.ListOfFrames)
 				{
 					foreach (PictureFrame editorFrame in this.Project.Editor.Frames)
@@ -549,12 +549,12 @@ namespace PelneTia
 							pictureFrame.PictureHashCode = editorFrame.PictureHashCode;
 							pictureFrame.Canvas = editorFrame.Canvas;
 							pictureFrame.Id = editorFrame.Id;
-							observableCollectionExt.Add(pictureFrame);
+							linkedFrames.Add(pictureFrame);
 						}
 					}
 					Project.DoEvents();
 				}
-				clip.ListOfFrames = observableCollectionExt;
+				clip.ListOfFrames = linkedFrames;
 				if (isFirstClip)
 				{
 					this.Project.PlaylistEditor.ActualClip = clip;

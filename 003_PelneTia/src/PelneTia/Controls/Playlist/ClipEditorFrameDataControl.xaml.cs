@@ -57,11 +57,11 @@ public partial class ClipEditorFrameDataControl : UserControl
     /// <summary>
     /// Does nothing while no project or no selected clip exists; edits made then are not stored.
     /// </summary>
-    private void changeValue(string typ, double value)
+    private void changeValue(string property, double value)
     {
         if (this.Project != null && this.Project.PlaylistEditor.ActualClip != null)
         {
-            if (typ == "repeatCount")
+            if (property == "repeatCount")
             {
                 this.Project.PlaylistEditor.ActualClip.RepeatCount = Convert.ToInt32(value);
             }

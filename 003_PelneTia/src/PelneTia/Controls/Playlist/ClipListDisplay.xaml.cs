@@ -97,16 +97,16 @@ namespace PelneTia.Controls.Playlist {
 
             Clip clip = new Clip();
 
-            foreach (PictureFrame itemlist in clipOriginal.ListOfFrames) {
+            foreach (PictureFrame frame in clipOriginal.ListOfFrames) {
 
-                PictureFrame newframe = new PictureFrame(itemlist, false);
-                newframe.Canvas.CanvasThumbnailImage = itemlist.Canvas.CanvasThumbnailImage;
-                newframe.SetPreviewFrame(itemlist.PreviewFrame);
-                newframe.Canvas.GraphicsList = itemlist.Canvas.GraphicsList;
-                newframe.PictureHashCode = itemlist.PictureHashCode;
+                PictureFrame frameCopy = new PictureFrame(frame, false);
+                frameCopy.Canvas.CanvasThumbnailImage = frame.Canvas.CanvasThumbnailImage;
+                frameCopy.SetPreviewFrame(frame.PreviewFrame);
+                frameCopy.Canvas.GraphicsList = frame.Canvas.GraphicsList;
+                frameCopy.PictureHashCode = frame.PictureHashCode;
                 // Each original frame records its copy in PictureFrameCopies.
-                itemlist.PictureFrameCopies.Add(newframe);
-                clip.addFrame(newframe, -1);
+                frame.PictureFrameCopies.Add(frameCopy);
+                clip.addFrame(frameCopy, -1);
             }
 
             // Counts and timings are copied outright, not recomputed from the copied frames.
