@@ -39,14 +39,13 @@ namespace PelneTia
             // placeholder pane instead of failing the restore.
             this.dockManager.DeserializationCallback += new DockingManager.DeserializationCallbackHandler((object s, DeserializationCallbackEventArgs e) =>
             {
-                DockableContent contentToRemove;
                 DockableContent newContent = new DockableContent
                 {
                     Name = "mynewContent",
                     Title = "New Dock Content!"
                 };
 
-                e.Content = contentToRemove = newContent;
+                e.Content = newContent;
             });
 
         }
@@ -101,15 +100,15 @@ namespace PelneTia
         private void RestoreLayout()
         {
 
-            if (File.Exists("EditorLayout.xml"))
+            if (File.Exists(Project.EditorLayoutFileName))
             {
-                dockManager.RestoreLayout("EditorLayout.xml");
+                dockManager.RestoreLayout(Project.EditorLayoutFileName);
                 return;
             }
         }
         public void SaveLayout()
         {
-            dockManager.SaveLayout("EditorLayout.xml");
+            dockManager.SaveLayout(Project.EditorLayoutFileName);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using DrawToolsLib.ImageManagment;
 using PelneTia.Controls;
 using PelneTia.Controls.ControlProperty;
 using PelneTia.Models;
-using PelneTia.Models.ThreadPool1;
+using PelneTia.Models.ThreadPool;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -102,7 +102,7 @@ namespace PelneTia.Models
                         actualFrame.Canvas.IsActiveCanvas = false;
                     // BeforeFrameChange is raised while the old frame is still hooked and still
                     // holds its image.
-                    SelectFrame();
+                    RaiseBeforeFrameChange();
                 }
                 if (actualFrame != null)
                 {
@@ -364,7 +364,7 @@ namespace PelneTia.Models
                 }
             }
         }
-        public void SelectFrame()
+        public void RaiseBeforeFrameChange()
         {
             if (BeforeFrameChange != null) 
                 BeforeFrameChange(this,new EventArgs());
@@ -408,12 +408,12 @@ namespace PelneTia.Models
                 ZoomIndex = 1;
             }
         }
-        public void SetZoom(int zommPercent)
+        public void SetZoom(int zoomPercent)
         {
             // ZoomIndex is the inverse of the percent: 10% gives 10, 100% gives 1, and 1000% gives
             // 0.1. Values outside 10 to 1000 are ignored.
-            if (zommPercent >= 10 && zommPercent <= 1000) 
-                ZoomIndex =100f/zommPercent;
+            if (zoomPercent >= 10 && zoomPercent <= 1000) 
+                ZoomIndex =100f/zoomPercent;
         }
         private void InitFrame(PictureFrame frame)
         {
@@ -531,7 +531,6 @@ namespace PelneTia.Models
             if ( pictureFrame != null && !pictureFrame.IsLoaded)
             {
                 pictureFrame.Load();
-                DrawingCanvas dummy = DrawingCanvas;
             }
         }
 

@@ -158,25 +158,22 @@ namespace PelneTia.Models
 			this.Project = project;
 		}
 
-		public void DeleteSectorsForPicture(uint address, int sectors, out byte[] oldData)
+		public void ReadSectorsForPicture(uint address, int sectors, out byte[] oldData)
 		{
-			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		/// <summary>
 		/// oldData receives the current contents of the given sectors, read from the device.
 		/// </summary>
-		public void DeleteSectorsForSystemPicture(uint address, int sectors, out byte[] oldData)
+		public void ReadSectorsForSystemPicture(uint address, int sectors, out byte[] oldData)
 		{
-			oldData = new byte[Project.SECTOR_SIZE * sectors];
 			oldData = Device.DataFlashRead(address, (uint)(Project.SECTOR_SIZE * sectors));
 		}
 
 		public Byte[] ReadPictureOneSector(uint address)
 		{
-			byte[] data = Device.DataFlashRead(address, Project.SECTOR_SIZE);
-			return data;
+			return Device.DataFlashRead(address, Project.SECTOR_SIZE);
 		}
 
 		public void WritePictureData(uint address, Byte[] data)
@@ -193,69 +190,69 @@ namespace PelneTia.Models
 		public void writePictureDataToFlash(Dictionary<uint, byte[]> writeMapIn)
 		{
 			bool performanceMode = false;
-			Dictionary<uint, List<byte>> writeMapTmp = new Dictionary<uint, List<byte>>();
-			foreach (KeyValuePair<uint, byte[]> key in writeMapIn)
+			Dictionary<uint, List<byte>> sectors = new Dictionary<uint, List<byte>>();
+			foreach (KeyValuePair<uint, byte[]> entry in writeMapIn)
 			{
-				writeMapTmp.Add(key.Key, key.Value.ToList());
+				sectors.Add(entry.Key, entry.Value.ToList());
 			}
 
-			Dictionary<uint, List<byte>> writeMap = new Dictionary<uint, List<byte>>();//wszystkie
-			Dictionary<uint, List<byte>> writeMap3 = new Dictionary<uint, List<byte>>(writeMapTmp);//dane
-			uint keytmp = writeMap3.ElementAt(0).Key;
-			uint lastKeyTmp = 0;
-			writeMap3.Remove(keytmp);
-			for (int ii = 0; ii < writeMapTmp.Count; ii++)
+			Dictionary<uint, List<byte>> runs = new Dictionary<uint, List<byte>>();//wszystkie
+			Dictionary<uint, List<byte>> nextSectors = new Dictionary<uint, List<byte>>(sectors);//dane
+			uint runStart = nextSectors.ElementAt(0).Key;
+			uint sectorAddress = 0;
+			nextSectors.Remove(runStart);
+			for (int ii = 0; ii < sectors.Count; ii++)
 			{
-				lastKeyTmp = writeMapTmp.ElementAt(ii).Key;
+				sectorAddress = sectors.ElementAt(ii).Key;
 				// An entry larger than one sector is reported but is still processed.
-				if (writeMapTmp.ElementAt(ii).Value.Count > Project.SECTOR_SIZE)
+				if (sectors.ElementAt(ii).Value.Count > Project.SECTOR_SIZE)
 				{
-					System.Windows.MessageBox.Show(TELREVIO.Core.Strings.unknown + "\n------------------------------------------------------------------------\n Wrong sector size at address: " + writeMapTmp.ElementAt(ii).Key.ToString("X4") + " Size: " + writeMapTmp.ElementAt(ii).Value.Count + "\n------------------------------------------------------------------------\n", TELREVIO.Core.Strings.error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-					Console.WriteLine("writePictureDataToFlash input error: Not whole sector at address: " + writeMapTmp.ElementAt(ii).Key.ToString("X4") + " Bytes count: " + writeMapTmp.ElementAt(ii).Value.Count);
+					System.Windows.MessageBox.Show(TELREVIO.Core.Strings.unknown + "\n------------------------------------------------------------------------\n Wrong sector size at address: " + sectors.ElementAt(ii).Key.ToString("X4") + " Size: " + sectors.ElementAt(ii).Value.Count + "\n------------------------------------------------------------------------\n", TELREVIO.Core.Strings.error, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+					Console.WriteLine("writePictureDataToFlash input error: Not whole sector at address: " + sectors.ElementAt(ii).Key.ToString("X4") + " Bytes count: " + sectors.ElementAt(ii).Value.Count);
 				}
-				if (ii < writeMap3.Count)
+				if (ii < nextSectors.Count)
 				{
-					uint currentTmp = writeMap3.ElementAt(ii).Key; //adres ostatniego dopisanego 
+					uint nextAddress = nextSectors.ElementAt(ii).Key; //adres ostatniego dopisanego 
 					// The next key follows the current one directly, so its bytes are appended to
-					// the run that starts at keytmp.
-					if (lastKeyTmp + (uint)Project.SECTOR_SIZE == currentTmp) //jeœli przyleg³e scalamy
+					// the run that starts at runStart.
+					if (sectorAddress + (uint)Project.SECTOR_SIZE == nextAddress) //jeœli przyleg³e scalamy
 					{
-						if (writeMap.ContainsKey(keytmp))
+						if (runs.ContainsKey(runStart))
 						{
-							writeMap[keytmp].AddRange(writeMap3.ElementAt(ii).Value);
+							runs[runStart].AddRange(nextSectors.ElementAt(ii).Value);
 						}
 						else
 						{
-							List<byte> values = new List<byte>(writeMapTmp[keytmp]);
-							values.AddRange(writeMapTmp[currentTmp]);
-							writeMap.Add(keytmp, values);
+							List<byte> values = new List<byte>(sectors[runStart]);
+							values.AddRange(sectors[nextAddress]);
+							runs.Add(runStart, values);
 						}
 
 					}
 					else
 					{
-						if (!writeMap.ContainsKey(keytmp))
+						if (!runs.ContainsKey(runStart))
 						{
-							writeMap[lastKeyTmp] = writeMapTmp[lastKeyTmp];
+							runs[sectorAddress] = sectors[sectorAddress];
 						}
-						keytmp = currentTmp;
+						runStart = nextAddress;
 					}
 				}
 				else
 				{
-					if (!writeMap.ContainsKey(keytmp))
+					if (!runs.ContainsKey(runStart))
 					{
-						writeMap.Add(lastKeyTmp, writeMapTmp[lastKeyTmp]);
+						runs.Add(sectorAddress, sectors[sectorAddress]);
 					}
 				}
 			}
 
 			if (!performanceMode)
 			{
-				for (int i = 0; i < writeMap.Count; i++)
+				for (int i = 0; i < runs.Count; i++)
 				{
-					uint key = writeMap.ElementAt(i).Key;
-					List<byte> value = writeMap.ElementAt(i).Value;
+					uint key = runs.ElementAt(i).Key;
+					List<byte> value = runs.ElementAt(i).Value;
 					// The sector count is rounded up, so a run of 2.5 sectors erases 3 sectors
 					// before the write.
 					double sec = value.Count / (double)Project.SECTOR_SIZE;
@@ -268,7 +265,7 @@ namespace PelneTia.Models
 						Device.DataFlashSectorErase((uint)(key + Project.SECTOR_SIZE * j));
 					}
 
-					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + writeMap.Count);
+					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + runs.Count);
 					Project.DoEvents();
 					Device.DataFlashWrite(key, value.ToArray());
 				}
@@ -282,64 +279,64 @@ namespace PelneTia.Models
 			long olds = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 			Console.WriteLine("transformToCorrectRawData: " + (olds - start));
 
-			Dictionary<uint, byte[]> writeMap2 = new Dictionary<uint, byte[]>();
-			Dictionary<uint, byte[]> writeMap3 = new Dictionary<uint, byte[]>(writeMap);
-			uint key = writeMap3.ElementAt(0).Key;
+			Dictionary<uint, byte[]> runs = new Dictionary<uint, byte[]>();
+			Dictionary<uint, byte[]> nextSectors = new Dictionary<uint, byte[]>(writeMap);
+			uint key = nextSectors.ElementAt(0).Key;
 			uint lastKey = 0;
-			writeMap3.Remove(writeMap3.Keys.First());
+			nextSectors.Remove(nextSectors.Keys.First());
 			for (int i = 0; i < writeMap.Count; i++)
 			{
 				lastKey = writeMap.ElementAt(i).Key;
-				if (i < writeMap3.Count)
+				if (i < nextSectors.Count)
 				{
-					uint current = writeMap3.ElementAt(i).Key; //adres ostatniego dopisanego 
+					uint current = nextSectors.ElementAt(i).Key; //adres ostatniego dopisanego 
 					if (lastKey + (uint)Project.SECTOR_SIZE == current) //jeœli przyleg³e scalamy
 					{
-						if (writeMap2.ContainsKey(key))
+						if (runs.ContainsKey(key))
 						{
-							writeMap2[key] = writeMap2[key].Concat(writeMap3.ElementAt(i).Value).ToArray();
+							runs[key] = runs[key].Concat(nextSectors.ElementAt(i).Value).ToArray();
 						}
 						else
 						{
-							writeMap2.Add(key, writeMap[key].Concat(writeMap[current]).ToArray()); //po³¹cz wiersze 
+							runs.Add(key, writeMap[key].Concat(writeMap[current]).ToArray()); //po³¹cz wiersze 
 						}
 
 					}
 					else
 					{
-						if (!writeMap2.ContainsKey(key))
+						if (!runs.ContainsKey(key))
 						{
-							writeMap2[lastKey] = writeMap[lastKey];
+							runs[lastKey] = writeMap[lastKey];
 						}
 						key = current;
 					}
 				}
 				else
 				{
-					if (!writeMap2.ContainsKey(key))
+					if (!runs.ContainsKey(key))
 					{
-						writeMap2.Add(lastKey, writeMap[lastKey]);
+						runs.Add(lastKey, writeMap[lastKey]);
 					}
 				}
 			}
 
 
-			for (int i = 0; i < writeMap2.Count; i++)
+			for (int i = 0; i < runs.Count; i++)
 			{
-				uint key2 = writeMap2.ElementAt(i).Key;
-				byte[] value = writeMap2.ElementAt(i).Value;
+				uint runStart = runs.ElementAt(i).Key;
+				byte[] value = runs.ElementAt(i).Value;
 				int sec = (int)Math.Ceiling((double)value.Length / Project.SECTOR_SIZE);
 				for (int j = 0; j < sec; j++)
 				{
 					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingSectors + " " + (j + 1) + "/" + sec);
 					Project.DoEvents();
-					Device.DataFlashSectorErase((uint)(key2 + Project.SECTOR_SIZE * j));
+					Device.DataFlashSectorErase((uint)(runStart + Project.SECTOR_SIZE * j));
 				}
 
 
-				MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + writeMap2.Count);
+				MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.hardwareWritingPictures + " " + (i + 1) + "/" + runs.Count);
 				Project.DoEvents();
-				Device.DataFlashWrite(key2, value);
+				Device.DataFlashWrite(runStart, value);
 			}
 		}
 
@@ -388,10 +385,9 @@ namespace PelneTia.Models
 			{
 				// The three stored bytes are read as a little-endian number into a zeroed uint.
 				// For example, 05 00 00 becomes 5, and then 6 is written back.
-				uint[] num = new uint[1];
-				Buffer.BlockCopy(PatTable.header.PatNumOfPatWrites, 0, num, 0, 3);
-				uint number = num[0];
-				PatTable.header.PatNumOfPatWrites = BitConverter.GetBytes(number + 1);
+				uint[] writes = new uint[1];
+				Buffer.BlockCopy(PatTable.header.PatNumOfPatWrites, 0, writes, 0, 3);
+				PatTable.header.PatNumOfPatWrites = BitConverter.GetBytes(writes[0] + 1);
 			}
 
 			Array.Copy(PatTable.header.PatVersion, 0, pat, position, PatTable.header.PatVersion.Length);
@@ -456,9 +452,9 @@ namespace PelneTia.Models
 
 			// The CRC covers only the bytes after the 64-byte header, so the header fields patched
 			// here do not change it. It is stored at offset 1, right after the version byte.
-			uint checkSum = RS232Device.CRC32(pat, 64, pat.Length - PAT_HEADER_SIZE);
+			uint checkSum = RS232Device.CRC32(pat, PAT_HEADER_SIZE, pat.Length - PAT_HEADER_SIZE);
 			PatTable.header.PatCRC32 = BitConverter.GetBytes(checkSum);
-			Array.Copy(PatTable.header.PatCRC32, 0, pat, 1, PatTable.header.PatCRC32.Length);
+			Array.Copy(PatTable.header.PatCRC32, 0, pat, PAT_VERSION_SIZE, PatTable.header.PatCRC32.Length);
 
 			// The PAT block is erased first because flash cannot be overwritten in place.
 			deletePatTable();
@@ -470,7 +466,7 @@ namespace PelneTia.Models
 		{
 			// The CRC is computed over the same range used when writing: everything after the
 			// 64-byte header.
-			return RS232Device.CRC32(PatTable.data, 64, PatTable.data.Length - PAT_HEADER_SIZE);
+			return RS232Device.CRC32(PatTable.data, PAT_HEADER_SIZE, PatTable.data.Length - PAT_HEADER_SIZE);
 		}
 
 		public void deletePatTable()
@@ -505,21 +501,21 @@ namespace PelneTia.Models
 			int pictureSize = Project.Settings.Columns * Project.Settings.Device.Platform.BytesPerSegment;
 			// Data pictures follow the 8 system picture slots. For example, with pictureSize 100,
 			// data entry i starts at 131072 + 800 + 100 * i.
-			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (8 * (uint)pictureSize);
+			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (PAT_SYSTEMPICTURE_COUNT * (uint)pictureSize);
 
 			Dictionary<int, uint> picturesReaded = new Dictionary<int, uint>();
 			Dictionary<int, Picture> flashPictureNames = new Dictionary<int, Picture>();
 
 			for (int i = 0; i < PatTable.dataPictures.Length; i++) {
 				if (PatTable.dataPictures[i].PictureStatus[0] == 0x02) {
-					uint address1 = (uint)(startPictureAddress + pictureSize * i);
+					uint address = (uint)(startPictureAddress + pictureSize * i);
 
-					picturesReaded.Add(i, address1);//name index 0 in pat - address
+					picturesReaded.Add(i, address);//name index 0 in pat - address
 
-					var test = new Picture();
-					test.name = BitConverter.ToInt32(PatTable.dataPictures[i].PictureIdName, 0);
-					test.checkSum = BitConverter.ToUInt32(PatTable.dataPictures[i].PictureCRC32, 0);
-					flashPictureNames.Add(i, test);
+					var flashPicture = new Picture();
+					flashPicture.name = BitConverter.ToInt32(PatTable.dataPictures[i].PictureIdName, 0);
+					flashPicture.checkSum = BitConverter.ToUInt32(PatTable.dataPictures[i].PictureCRC32, 0);
+					flashPictureNames.Add(i, flashPicture);
 				}
 			}
 
@@ -541,8 +537,8 @@ namespace PelneTia.Models
 				// byte of loops, a 2-byte display time in ticks, 1 trigger byte, 3 bytes per
 				// picture address, and a 2-byte CRC16. All values are little-endian. For example,
 				// 4 frames give a record of 8 + 12 + 2 = 22 bytes.
-				byte length1 = playlistData[position++];
-				byte length2 = playlistData[position++];
+				byte nextLow = playlistData[position++];
+				byte nextHigh = playlistData[position++];
 				long numberOfPictures = playlistData[position++] + playlistData[position++] * 256;
 				Byte repetitions = playlistData[position++];
 				long time = playlistData[position++] + playlistData[position++] * 256;
@@ -555,17 +551,17 @@ namespace PelneTia.Models
 					addresses[j] = (playlistData[position++] + (playlistData[position++] * 256U) + (playlistData[position++] * 65536U));
 				}
 
-				UInt32 tmpCRC = (playlistData[position++] + playlistData[position++] * 256U);
+				UInt32 storedCRC = (playlistData[position++] + playlistData[position++] * 256U);
 				// The CRC16 covers the record from its first byte up to, but not including, the
 				// CRC itself. Any mismatch aborts the whole read.
 				UInt32 checkSum = RS232Device.CRC16(playlistData, beginPositionOfCRC16, position - 2 - beginPositionOfCRC16);
 
-				if(tmpCRC != checkSum)
+				if(storedCRC != checkSum)
 					throw new InvalidOperationException("Invalid checkSum");
 
 				// The next-record value is an absolute offset within the playlist area. An offset
 				// of 0 ends the chain.
-				position = length1 + length2 * 256;
+				position = nextLow + nextHigh * 256;
 
 				Clip clip = new Clip();
 				clip.ClipIndex = "0";
@@ -579,30 +575,30 @@ namespace PelneTia.Models
 				for (int index = 0; index < numberOfPictures; index++) {
 					// The flash address is turned back into a PAT data index, using the same
 					// layout used to compute the addresses above.
-					int position1 = (int)(((addresses[index] - startPictureAddress) / pictureSize));
+					int patIndex = (int)(((addresses[index] - startPictureAddress) / pictureSize));
 
-					PictureFrame pictureFrame = pictureFrameAlreadyExists(flashPictureNames[position1].name);
+					PictureFrame pictureFrame = pictureFrameAlreadyExists(flashPictureNames[patIndex].name);
 
-					PictureFrame pictureFrame1 = null;
+					PictureFrame clipFrame = null;
 
 					if (pictureFrame == null)
 					{
-						pictureFrame = readPicture(readPictures[position1], pictureSize, direction);
-						pictureFrame.PictureHashCode = flashPictureNames[position1].name;
+						pictureFrame = readPicture(readPictures[patIndex], pictureSize, direction);
+						pictureFrame.PictureHashCode = flashPictureNames[patIndex].name;
 						Project.AddFrame(pictureFrame);
 					}
 
 					// Each clip slot gets its own copy frame that shares the drawing list and
 					// preview of the source frame. The source tracks its copies.
-					pictureFrame1 = new PictureFrame(pictureFrame, false);
-					pictureFrame1.Canvas.CanvasThumbnailImage = pictureFrame.Canvas.CanvasThumbnailImage;
-					pictureFrame1.SetPreviewFrame(pictureFrame.PreviewFrame);
-					pictureFrame1.PictureHashCode = pictureFrame.PictureHashCode;
-					pictureFrame1.Canvas.GraphicsList = pictureFrame.Canvas.GraphicsList;
-					pictureFrame1.Id = pictureFrame.Id;
-					pictureFrame.PictureFrameCopies.Add(pictureFrame1);
+					clipFrame = new PictureFrame(pictureFrame, false);
+					clipFrame.Canvas.CanvasThumbnailImage = pictureFrame.Canvas.CanvasThumbnailImage;
+					clipFrame.SetPreviewFrame(pictureFrame.PreviewFrame);
+					clipFrame.PictureHashCode = pictureFrame.PictureHashCode;
+					clipFrame.Canvas.GraphicsList = pictureFrame.Canvas.GraphicsList;
+					clipFrame.Id = pictureFrame.Id;
+					pictureFrame.PictureFrameCopies.Add(clipFrame);
 
-					clip.addFrame(pictureFrame1, -1);
+					clip.addFrame(clipFrame, -1);
 					MessageManager.Instance.SetMessage(TELREVIO.Core.Strings.decodingPictures + " " + (index + 1) + "/" + numberOfPictures);
 					Project.DoEvents();
 				}
@@ -629,21 +625,21 @@ namespace PelneTia.Models
 		/// </summary>
 		private Dictionary<int, byte[]> getPictureData(Dictionary<int, uint> picturesPat, int pictureSize)
 		{
-			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (8 * (uint)pictureSize);
+			uint startPictureAddress = FIRST_PICTURE_ADDRESS + (PAT_SYSTEMPICTURE_COUNT * (uint)pictureSize);
 			Dictionary<uint, uint> sectorsPictures = new Dictionary<uint, uint>();
-			Dictionary<int, uint> picturesPat2 = new Dictionary<int, uint>(picturesPat);
+			Dictionary<int, uint> nextPictures = new Dictionary<int, uint>(picturesPat);
 			uint currentAddress = picturesPat.ElementAt(0).Value;
 			uint lastAddress = 0;
 
-			picturesPat2.Remove(picturesPat.ElementAt(0).Key);
+			nextPictures.Remove(picturesPat.ElementAt(0).Key);
 
 			for (int j = 0; j < picturesPat.Count; j++)
 			{
 				lastAddress = picturesPat.ElementAt(j).Value;
 
-				if (j < picturesPat2.Count)
+				if (j < nextPictures.Count)
 				{
-					uint current = picturesPat2.ElementAt(j).Value;
+					uint current = nextPictures.ElementAt(j).Value;
 					if (lastAddress + pictureSize == current)
 					{
 						if (sectorsPictures.ContainsKey(currentAddress))
@@ -674,23 +670,23 @@ namespace PelneTia.Models
 			Dictionary<int, byte[]> pictures = new Dictionary<int, byte[]>();
 			for (int i = 0; i < sectors.Count; i++)
 			{
-				int readedData = 0;
-				while (readedData < sectors.ElementAt(i).Value.Length)
+				int offset = 0;
+				while (offset < sectors.ElementAt(i).Value.Length)
 				{
 					uint sectorAddress = sectors.ElementAt(i).Key;
 					// The PAT index is recomputed from the absolute address of each piece within
 					// the run.
-					int index = (int)(((sectorAddress + readedData - startPictureAddress) / pictureSize));
+					int index = (int)(((sectorAddress + offset - startPictureAddress) / pictureSize));
 
-					byte[] temp = new byte[pictureSize];
+					byte[] picture = new byte[pictureSize];
 
 					KeyValuePair<uint, byte[]> sector = sectors.ElementAt(i);
 
-					Array.Copy(sector.Value, readedData, temp, 0, pictureSize);
+					Array.Copy(sector.Value, offset, picture, 0, pictureSize);
 
-					pictures.Add(index, temp);
+					pictures.Add(index, picture);
 
-					readedData += pictureSize;
+					offset += pictureSize;
 				}
 			}
 
@@ -709,57 +705,57 @@ namespace PelneTia.Models
 			int segmentbyteSize = Project.Settings.Device.Platform.BytesPerSegment;
 
 			int index = 0;
-			int in2 = 0;
+			int column = 0;
 
-			if (direction == Direction.LEFT) in2 = Project.Settings.Columns - 1;
+			if (direction == Direction.LEFT) column = Project.Settings.Columns - 1;
 
-			byte[] subs = new byte[segmentbyteSize];
+			byte[] segment = new byte[segmentbyteSize];
 
 			while (index < data.Length)
 			{
-				Array.Copy(data, index, subs, 0, segmentbyteSize);
-				Color[] temp = convertToColor(subs, direction);
-				for (int i = 0; i < temp.Length; i++)
+				Array.Copy(data, index, segment, 0, segmentbyteSize);
+				Color[] segmentColors = convertToColor(segment, direction);
+				for (int i = 0; i < segmentColors.Length; i++)
 				{
-					colors[in2, i] = temp[i];
+					colors[column, i] = segmentColors[i];
 				}
 				index += segmentbyteSize;
 				if (direction == Direction.LEFT)
-					in2--;
+					column--;
 				else
-					in2++;
+					column++;
 			}
 
-			Color[,] colors2 = new Color[Project.Settings.Columns, Project.Settings.Rows];
+			Color[,] shifted = new Color[Project.Settings.Columns, Project.Settings.Rows];
 
 			// For example, with 360 columns, source column 0 lands at column 270 and the following
 			// columns move down from there, wrapping from 0 to 359. It is worked out in float, as
 			// the encoder (WriteableBitmapLite) does: for 512 columns that gives 384, not 385.
 			double offset = (Project.Settings.Columns / 360f) * 270f;
-			int intP = (int)(Math.Ceiling(offset));
+			int shiftedColumn = (int)(Math.Ceiling(offset));
 
 			for (int i = 0; i < Project.Settings.Columns; i++)
 			{
 				for (int j = 0; j < Project.Settings.Rows; j++)
 				{
-					colors2[intP, j] = colors[i, j];
+					shifted[shiftedColumn, j] = colors[i, j];
 				}
-				intP -= 1;
-				if (intP < 0)
-					intP = Project.Settings.Columns - 1;
+				shiftedColumn -= 1;
+				if (shiftedColumn < 0)
+					shiftedColumn = Project.Settings.Columns - 1;
 			}
 
 
-			Color[,] colors3 = new Color[Project.Settings.Rows, Project.Settings.Columns];
+			Color[,] transposed = new Color[Project.Settings.Rows, Project.Settings.Columns];
 
 			for (int i = 0; i < Project.Settings.Columns; i++)
 			{
 				for (int j = 0; j < Project.Settings.Rows; j++)
 				{
-					colors3[Project.Settings.Rows - j - 1, i] = colors2[i, j];
+					transposed[Project.Settings.Rows - j - 1, i] = shifted[i, j];
 				}
 			}
-			return colors3;
+			return transposed;
 		}
 
 		/// <summary>
@@ -769,30 +765,30 @@ namespace PelneTia.Models
 		/// </summary>
 		private Color[] convertToColor(Byte[] data, Direction direction)
 		{
-			byte[] tmp = data;
+			byte[] bytes = data;
 
 			if (direction == Direction.RIGHT)
-				tmp = data.Reverse().ToArray();
+				bytes = data.Reverse().ToArray();
 
 			Color[] colors = new Color[Project.Settings.Rows];
-			System.Collections.BitArray bitArray = new System.Collections.BitArray(tmp);
+			System.Collections.BitArray bitArray = new System.Collections.BitArray(bytes);
 			int position = 0;
-			int i2 = 0;
+			int led = 0;
 
 			while (position < bitArray.Length - 2)
 			{
-				Byte b1 = 0;
-				Byte b2 = 0;
-				Byte b3 = 0;
+				Byte red = 0;
+				Byte green = 0;
+				Byte blue = 0;
 				if (bitArray[position])
-					b1 = 255;
+					red = 255;
 				if (bitArray[position + 1])
-					b2 = 255;
+					green = 255;
 				if (bitArray[position + 2])
-					b3 = 255;
+					blue = 255;
 
-				colors[i2] = Color.FromRgb(b1, b2, b3);
-				i2++;
+				colors[led] = Color.FromRgb(red, green, blue);
+				led++;
 				position += 3;
 			}
 			return colors;
@@ -817,8 +813,8 @@ namespace PelneTia.Models
 			thumbnail.StreamSource = ms;
 			// The thumbnail is decoded at 512x512. OnLoad reads the stream fully at EndInit, so
 			// the bitmap does not depend on the stream afterwards.
-			thumbnail.DecodePixelWidth = 512;
-			thumbnail.DecodePixelHeight = 512;
+			thumbnail.DecodePixelWidth = PictureFrame.CANVAS_SIZE;
+			thumbnail.DecodePixelHeight = PictureFrame.CANVAS_SIZE;
 			thumbnail.CacheOption = BitmapCacheOption.OnLoad;
 			thumbnail.EndInit();
 
@@ -835,23 +831,23 @@ namespace PelneTia.Models
 		/// </summary>
 		public void ReadPAT(bool readFromDevice = true)
 		{
-			byte[] memmoryMap = new byte[FIRST_PICTURE_ADDRESS];
+			byte[] memoryMap = new byte[FIRST_PICTURE_ADDRESS];
 
 			if (!readFromDevice)
 			{
-				for (int i = 0; i < memmoryMap.Length; i++)
+				for (int i = 0; i < memoryMap.Length; i++)
 				{
-					memmoryMap[i] = 0xFF;
+					memoryMap[i] = 0xFF;
 				}
 			}
 			else
 			{
-				memmoryMap = Device.DataFlashRead(0x000000, FIRST_PICTURE_ADDRESS);
+				memoryMap = Device.DataFlashRead(0x000000, FIRST_PICTURE_ADDRESS);
 			}
 
-			playlistData = getPLAYLIST(memmoryMap);
+			playlistData = getPLAYLIST(memoryMap);
 
-			Byte[] patData = getPAT(memmoryMap);
+			Byte[] patData = getPAT(memoryMap);
 
 			PATPICTURE[] dataPictures = getPATPictures(patData, PAT_DATAPICTURE_COUNT, PAT_SYSTEMPICTURE_COUNT * (PAT_PICTURE_IDNAME_SIZE + PAT_PICTURE_CRC32_SIZE + PAT_PICTURE_STATUS_SIZE + PAT_PICTURE_RESERVED_SIZE));
 

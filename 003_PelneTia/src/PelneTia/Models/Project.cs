@@ -3,7 +3,7 @@ using Ionic.Zip;
 using TELREVIO.Entities;
 using TELREVIO.Manager.Entities;
 using PelneTia.Controls.ControlProperty;
-using PelneTia.Models.ThreadPool1;
+using PelneTia.Models.ThreadPool;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -38,7 +38,7 @@ namespace PelneTia.Models
         private Editor editor;
         private string fullPath;
         private bool isModified;
-        private bool isBussy;
+        private bool isBusy;
         private bool isLoadFromNewerVersion;
         private ProjectSettings settings;
 
@@ -50,7 +50,7 @@ namespace PelneTia.Models
         public static void DoEvents()
         {
             DispatcherFrame frame = new DispatcherFrame();
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(Update), frame);
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(ExitFrame), frame);
             Dispatcher.PushFrame(frame);
         }
 
@@ -58,7 +58,7 @@ namespace PelneTia.Models
         /// Ends the frame pushed by DoEvents. It runs only after higher-priority queued work has
         /// been processed.
         /// </summary>
-        static object Update(object f)
+        static object ExitFrame(object f)
         {
             ((DispatcherFrame)f).Continue = false;
             return null;
@@ -187,10 +187,10 @@ namespace PelneTia.Models
         [XmlIgnore()]
         public bool IsBusy
         {
-            get { return this.isBussy; }
+            get { return this.isBusy; }
             set
             {
-                this.isBussy = value;
+                this.isBusy = value;
                 this.OnPropertyChanged("IsBusy");
             }
         }
@@ -558,7 +558,7 @@ namespace PelneTia.Models
                 zipEntry.Extract(stream);
                 // Extract leaves the stream positioned at its end, so it is rewound before being
                 // deserialized.
-                stream.Seek((long)0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 project = LoadProject(stream);
                 if (project != null)
                 {
@@ -572,7 +572,7 @@ namespace PelneTia.Models
                 stream = new MemoryStream();
                 zipEntry = zipFile["images/imageManager.xml"];
                 zipEntry.Extract(stream);
-                stream.Seek((long)0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 ImageManager.LoadManager(stream);
 
                 if (project.Editor.Frames != null)
